@@ -1,0 +1,371 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Cycles the frames of a UISprite, taken from all atlas sprites whose names start with prefix and
+/// end in "_&lt;number&gt;", in numeric order.
+/// </summary>
+public class FrameAnimation : MonoBehaviour
+{
+	public enum Style
+	{
+		Once,
+		Loop,
+		PingPong,
+		PingPongOnce,
+		Random,
+	}
+
+	public UISprite sprite;
+	public Style style = Style.Once;
+	public float FPS = 30f;
+	public string prefix = string.Empty;
+	public bool playOnAwake;
+	public float delay;
+	public float time;
+
+	public GameObject eventReceiver;
+	public string eventName = string.Empty;
+	public bool destroy = true;
+	public bool disappear = true;
+
+	private UIAtlas[] atlas = null;
+	private List<MultiAtlas> multiSprites = null;
+	private List<string> sprites = null;
+	private bool isMulti = false;
+	private bool isPlay = false;
+
+	private float mDelta = 0f;
+	private float mTime = 0f;
+	private int mIndex = 0;
+	private int mDirection = 1;
+
+	public bool IsPlay
+	{
+		get { return isPlay; }
+	}
+
+	struct MultiAtlas
+	{
+		public int index;
+		public string spriteName;
+	}
+
+	private void Start()
+	{
+		if (playOnAwake)
+		{
+			sprite = sprite ?? gameObject.GetComponent<UISprite>();
+			if (sprite != null)
+			{
+				GetSingleSpriteNames(prefix);
+				isMulti = false;
+				isPlay = true;
+			}
+		}
+	}
+
+	private void Update()
+	{
+		if (isPlay)
+		{
+			if (delay > 0f)
+			{
+				delay -= Time.deltaTime;
+				return;
+			}
+
+			int num = isMulti ? multiSprites.Count : sprites.Count;
+			// Fewer than two frames, a non-positive FPS or a spent time limit ends playback and
+			// fires the finish handling. Loop and Random end only through the time limit.
+			if (num > 1 && Application.isPlaying && FPS > 0f && (time <= 0f || mTime < time))
+			{
+				mDelta += Time.deltaTime;
+				if (time > 0f) mTime += Time.deltaTime;
+
+				float num1 = 1f / FPS;
+				if (num1 < mDelta)
+				{
+					// Subtracting one frame's time instead of zeroing keeps the leftover, so the
+					// average rate stays at FPS despite uneven frame times.
+					mDelta = (num1 > 0f) ? (mDelta - num1) : 0f;
+					// mIndex is the next frame to show, so it is brought back into range before
+					// use.
+					if (mIndex >= num)
+					{
+						if (style == Style.Loop)
+						{
+							mIndex = 0;
+						}
+						else if (style == Style.PingPong || style == Style.PingPongOnce)
+						{
+							mDirection = -1;
+							mIndex = num - 1;
+						}
+						else if (style == Style.Once)
+						{
+							isPlay = false;
+							OnAnimaFinished();
+							return;
+						}
+					}
+					else if (mIndex < 0)
+					{
+						mIndex = 0;
+						mDirection = 1;
+
+						if (style == Style.PingPongOnce)
+						{
+							isPlay = false;
+							OnAnimaFinished();
+							return;
+						}
+					}
+
+					if (isMulti)
+					{
+						MultiAtlas multiAtlas = multiSprites[mIndex];
+						sprite.atlas = atlas[multiAtlas.index];
+						sprite.spriteName = multiAtlas.spriteName;
+					}
+					else
+						sprite.spriteName = sprites[mIndex];
+					sprite.MakePixelPerfect();
+
+					if (style == Style.Random)
+					{
+						int num2 = Random.Range(0, num);
+						// Never shows the same frame twice in a row. num is at least 2 here, so
+						// stepping down from the last index stays in range.
+						if (mIndex == num2)
+						{
+							if (num2 < num - 1)
+							{
+								num2++;
+							}
+							else
+							{
+								num2--;
+							}
+						}
+						mIndex = num2;
+					}
+					else
+						mIndex += mDirection;
+				}
+			}
+			else
+			{
+				isPlay = false;
+				OnAnimaFinished();
+			}
+		}
+	}
+
+
+	public void ApplySingleAtlas(UIAtlas atlas, string prefix, float fps = 30, Style style = Style.Once)
+	{
+		// Reuses an existing UISprite on this object rather than adding a second one.
+		sprite = gameObject.GetComponent<UISprite>() ?? gameObject.AddComponent<UISprite>();
+		sprite.atlas = atlas;
+
+		// The name list is rebuilt only when the prefix changes.
+		if (this.prefix != prefix)
+			GetSingleSpriteNames(prefix);
+		FPS = fps;
+		this.style = style;
+		mDirection = 1;
+		mIndex = 0;
+		isMulti = false;
+	}
+
+	public void ApplyMultiAtlas(string prefix, float fps, Style style, params UIAtlas[] atlas)
+	{
+		if (atlas == null)
+			return;
+
+		sprite = gameObject.GetComponent<UISprite>() ?? gameObject.AddComponent<UISprite>();
+		this.atlas = atlas;
+
+		if (this.prefix != prefix)
+			GetMultiSpriteNames(prefix);
+		FPS = fps;
+		this.style = style;
+		mDirection = 1;
+		mIndex = 0;
+		isMulti = true;
+	}
+
+	public void Play(float time = 0, float delay = 0)
+	{
+		mTime = 0f;
+		this.delay = delay;
+		this.time = time;
+		mIndex = 0;
+		// The first Play with no list yet builds it from prefix and the current atlas.
+		if (sprites == null)
+		{
+			sprite = sprite ?? gameObject.GetComponent<UISprite>();
+			if (sprite != null)
+			{
+				GetSingleSpriteNames(prefix);
+				isMulti = false;
+				isPlay = true;
+			}
+			else
+			{
+				return;
+			}
+		}
+		else
+		{
+			if (isMulti)
+			{
+				MultiAtlas multiAtlas = multiSprites[mIndex];
+				sprite.atlas = atlas[multiAtlas.index];
+				sprite.spriteName = multiAtlas.spriteName;
+			}
+			else
+				sprite.spriteName = sprites[mIndex];
+		}
+		// Removes any fade left by an earlier finish and restores full opacity, so a replay is
+		// visible.
+		var tween = sprite.GetComponent<iTween>();
+		if (tween != null)
+			Destroy(tween);
+		sprite.color = Color.white;
+		sprite.MakePixelPerfect();
+		ContinuePlay();
+	}
+
+	public void ContinuePlay()
+	{
+		if (!gameObject.active)
+		{
+			gameObject.active = true;
+		}
+		isPlay = true;
+	}
+
+	public void Pause()
+	{
+		isPlay = false;
+	}
+
+	public void Stop()
+	{
+		isPlay = false;
+		mIndex = 0;
+		mTime = 0f;
+		if (sprite != null && sprites != null)
+		{
+			sprite.spriteName = sprites[mIndex];
+			sprite.MakePixelPerfect();
+		}
+	}
+
+	private void GetSingleSpriteNames(string prefix)
+	{
+		if (sprites == null)
+		{
+			sprites = new List<string>();
+		}
+		else
+		{
+			sprites.Clear();
+		}
+
+		this.prefix = prefix;
+
+		foreach (UIAtlas.Sprite atlasSprite in sprite.atlas.spriteList)
+		{
+			if (atlasSprite.name.StartsWith(prefix))
+				sprites.Add(atlasSprite.name);
+		}
+
+		sprites.Sort(delegate(string x, string y) 
+		{
+			// The numeric suffix is parsed, so "_10" sorts after "_9". A name without a numeric
+			// suffix after its last underscore makes int.Parse throw.
+			int xLastIndex = int.Parse(x.Substring(x.LastIndexOf("_") + 1));
+			int yLastIndex = int.Parse(y.Substring(y.LastIndexOf("_") + 1));
+			if (xLastIndex > yLastIndex) return 1;
+			if (xLastIndex < yLastIndex) return -1;
+			return 0;
+		});
+
+		// Throws if no sprite matches the prefix.
+		sprite.spriteName = sprites[0];
+		var tween = sprite.GetComponent<iTween>();
+		if (tween != null)
+			Destroy(tween);
+		sprite.color = Color.white;
+		sprite.MakePixelPerfect();
+	}
+
+	private void GetMultiSpriteNames(string prefix)
+	{
+		if (multiSprites == null)
+		{
+			multiSprites = new List<MultiAtlas>();
+		}
+		else
+		{
+			multiSprites.Clear();
+		}
+
+		this.prefix = prefix;
+
+		for (int i = 0; i < atlas.Length; i++)
+		{
+			UIAtlas uiAtlas = atlas[i];
+			foreach (UIAtlas.Sprite atlasSprite in uiAtlas.spriteList)
+			{
+				if (atlasSprite.name.StartsWith(prefix))
+				{
+					MultiAtlas multiAtlas = new MultiAtlas();
+					multiAtlas.index = i;
+					multiAtlas.spriteName = atlasSprite.name;
+					multiSprites.Add(multiAtlas);
+				}
+			}
+		}
+
+		multiSprites.Sort(delegate(MultiAtlas x, MultiAtlas y) 
+		{
+			int xLastIndex = int.Parse(x.spriteName.Substring(x.spriteName.LastIndexOf("_") + 1));
+			int yLastIndex = int.Parse(y.spriteName.Substring(y.spriteName.LastIndexOf("_") + 1));
+			if (xLastIndex > yLastIndex) return 1;
+			if (xLastIndex < yLastIndex) return -1;
+			return 0;
+		});
+
+		MultiAtlas first = multiSprites[0];
+		sprite.atlas = atlas[first.index];
+		sprite.spriteName = first.spriteName;
+		var tween = sprite.GetComponent<iTween>();
+		if (tween != null)
+			Destroy(tween);
+		sprite.color = Color.white;
+		sprite.MakePixelPerfect();
+	}
+
+	private void OnAnimaFinished()
+	{
+		if (eventReceiver != null && !string.IsNullOrEmpty(eventName))
+		{
+			eventReceiver.SendMessage(eventName, this, SendMessageOptions.DontRequireReceiver);
+		}
+
+		if (disappear)
+		{
+			// The 0.3 second fade matches the destroy delay below, so the object is removed as it
+			// turns fully transparent.
+			iTween.ColorTo(sprite.gameObject, iTween.Hash("a", 0, "time", 0.3f));                                       
+		}
+		if (destroy)
+		{
+			Destroy(gameObject, 0.3f);
+		}
+	}
+}
