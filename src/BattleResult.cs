@@ -762,7 +762,7 @@ public class BattleResult : MonoBehaviour
 						Messenger.Broadcast(MessageType.SystemBoxEnter, "恭喜您已经攻破所有关卡！期待新的征程吧！");
 						return;
 					}
-					Client.GetGameLevelRecord();
+					Client.GetGameLevelRecord(num2);
 				}
 				Client.ToBattle(0u, "1|" + num2 + "|" + num3);
 			}

@@ -313,7 +313,7 @@ public class Card : MonoBehaviour
 	/// <summary>
 	/// Adds the win/lost badge once; while it exists, later calls do nothing until destroy is true.
 	/// </summary>
-	public void WinOrLost(bool flag, bool destroy)
+	public void WinOrLost(bool flag, bool destroy = false)
 	{
 		if(destroy)
 		{

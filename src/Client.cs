@@ -157,7 +157,7 @@ public class Client
 	
 	private static void AnalysisPacket()
 	{		
-		packHead = (PacketHead)ByteConvert.BytesToStruct(typeof(PacketHead), buffer);	
+		packHead = (PacketHead)ByteConvert.BytesToStruct(typeof(PacketHead), buffer, 0);	
 		int packSize = packHead.info.length;
 		if (packSize < 8 || packSize > buffer.Length)
 		{
@@ -249,7 +249,7 @@ public class Client
 		head.command.main = 1;
 		head.command.sub = 1;	
 		
-		Send(ByteConvert.StructToBytes(typeof(PacketHead), head));		
+		Send(ByteConvert.StructToBytes(typeof(PacketHead), head, true));		
 	}
 	
 	private static void Failed()
@@ -262,7 +262,7 @@ public class Client
 		}
 		else
 		{
-			Access.error = (S_Error)ByteConvert.BytesToStruct(typeof(S_Error), buffer);	
+			Access.error = (S_Error)ByteConvert.BytesToStruct(typeof(S_Error), buffer, 0);	
 		}
 		Debug.Log("Error:" + Access.error.content);
 		gameStates.Enqueue(GameState.Error);
@@ -273,7 +273,7 @@ public class Client
 		switch (SubCmd)
 		{
 			case 0:
-				S_ServerMessage serMsg = (S_ServerMessage)ByteConvert.BytesToStruct(typeof(S_ServerMessage), buffer);
+				S_ServerMessage serMsg = (S_ServerMessage)ByteConvert.BytesToStruct(typeof(S_ServerMessage), buffer, 0);
 				ServerMessage.serverMsg.Enqueue(serMsg);
 				gameStates.Enqueue(GameState.ServerMessage);		
 				break;		
@@ -291,7 +291,7 @@ public class Client
 		chat.senderSN = Access.user.userSN;
 		chat.senderName = Access.user.account;
 		chat.content = content;
-		Send(ByteConvert.StructToBytes(typeof(CS_UserChat), chat));
+		Send(ByteConvert.StructToBytes(typeof(CS_UserChat), chat, true));
 	}
 	
 	private static void OnChatMsg()
@@ -299,7 +299,7 @@ public class Client
 		switch (SubCmd)
 		{
 			case 0:
-				Access.playerChat.Add((CS_UserChat)ByteConvert.BytesToStruct(typeof(CS_UserChat), buffer));
+				Access.playerChat.Add((CS_UserChat)ByteConvert.BytesToStruct(typeof(CS_UserChat), buffer, 0));
 				if (Access.playerChat.Count > 50)
 				{
 					Access.playerChat.RemoveAt(0);
@@ -365,7 +365,7 @@ public class Client
 	{
 		PacketHead head = new PacketHead();
 		head.command.main = 240;	
-		Send(ByteConvert.StructToBytes(typeof(PacketHead), head));		
+		Send(ByteConvert.StructToBytes(typeof(PacketHead), head, true));		
 	}
 	
 	private static void OnServerList()

@@ -334,11 +334,11 @@ public class Gamble : MonoBehaviour
 			if (Access.gambleResult.matter[3] != 0 && Access.gambleResult.matter[4] != 0)
 			{
 				// 显示碎片（的贴图）
-				treasure.mainTexture = GameData.LoadTreasureSpallWithFrame((uint)Access.gambleResult.matter[3],
-					(uint)Access.gambleResult.matter[4], true);
+				treasure.mainTexture = GameData.LoadTreasureSpallWithFrame(Access.gambleResult.matter[3],
+					Access.gambleResult.matter[4], true);
 
 				// message
-				GameData.Treasure tr = GameData.GetTreasure((uint)Access.gambleResult.matter[3]);
+				GameData.Treasure tr = GameData.GetTreasure(Access.gambleResult.matter[3]);
 				// matter[3] picks the treasure and matter[4] is the piece number. If either is
 				// zero, only the slot icon is shown.
 				string message = GameData.GetRareColorString(tr.attribute[0]) + tr.name + "碎片|碎片:" + Access.gambleResult.matter[4] + "\n"

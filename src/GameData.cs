@@ -85,7 +85,7 @@ public class GameData
         {
             try
             {
-                user = (UserData)ByteConvert.BytesToStruct(typeof(UserData), Decrypt(buffer));
+                user = (UserData)ByteConvert.BytesToStruct(typeof(UserData), Decrypt(buffer), 0);
 				Debug.Log(user.account);
                 user.sn = userSN;
                 if (Access.user.level > 10)
@@ -150,7 +150,7 @@ public class GameData
             return;
 
         string path = userPath + user.sn;
-        FileHelper.WriteFile(path, Encrypt(ByteConvert.StructToBytes(typeof(GameData.UserData), user)));
+        FileHelper.WriteFile(path, Encrypt(ByteConvert.StructToBytes(typeof(GameData.UserData), user, false)));
     }
     public static GameData.UserData User
     {
@@ -1591,6 +1591,7 @@ public class GameData
         Access.useShake = Convert.ToBoolean(PlayerPrefs.GetInt("Use Moblie Shake", 1));
         Access.account = PlayerPrefs.GetString("Account", string.Empty);
         Access.password = PlayerPrefs.GetString("Password", string.Empty);
+        ServerAddress = PlayerPrefs.GetString("Server Address", ServerAddress);
 		
         QualitySettings.SetQualityLevel(0);
 		Application.targetFrameRate = -1;
@@ -1725,9 +1726,9 @@ public class GameData
                     for (int x = 0; x < 38; x++)
                     {
 						int index = (y + 1) * 72 + x + 34;
-                        Color bg = avatar[index];
+                        Color back = avatar[index];
                         Color fg = vipavatar[y * 38 + x];
-						avatar[index] = new Color((fg.r - bg.r) * fg.a + bg.r, (fg.g - bg.g) * fg.a + bg.g, (fg.b - bg.b) * fg.a + bg.b, (fg.a - bg.a) * fg.a + bg.a);
+						avatar[index] = new Color((fg.r - back.r) * fg.a + back.r, (fg.g - back.g) * fg.a + back.g, (fg.b - back.b) * fg.a + back.b, (fg.a - back.a) * fg.a + back.a);
                     }
                 }
             }
@@ -1786,7 +1787,7 @@ public class GameData
         return Resources.Load("role/r_" + rare) as Texture2D
             ?? Resources.Load("role/default_b") as Texture2D;
     }
-    public static Texture2D LoadRoleLite(ushort cardDBSN, bool frame, bool apply = false)
+    public static Texture2D LoadRoleLite(ushort cardDBSN, bool frame = true, bool apply = false)
     {
         return LoadRoleLite(cardDBSN, frame ? GetCard(cardDBSN).rare : -1, apply);
     }

@@ -97,7 +97,7 @@ public class RechargeDialog : MonoBehaviour {
 		form.AddField("Amount", str + "00");
 		form.AddField("MerPriv", Access.user.userSN.ToString());
  
-        WWW www = new WWW("http://203.0.113.10/pay_rlsz/req_feiliu.aspx", form);
+        WWW www = new WWW("http://" + GameData.ServerAddress + "/pay_rlsz/req_feiliu.aspx", form);
         StartCoroutine(WaitForRequest(www));
 	}
 	
@@ -126,7 +126,7 @@ public class RechargeDialog : MonoBehaviour {
 		form.AddField("Amount", rmb + "00");
 		form.AddField("MerPriv", Access.user.userSN.ToString());
  
-        WWW www = new WWW("http://203.0.113.10/pay_rlsz/req_feiliu.aspx", form);
+        WWW www = new WWW("http://" + GameData.ServerAddress + "/pay_rlsz/req_feiliu.aspx", form);
         StartCoroutine(WaitForRequest(www));
 	}
 	

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using game;
 
 /// <summary>
 /// Prize wheel: a highlight runs around the 24 slots in ScrollPos and stops on the slot index the

@@ -7,6 +7,7 @@ using System.Collections;
 /// </summary>
 public class WinGroup : WinForm
 {
+	public enum OprationMode { ShowOn = 126, AddMember = 127 }
 	public MouseEventForward btnHelp;
 	public UIPanel panel;
 	public Card[] cards;

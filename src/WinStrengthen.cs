@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Network;
 
 /// <summary>
 /// Card upgrade / skill reroll window. initValue picks the view: 1 upgrade, 2 skill; a negative
@@ -570,7 +569,7 @@ public class WinStrengthen : WinForm
 		
 	private void Return()
 	{
-		if(initValue < 0 && Access.winRecord != WinRecord.None) Manager.ShowRecordWin();
+		if(initValue < 0 && Access.winRecord != WinFormStyle.Non) Manager.ShowRecordWin();
 		else Manager.ToHome();
 	}
 	

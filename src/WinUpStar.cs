@@ -114,7 +114,7 @@ public class WinUpStar : WinForm {
 		roles = new Dictionary<ushort, Texture2D>();
 		mergeMat = new Material[2];
 		//
-		if (initValue == (int)MainHallManager.WindowIndex.GemUp && Access.selectData.sn != 0) {
+		if (initValue == 127 && Access.selectData.sn != 0) {
 			upCards[1].Init(Access.selectData);
 			upCards[1].role.mainTexture = GameData.LoadRole(Access.selectData.dbsn);
 			upCards[1].gameObject.SetActiveRecursively(true);
@@ -1086,7 +1086,7 @@ public class WinUpStar : WinForm {
 	/// Returns this instance.
 	/// </summary>
 	void Return() {
-		if (initValue == (int)MainHallManager.WindowIndex.GemUp && Access.winRecord != MainHallManager.WindowIndex.None) {
+		if (initValue == 127 && Access.winRecord != WinFormStyle.Non) {
 			Manager.ShowRecordWin();
 		} else {
 			Home ();

@@ -1,0 +1,5 @@
+// The project's own callback delegates (Messenger-style), rebuilt from their callers.
+public delegate void Callback();
+public delegate void Callback<T>(T arg1);
+public delegate void Callback<T, U>(T arg1, U arg2);
+public delegate void Callback<T, U, V>(T arg1, U arg2, V arg3);

@@ -1,0 +1,13 @@
+// The project's own GameState, rebuilt from its callers: what the network threads queue for GameManager.
+public enum GameState
+{
+    Error,
+    Login,
+    LoginServer,
+    ServerMessage,
+    ChatMessage,
+    UserInfoUpdate,
+    Battle,
+    SetGroup,
+    Recharge
+}

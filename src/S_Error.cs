@@ -1,0 +1,8 @@
+// The project's own S_Error, rebuilt from its callers: an error packet (sub 110) outside the JSON mains, and the client's current error; 649 bytes.
+public struct S_Error
+{
+    public PacketHead head;
+    public byte errCode;
+    [Field(StringSize = 640)]
+    public string content;
+}

@@ -1,0 +1,13 @@
+// Stands in for NGUI's TweenPosition: moves localPosition from `from` to `to`.
+using UnityEngine;
+
+public class TweenPosition : UITweener
+{
+    public Vector3 from;
+    public Vector3 to;
+
+    protected override void OnUpdate(float factor, bool isFinished)
+    {
+        transform.localPosition = from + (to - from) * factor;
+    }
+}

@@ -1,0 +1,6 @@
+// Stands in for NGUI's UIButtonTween (src only looks it up).
+using UnityEngine;
+
+public class UIButtonTween : MonoBehaviour
+{
+}

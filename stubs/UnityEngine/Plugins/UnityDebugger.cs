@@ -1,0 +1,7 @@
+// Stands in for the UnityDebugger plug-in: src only names UnityDebugger.Debugger in a using alias.
+namespace UnityDebugger
+{
+    public class Debugger
+    {
+    }
+}
