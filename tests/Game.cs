@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -69,5 +70,66 @@ public static class Game
     public static T Find<T>() where T : Component
     {
         return UnityEngine.Object.FindObjectOfType(typeof(T)) as T;
+    }
+
+    static int accounts;
+
+    /// <summary>A click as NGUI sends it.</summary>
+    public static void Click(GameObject go) { UICamera.Notify(go, "OnClick", null); }
+
+    public static void Wait(Func<bool> done, string what) { Assert.True(RunUntil(done), "waiting for " + what); }
+
+    /// <summary>Runs until scene `name` is loaded with its manager T, before the manager starts.</summary>
+    public static T Scene<T>(string name) where T : Component
+    {
+        Wait(() => Application.loadedLevelName == name && Find<T>() != null, "scene " + name);
+        return Find<T>();
+    }
+
+    /// <summary>n blank children name0.. of owner, as scene data.</summary>
+    public static GameObject[] Blanks(Component owner, string name, int n)
+    {
+        return Enumerable.Range(0, n).Select(i => owner.transform.FindChild(name + i).gameObject).ToArray();
+    }
+
+    /// <summary>Scene `first` as its scene data lays it out (role[0..3], two backgrounds), before it starts.</summary>
+    public static FirstManager ArrangeFirst()
+    {
+        FirstManager first = Scene<FirstManager>("first");
+        first.role = Blanks(first, "role", 4);
+        first.bg_anim = Blanks(first, "bg", 2);
+        return first;
+    }
+
+    /// <summary>The NewUser prefab the start button opened, its four card pictures arranged, before it starts.</summary>
+    public static NewUserName ArrangeNewUser()
+    {
+        NewUserName name = Find<NewUserName>();
+        name.cards = Blanks(name, "card", 4).Select(go => go.GetComponent<UITexture>()).ToArray();
+        return name;
+    }
+
+    /// <summary>From the start to the main hall for a new platform account "pN" (server started by the caller).</summary>
+    public static void EnterMain()
+    {
+        com.fenbeto.FENBETOAndroidSDK.NickName = "p" + ++accounts;
+        com.fenbeto.FENBETOAndroidSDK.Uin = Guid.NewGuid().ToString("N");
+        Client.Close();   // a previous run's connection, if any
+        Boot();
+        LoginManager login = Scene<LoginManager>("login");
+        Wait(() => login.btnServer.GetComponentInChildren<UILabel>().text != "", "SDK sign-in");
+        Click(login.touch.gameObject);
+        FirstManager first = ArrangeFirst();
+        Wait(() => first.btn_choose.GetComponent<UIEventListener>().onClick != null, "roles");
+        Click(first.role[0]);
+        Click(first.btn_choose);
+        Wait(() => first.show_go.active, "tiro cards");
+        Click(first.btn_start);
+        NewUserName name = ArrangeNewUser();
+        RunUntil(() => true);
+        name.iptName.text = com.fenbeto.FENBETOAndroidSDK.NickName;
+        Click(name.btnSure);
+        MainHallManager main = Scene<MainHallManager>("main");
+        Wait(() => main.btnAccManage.GetComponents<MouseEventForward>().Length > 0, "main hall");
     }
 }

@@ -17,6 +17,12 @@ namespace UnityEngine
             { "MainAnim/Dragon/rain", typeof(ParticleSystem) },
         };
 
+        // Prefabs whose script has another name than the prefab.
+        static readonly Dictionary<string, string> prefabScripts = new Dictionary<string, string>
+        {
+            { "Prefab/NewUser", "NewUserName" },
+        };
+
         // LoadAll: the caller (AccountManage) looks for avatar_bg and numbered avatar_N textures.
         static readonly Dictionary<string, string[]> blankSets = new Dictionary<string, string[]>
         {
@@ -120,7 +126,7 @@ namespace UnityEngine
             go.isAssetRoot = true;
             go.blank = true;
             Type carried;
-            if (!objectPaths.TryGetValue(path, out carried)) carried = ProjectBehaviour(last);
+            if (!objectPaths.TryGetValue(path, out carried)) carried = ProjectBehaviour(prefabScripts.ContainsKey(path) ? prefabScripts[path] : last);
             if (carried != null) go.AddComponent(carried);
             prefabs[path] = go;
             return go;
