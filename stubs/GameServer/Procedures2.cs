@@ -698,18 +698,16 @@ namespace GameServerStub
         Reply SignIn(Player p)
         {
             DateTime today = DateTime.Today;
-            if (p.LastSign.Date != today)
+            if (p.LastSign.Date == today) return Fail("今天已经签到过了！");
+            p.SignDay = p.LastSign.Date == today.AddDays(-1) ? p.SignDay % 7 + 1 : 1;
+            p.LastSign = today;
+            SignReward r = SignRewards()[p.SignDay - 1];
+            switch (r.type)
             {
-                p.SignDay = p.LastSign.Date == today.AddDays(-1) ? p.SignDay % 7 + 1 : 1;
-                p.LastSign = today;
-                SignReward r = SignRewards()[p.SignDay - 1];
-                switch (r.type)
-                {
-                    case 1: p.Copper += r.count; break;
-                    case 2: p.Gold += r.count; break;
-                    case 4: if (T.Card(r.count) != null) w.NewCard(p, r.count); break;
-                    default: if (r.type / 100 == 3) p.AddProp(r.type % 100, r.count); break;
-                }
+                case 1: p.Copper += r.count; break;
+                case 2: p.Gold += r.count; break;
+                case 4: if (T.Card(r.count) != null) w.NewCard(p, r.count); break;
+                default: if (r.type / 100 == 3) p.AddProp(r.type % 100, r.count); break;
             }
             return Reply.Ok(new SignResult { signSN = p.SignDay, signReward = SignRewards() });
         }
