@@ -56,7 +56,7 @@ public class VipDialog : MonoBehaviour
         }
         else
         {
-            vip_exp.sliderValue = Access.userUpdate.totalGold / datas[Access.user.vip].gold;
+            vip_exp.sliderValue = (float)Access.userUpdate.totalGold / datas[Access.user.vip].gold;
 
             // Remaining amount is threshold minus total. For example, 1000 - 600 shows 400.
             vip_tip_label.text = "提示：您距离升级到VIP" + (Access.user.vip + 1) + "，只需" + (datas[Access.user.vip].gold - Access.userUpdate.totalGold);

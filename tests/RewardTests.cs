@@ -23,6 +23,8 @@ public class RewardTests
         Game.EnterMain();
         MainHallManager hall = Game.Find<MainHallManager>();
         hall.userInfo.treasure = Game.Blanks(hall.userInfo, "treasure", 3);
+        hall.userInfo.enabled = false;   // the header woke before the hall's fields were set: once more, as after loading
+        hall.userInfo.enabled = true;
         return hall;
     }
 
@@ -99,6 +101,97 @@ public class RewardTests
             Assert.Equal(Access.playResult.gold.ToString(), hall.userInfo.gold.text);
             Assert.Equal("0", dial.surplusCount.text);
             Assert.False(hall.btnDial.activeSelf);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void ThePrizeWheelRefusesAStakeAboveTheGoldAndStopsOnTheDrawnSlot()
+    {
+        MainHallManager hall = Hall(p => p.Gold = 50);
+        try
+        {
+            Game.Click(hall.btnLottery);
+            Gamble gamble = Game.Find<Gamble>();
+            Game.RunUntil(() => true);
+            Game.Click(gamble.btn_type_2);
+            Game.Click(gamble.btn_start);
+            Game.Wait(() => BoxSays("金币不足"), "the refusal of the 58 wheel");
+            Game.Click(gamble.btn_type_1);
+            Game.Click(gamble.btn_start);
+            Game.Wait(() => TipSays("恭喜你抽到了"), "the prize");
+            Vector3 slot = Field<Vector3[]>(gamble, "ScrollPos")[Access.gambleResult.sn - 1];
+            Assert.Equal(new Vector3(slot.x, slot.y, -7), gamble.tranScroll.localPosition);
+            Game.Wait(() => hall.userInfo.gold.text == Me.Gold.ToString(), "the gold in the header");
+            Assert.NotEqual("50", hall.userInfo.gold.text);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void ASpiritCubeOpensTheSlotMachineWhichStopsOnTheDrawnSlotAndNeedsAnotherCube()
+    {
+        MainHallManager hall = Hall(p => p.AddProp(12, 1));
+        try
+        {
+            Game.Click(hall.btnBag);
+            Func<ItemBackpack> cube = () => Game.Find<WinBackpack>().GetComponentsInChildren<ItemBackpack>().FirstOrDefault(i => i.Type == 3);
+            Game.Wait(() => Game.Find<WinBackpack>() != null && cube() != null, "the cube in the backpack");
+            ItemBackpack row = cube();
+            Game.Click(row.button);
+            SlotMachine slot = Game.Find<SlotMachine>();
+            slot.effects = Game.Blanks(slot, "effect", 1).Select(g => g.GetComponent<ParticleSystem>()).ToArray();
+            Game.RunUntil(() => true);
+            Game.Click(slot.btn_start);
+            Game.Wait(() => slot.info.text == "恭喜你抽到了" + Access.playResult.desc, "the prize");
+            Assert.Equal(Field<Vector3[]>(slot, "ScrollPos")[Access.playResult.index], slot.tranScroll.localPosition);
+            Game.Wait(() => !row.gameObject.activeSelf, "the used cube to leave the backpack");
+            Game.Click(slot.btn_start);
+            Game.Wait(() => BoxSays("没有可用的战灵魔方"), "the refusal");
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void TheFirstRechargeRewardIsClaimedOnceAndItsButtonLeavesTheHall()
+    {
+        MainHallManager hall = Hall(p => p.FirstRecharge = 1);
+        try
+        {
+            Game.Click(hall.btnFirstRecharge);
+            FirstRecharge reward = Game.Find<FirstRecharge>();
+            Game.RunUntil(() => true);
+            Assert.True(reward.btnGet.GetComponent<UIImageButton>().enabled);
+            Game.Click(reward.btnGet);
+            Game.Wait(() => TipSays("获得100金币，10000铜板"), "the reward");
+            Assert.Equal("200", hall.userInfo.gold.text);
+            Assert.Equal("15000", hall.userInfo.copper.text);
+            Assert.False(reward.btnGet.GetComponent<UIImageButton>().enabled);
+            Assert.Null(hall.btnFirstRecharge);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void TheVipDialogShowsTheLevelItsProgressAndEveryTier()
+    {
+        MainHallManager hall = Hall(p => p.TotalGold = 500);
+        try
+        {
+            Game.Click(hall.btnVip);
+            VipDialog vip = Game.Find<VipDialog>();
+            Assert.Equal("2", vip.vip_title_num.text);
+            Assert.Equal(500f / 900, vip.vip_exp.sliderValue, 3);
+            Assert.Equal("提示：您距离升级到VIP3，只需400", vip.vip_tip_label.text);
+            VipDialogItem[] tiers = vip.grid.GetComponentsInChildren<VipDialogItem>();
+            Assert.Equal(Enumerable.Range(1, 10).Select(i => i.ToString()), tiers.Select(t => t.vip_name.text));
+            Assert.Equal("VIP2特权：每日额外挑战次数+2", tiers[1].intro.text);
+            Game.RunUntil(() => true);
+            Game.Click(vip.btn_recharge);
+            WinRecharge win = Game.Find<WinRecharge>();
+            Game.RunUntil(() => true);
+            Game.Click(win.btn_vip);
+            Assert.Equal("VIP 10 (需充值10000金币)", win.scroll_weight.FindChild("vip_9").GetComponent<ItemVIP>().title.text);
         }
         finally { Game.Stop(server); }
     }
