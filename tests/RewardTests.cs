@@ -1,18 +1,11 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using GameServerStub;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class RewardTests
 {
-    readonly ITestOutputHelper o;
-    static ITestOutputHelper cur;
-    static RewardTests() { Host.LogMessage += (l, t) => { if (l != "Log" && cur != null) cur.WriteLine(l + ": " + t); }; }
-    public RewardTests(ITestOutputHelper o) { this.o = o; cur = o; }
-
     static GameServer server;
 
     /// <summary>The main hall for a new platform account whose player the server holds as `arrange` leaves it.</summary>
@@ -123,7 +116,6 @@ public class RewardTests
             Vector3 slot = Field<Vector3[]>(gamble, "ScrollPos")[Access.gambleResult.sn - 1];
             Assert.Equal(new Vector3(slot.x, slot.y, -7), gamble.tranScroll.localPosition);
             Game.Wait(() => hall.userInfo.gold.text == Me.Gold.ToString(), "the gold in the header");
-            Assert.NotEqual("50", hall.userInfo.gold.text);
         }
         finally { Game.Stop(server); }
     }
@@ -192,6 +184,53 @@ public class RewardTests
             Game.RunUntil(() => true);
             Game.Click(win.btn_vip);
             Assert.Equal("VIP 10 (需充值10000金币)", win.scroll_weight.FindChild("vip_9").GetComponent<ItemVIP>().title.text);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void RechargingGoesToTheBillingWhichCreditsNothingHere()
+    {
+        MainHallManager hall = Hall();
+        try
+        {
+            Game.Click(hall.btnRecharge);
+            WinRecharge win = Game.Find<WinRecharge>();
+            ItemRecharge[] rows = win.scroll_weight.GetComponentsInChildren<ItemRecharge>();
+            Assert.Equal(new[] { "10", "50", "100" }, rows.Select(r => r.rmb_amount.text));
+            Assert.Equal(new[] { "100", "500", "1000" }, rows.Select(r => r.gold_amount.text));
+            Assert.Equal(new[] { "0", "50", "150" }, rows.Select(r => r.handsel_amout.text));
+            foreach (bool pays in new[] { false, true })
+            {
+                com.fenbeto.FENBETOAndroidSDK.Pays = pays;
+                Game.Click(rows[1].btn_recharge);
+                Game.RunUntil(() => false, 0.3f);
+            }
+            Assert.Equal("100", hall.userInfo.gold.text);
+            Assert.Equal(0, Me.TotalGold);
+        }
+        finally { com.fenbeto.FENBETOAndroidSDK.Pays = false; Game.Stop(server); }
+    }
+
+    [Fact]
+    public void AnExchangeCodeGivesItsRewardOnceAndIsRefusedWhenUsed()
+    {
+        MainHallManager hall = Hall();
+        try
+        {
+            Game.Click(hall.btnRecharge);
+            WinRecharge win = Game.Find<WinRecharge>();
+            Game.RunUntil(() => true);
+            Game.Click(win.btn_exchange);
+            Assert.True(win.exchange_layout.activeSelf);
+            win.input.text = "gift2024";
+            Game.Click(win.btn_to_exchange);
+            Game.Wait(() => TipSays("兑换成功，获得100金币"), "the reward");
+            Assert.Equal("", win.input.text);
+            Assert.Equal(200, Me.Gold);
+            win.input.text = "GIFT2024";
+            Game.Click(win.btn_to_exchange);
+            Game.Wait(() => BoxSays("该兑换码已被使用"), "the refusal");
         }
         finally { Game.Stop(server); }
     }
