@@ -29,7 +29,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
 
-        public bool activeSelf { get { return selfActive; } }
 
         public bool activeInHierarchy
         {
