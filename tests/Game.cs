@@ -72,6 +72,15 @@ public static class Game
         return UnityEngine.Object.FindObjectOfType(typeof(T)) as T;
     }
 
+    /// <summary>Starts the player again on the data folder of an earlier run, as a new process would.</summary>
+    public static void Restart(string dir)
+    {
+        Client.Close();
+        Player.Program.Boot(dir);
+        ResetGameStatics();
+        Player.Program.Boot(dir);
+    }
+
     static int accounts;
 
     /// <summary>A click as NGUI sends it.</summary>
@@ -109,8 +118,8 @@ public static class Game
         return name;
     }
 
-    /// <summary>From the start to the main hall for a new platform account "pN" (server started by the caller).</summary>
-    public static void EnterMain()
+    /// <summary>From the start to scene `first` (arranged, not started yet) for a new platform account "pN" (server started by the caller).</summary>
+    public static FirstManager EnterFirst()
     {
         com.fenbeto.FENBETOAndroidSDK.NickName = "p" + ++accounts;
         com.fenbeto.FENBETOAndroidSDK.Uin = Guid.NewGuid().ToString("N");
@@ -119,7 +128,13 @@ public static class Game
         LoginManager login = Scene<LoginManager>("login");
         Wait(() => login.btnServer.GetComponentInChildren<UILabel>().text != "", "SDK sign-in");
         Click(login.touch.gameObject);
-        FirstManager first = ArrangeFirst();
+        return ArrangeFirst();
+    }
+
+    /// <summary>From the start to the main hall for a new platform account "pN" (server started by the caller).</summary>
+    public static void EnterMain()
+    {
+        FirstManager first = EnterFirst();
         Wait(() => first.btn_choose.GetComponent<UIEventListener>().onClick != null, "roles");
         Click(first.role[0]);
         Click(first.btn_choose);
