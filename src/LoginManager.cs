@@ -86,6 +86,8 @@ public class LoginManager : MonoBehaviour
         if (serverWin == null)
         {
             serverWin = WinForm.LoadWinForm(this, WinFormStyle.WinServerList);
+            serverWin.Enter();
+            serverWin.Initialization(0);
         }
         else
         {
@@ -184,7 +186,7 @@ public class LoginManager : MonoBehaviour
         {
             if (loginWin == null)
             {
-                loginWin = WinForm.LoadWinForm(this, WinFormStyle.WinLogin);
+                loginWin = WinForm.LoadWinForm(this, WinFormStyle.WinLogin, 0);
             }
             return loginWin;
         }

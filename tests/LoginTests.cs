@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Linq;
+using com.fenbeto;
+using UnityEngine;
+using Xunit;
+
+public class LoginTests
+{
+    static string Box()
+    {
+        SystemMessage box = Game.Find<SystemMessage>();
+        return box == null ? "" : box.message.text;
+    }
+
+    static UILabel serverLabel;
+
+    /// <summary>The login scene, its server button's label arranged as the scene has it, before it starts.</summary>
+    static LoginManager Login()
+    {
+        LoginManager login = Game.Scene<LoginManager>("login");
+        serverLabel = login.btnServer.transform.FindChild("label").GetComponent<UILabel>();
+        return login;
+    }
+
+    /// <summary>Starts the game and waits for the platform sign-in to show the server button.</summary>
+    static LoginManager SignIn(string nick, string uin)
+    {
+        FENBETOAndroidSDK.NickName = nick;
+        FENBETOAndroidSDK.Uin = uin;
+        Game.Boot();
+        LoginManager login = Login();
+        Game.Wait(() => serverLabel.text != "", "the server button");
+        return login;
+    }
+
+    /// <summary>The login scene without the platform SDK: the login window, with its two backgrounds as the prefab has them.</summary>
+    static WinLogin LoginWindow()
+    {
+        LoginManager login = Login();
+        SDKComponent.Open = false;
+        WinLogin win = (WinLogin)WinForm.LoadWinForm(login, WinFormStyle.WinLogin);
+        win.bgs = new Texture2D[2];
+        win.bg.material = new Material(null);
+        Game.Wait(() => win.Active, "the login window");
+        Game.RunUntil(() => true);
+        return win;
+    }
+
+    static void Register(WinLogin win, string account, string password)
+    {
+        Game.Click(win.btnRight);
+        win.account.text = account;
+        win.password.text = password;
+        Game.Click(win.btnRight);
+    }
+
+    [Fact]
+    public void TheFirstSdkSignInMakesTheAccountALaterOneLogsIntoIt()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            string uin = Guid.NewGuid().ToString("N");
+            SignIn("云中客", uin);
+            Assert.Equal("一区", serverLabel.text);
+            Assert.Equal("云中客", Access.user.account);
+            SignIn("另一个名字", uin);
+            Assert.Equal("云中客", Access.user.account);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void TheTouchAreaEntersTheGameWithTheUserSave()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Game.EnterMain();
+            string save = Application.persistentDataPath + "/user/" + Access.user.userSN;
+            Assert.True(File.Exists(save));
+            Game.Restart(Application.persistentDataPath);
+            LoginManager login = Login();
+            Game.Wait(() => serverLabel.text != "", "the server button");
+            Game.Click(login.touch.gameObject);
+            Game.Scene<MainHallManager>("main");
+            Assert.DoesNotContain((ushort)0, Access.group.cardDB);
+            Assert.Equal(Access.user.userSN, GameData.User.sn);
+            Assert.Equal(FENBETOAndroidSDK.NickName, GameData.User.account);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void TheServerListChangesTheServer()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            LoginManager login = SignIn("择服者", Guid.NewGuid().ToString("N"));
+            Game.Click(login.btnServer);
+            WinServerList list = (WinServerList)WinForm.GetWinForm(WinFormStyle.WinServerList);
+            Game.Wait(() => list.Active && list.servers.childCount == 2, "the server list");
+            Assert.False(login.btnServer.active);
+            Assert.Equal("一区,二区", string.Join(",", Enumerable.Range(1, 2).Select(i => list.servers.FindChild("server_" + i).GetComponentInChildren<UILabel>().text)));
+            Game.Click(list.servers.FindChild("server_2").gameObject);
+            Assert.Equal("二区", serverLabel.text);
+            Assert.False(list.Active);
+            Game.Click(login.touch.gameObject);
+            Game.Scene<FirstManager>("first");
+            Assert.Equal(2, Access.user.serverSN);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void TheLoginWindowLogsInWithTheSavedAccount()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Game.Boot();
+            Register(LoginWindow(), "lianghe", "secret1");
+            Game.Wait(() => serverLabel.text == "一区", "the registration");
+            Game.Restart(Application.persistentDataPath);
+            WinLogin win = LoginWindow();
+            Assert.Equal("lianghe", win.account.text);
+            string saved = win.password.text;
+            win.password.text = "wrong12";
+            Game.Click(win.btnLeft);
+            Game.Wait(() => Box().Contains("密码错误"), "the wrong password box");
+            win.password.text = saved;
+            Game.Click(win.btnLeft);
+            Game.Wait(() => serverLabel.text == "一区", "the server button");
+            Assert.Equal("lianghe", Access.user.account);
+            Assert.False(win.Active);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void TheLoginWindowRegistersAnAccount()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Game.Boot();
+            WinLogin win = LoginWindow();
+            Register(win, "a", "secret1");
+            Game.Wait(() => Box().Contains("账号长度不足"), "the short account box");
+            win.account.text = "xinren";
+            Game.Click(win.btnRight);
+            Game.Wait(() => serverLabel.text == "一区", "the server button");
+            Assert.Equal("xinren", PlayerPrefs.GetString("Account", ""));
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void FastRegistrationMakesAGuestAccount()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Game.Boot();
+            WinLogin win = LoginWindow();
+            Game.Click(win.btnRight);
+            Game.Click(win.btnCenter);
+            Game.Wait(() => serverLabel.text == "一区", "the server button");
+            Assert.True(Access.fastReg);
+            Assert.StartsWith("guest", Access.account);
+            Assert.Equal(Access.account, PlayerPrefs.GetString("Account", ""));
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void AfterTheConnectionDropsTheGameReconnectsAndLogsInAgain()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Game.EnterMain();
+            string key = Access.user.key;
+            AppStatusBar bar = Game.Find<AppStatusBar>();
+            Game.Wait(() => !AppStatusBar.IsShow, "a quiet hall");
+            server.DropConnections();
+            Game.Wait(() => AppStatusBar.IsShow && bar.message.text.StartsWith("正在连接服务器"), "the reconnection");
+            Game.Wait(() => !AppStatusBar.IsShow, "the re-login");
+            Assert.Equal("网络连接超时，请重新连接！", Access.error.content);
+            Assert.Equal(key, Access.user.key);
+            Assert.False(Client.IsClose);
+        }
+        finally { Game.Stop(server); }
+    }
+}
