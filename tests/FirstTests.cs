@@ -33,6 +33,7 @@ public class FirstTests
             Assert.Equal("role_2_name", first.role_name.GetComponent<UISprite>().spriteName);
             Assert.False(first.role[0].active);
             Assert.True(first.role[2].active);
+            Assert.Equal(-335f, first.role[2].transform.localPosition.x);
         }
         finally { Game.Stop(server); }
     }
