@@ -30,10 +30,12 @@ public class Client
 	}	
 	public static void Close()
 	{
+		// The field is cleared before the abort: a thread closing itself stops at its own abort.
 		if (socketThread != null)
 		{
-			socketThread.Abort();
+			Thread thread = socketThread;
 			socketThread = null;
+			thread.Abort();
 		}
 		if (client != null)
 		{
@@ -42,8 +44,9 @@ public class Client
 		}
 		if (timerThread != null)
 		{
-			timerThread.Abort();
+			Thread thread = timerThread;
 			timerThread = null;
+			thread.Abort();
 		}
 		
 		Array.Clear(buffer, 0, buffer.Length);
