@@ -93,7 +93,7 @@ public class RewardTests
             Assert.Equal(Access.playResult.copper.ToString(), hall.userInfo.copper.text);
             Assert.Equal(Access.playResult.gold.ToString(), hall.userInfo.gold.text);
             Assert.Equal("0", dial.surplusCount.text);
-            Assert.False(hall.btnDial.activeSelf);
+            Assert.False(hall.btnDial.active);
         }
         finally { Game.Stop(server); }
     }
@@ -137,7 +137,7 @@ public class RewardTests
             Game.Click(slot.btn_start);
             Game.Wait(() => slot.info.text == "恭喜你抽到了" + Access.playResult.desc, "the prize");
             Assert.Equal(Field<Vector3[]>(slot, "ScrollPos")[Access.playResult.index], slot.tranScroll.localPosition);
-            Game.Wait(() => !row.gameObject.activeSelf, "the used cube to leave the backpack");
+            Game.Wait(() => !row.gameObject.active, "the used cube to leave the backpack");
             Game.Click(slot.btn_start);
             Game.Wait(() => BoxSays("没有可用的战灵魔方"), "the refusal");
         }
@@ -222,7 +222,7 @@ public class RewardTests
             WinRecharge win = Game.Find<WinRecharge>();
             Game.RunUntil(() => true);
             Game.Click(win.btn_exchange);
-            Assert.True(win.exchange_layout.activeSelf);
+            Assert.True(win.exchange_layout.active);
             win.input.text = "gift2024";
             Game.Click(win.btn_to_exchange);
             Game.Wait(() => TipSays("兑换成功，获得100金币"), "the reward");
