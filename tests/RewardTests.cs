@@ -234,4 +234,33 @@ public class RewardTests
         }
         finally { Game.Stop(server); }
     }
+
+    [Fact]
+    public void AnAnnouncementButtonOpensThePhoneCardOrderFormWhichThePaymentPageTakes()
+    {
+        MainHallManager hall = Hall();
+        try
+        {
+            Game.Click(hall.btnAnno);
+            WinAnnouncement anno = Game.Find<WinAnnouncement>();
+            Game.RunUntil(() => true);
+            Game.Click(anno.GetComponentsInChildren<MouseEventForward>().First(m => m.Param is string[] && ((string[])m.Param)[1] == "25,10").gameObject);
+            WinRechargeType win = Game.Find<WinRechargeType>();
+            ItemRechargeType cards = win.scroll_weight.GetComponentsInChildren<ItemRechargeType>().Single();
+            Assert.Equal("充值卡充值", cards.title.text);
+            RcTyButton mobile = cards.allBtn.GetComponentsInChildren<RcTyButton>().Single();
+            Assert.Equal("移动", mobile.label.text);
+            Game.Click(mobile.btn.gameObject);
+            Assert.Equal("移动手机话费充值", win.title.text);
+            RechargeDialog order = Game.Find<RechargeDialog>();
+            RechargeInput[] inputs = order.w_2.GetComponentsInChildren<RechargeInput>();
+            Assert.Equal(new[] { "序列号", "密码" }, inputs.Select(i => i.title.text));
+            inputs[0].input.text = "1234567890";
+            inputs[1].input.text = "abc123";
+            Game.RunUntil(() => true);
+            Game.Click(order.btn_recharge);
+            Game.Wait(() => BoxSays("你的订单已经提交成功"), "the order");
+        }
+        finally { Game.Stop(server); }
+    }
 }
