@@ -15,8 +15,10 @@ public class RewardTests
         server.World.OnNewPlayer = arrange;
         Game.EnterMain();
         MainHallManager hall = Game.Find<MainHallManager>();
+        // The header woke during the load, before its three treasure slots could be laid out (its wake-up
+        // stopped there, so it never listened for user-info updates): it wakes again with them, as in the scene.
         hall.userInfo.treasure = Game.Blanks(hall.userInfo, "treasure", 3);
-        hall.userInfo.enabled = false;   // the header woke before the hall's fields were set: once more, as after loading
+        hall.userInfo.enabled = false;
         hall.userInfo.enabled = true;
         return hall;
     }
