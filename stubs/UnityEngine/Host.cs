@@ -49,6 +49,8 @@ namespace UnityEngine
             behaviours.Clear();
             coroutines.Clear();
             invokes.Clear();
+            filling.Clear();
+            fillDepth = 0;
             pendingDestroys.Clear();
             delayedDestroys.Clear();
             lock (postLock) { posted.Clear(); pressedKeys.Clear(); }
@@ -192,12 +194,22 @@ namespace UnityEngine
 
         // ---- life cycle ----
 
+        // Components whose placeholders are being filled; they wake once the outermost one's fields are all set, as a scene's data is whole before any of it wakes.
+        static readonly List<Component> filling = new List<Component>();
+        static int fillDepth;
+
         internal static void Added(Component c)
         {
             MonoBehaviour mb = c as MonoBehaviour;
             if ((object)mb != null) behaviours.Add(mb);
-            FillPlaceholders(c);
-            UpdateState(c);
+            filling.Add(c);
+            fillDepth++;
+            try { FillPlaceholders(c); }
+            finally { fillDepth--; }
+            if (fillDepth > 0) return;
+            Component[] ready = filling.ToArray();
+            filling.Clear();
+            foreach (Component r in ready) UpdateState(r);
         }
 
         // Brings a component's Awake/OnEnable/OnDisable in line with its object's activation and its enabled flag.
@@ -465,9 +477,13 @@ namespace UnityEngine
                 bool standIn = type.Assembly == typeof(Host).Assembly;
                 if (!standIn && typeof(MonoBehaviour).IsAssignableFrom(type))
                 {
-                    if (type.IsInstanceOfType(owner)) return owner;
-                    Component found = FindInScene(type);
-                    if ((object)found != null) return found;
+                    // A reference to one of the project's parts points to the one that holds the owner (a panel's manager);
+                    // any other (a button's MouseEventForward, a TweenAlpha, a Card) is the owner's own part.
+                    for (Transform t = owner.transform; (object)t != null; t = t.parentTransform)
+                    {
+                        Component found = t.gameObject.GetComponent(type);
+                        if ((object)found != null) return found;
+                    }
                 }
                 if (standIn && standInDepth >= MaxStandInDepth) return null;
                 if (standIn) standInDepth++;
@@ -485,18 +501,6 @@ namespace UnityEngine
             go.layer = owner.gameObject.layer;
             go.transform.parent = owner.transform;
             return go;
-        }
-
-        // A live component of that type in the scene, active or not (prefabs excluded).
-        static Component FindInScene(Type type)
-        {
-            foreach (GameObject go in objects)
-            {
-                if (go.destroyed || go.IsAsset) continue;
-                foreach (Component c in go.components)
-                    if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-            }
-            return null;
         }
 
         internal static void RaiseLog(string level, string text)

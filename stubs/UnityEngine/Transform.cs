@@ -45,7 +45,13 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
 
-        public Transform GetChild(int index) { return children[index]; }
+        // Scene data stand-ins (blank objects) lend blank children up to the index asked for.
+        public Transform GetChild(int index)
+        {
+            while (gameObject.blank && index >= children.Count && index >= 0)
+                new GameObject("child_" + children.Count) { blank = true, layer = gameObject.layer }.transform.parent = this;
+            return children[index];
+        }
 
         public Transform FindChild(string name) { return Find(name); }
 

@@ -11,4 +11,20 @@ public class UIAtlas : MonoBehaviour
     }
 
     public List<Sprite> spriteList = new List<Sprite>();
+
+    Material mMat;
+
+    /// <summary>The atlas's material; blank art for an atlas that is scene data.</summary>
+    internal Material material
+    {
+        get
+        {
+            if (mMat == null && gameObject.blank)
+            {
+                mMat = new Material(Shader.Find("Unlit/Transparent Colored"));
+                mMat.mainTexture = (Texture)Resources.Blank(typeof(Texture2D), name);
+            }
+            return mMat;
+        }
+    }
 }

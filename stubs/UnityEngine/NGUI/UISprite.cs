@@ -18,7 +18,18 @@ public class UISprite : UIWidget
             if (mAtlas == null || mAtlas.spriteList == null) return null;
             foreach (UIAtlas.Sprite s in mAtlas.spriteList)
                 if (s != null && s.name == mSpriteName) return s;
-            return null;
+            // Missing art: an atlas that is scene data (blank) has every sprite it is asked for.
+            if (!mAtlas.gameObject.blank) return null;
+            UIAtlas.Sprite lent = new UIAtlas.Sprite { name = mSpriteName };
+            mAtlas.spriteList.Add(lent);
+            return lent;
         }
+    }
+
+    /// <summary>A sprite is drawn with its atlas's material.</summary>
+    public override Material material
+    {
+        get { return base.material ?? (mAtlas != null ? mAtlas.material : null); }
+        set { base.material = value; }
     }
 }
