@@ -716,7 +716,7 @@ public class MainHallManager : MonoBehaviour {
 		}else if (curWin!=null && curWin.Active) {
 			curWin.SendMessage("Return");
 		}else{
-			Messenger.Broadcast(MessageType.SystemBoxEnter, "是否退出游戏？", SystemBoxStyle.Choose,
+			Messenger.Broadcast<string, SystemBoxStyle, Callback<bool>>(MessageType.SystemBoxEnter, "是否退出游戏？", SystemBoxStyle.Choose,
 				delegate(bool flag) {
 				if (flag) {
 					Application.Quit();
