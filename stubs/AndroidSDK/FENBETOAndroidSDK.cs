@@ -35,8 +35,10 @@ namespace com.fenbeto
             UnityPlayer.UnitySendMessage(goName, callBack, logined ? "0" : "-1");
         }
 
+        /// <summary>The platform's account centre, where the player may sign out: a run that cleared Uin has signed out there.</summary>
         public static void SDKDKAccountManager(object activity, string goName, string callBack)
         {
+            logined = logined && !string.IsNullOrEmpty(Uin);
             UnityPlayer.UnitySendMessage(goName, callBack, string.Empty);
         }
 
