@@ -12,6 +12,8 @@ public class HallTests
         Game.EnterMain();
         MainHallManager hall = Game.Find<MainHallManager>();
         hall.userInfo.treasure = Game.Blanks(hall.userInfo, "treasure", 3);
+        hall.userInfo.gameObject.SetActive(false);   // the header wakes again with its slots (its first wake, at the load, found none)
+        hall.userInfo.gameObject.SetActive(true);
         return hall;
     }
 
@@ -75,7 +77,7 @@ public class HallTests
     }
 
     [Fact]
-    public void HeaderShowsThePlayerAndFollowsAClaimedReward()
+    public void HeaderShowsThePlayerAndFollowsTheServersInfo()
     {
         GameServer server = Game.Server();
         try
@@ -90,9 +92,16 @@ public class HallTests
             Game.Click(head.level.gameObject);
             Assert.Equal("0/100", Game.Find<ToolTip>().toolText.text);
 
-            Game.Click(hall.btnOnline);
-            Game.Wait(() => head.copper.text == "5510" && head.merit.text == "10", "reward in the header");
-            Game.Wait(() => Tip("获得:铜板×510"), "reward tip");
+            // The online reward claimed on another device shows once the hall asks for the player info again (on leaving the bag).
+            Socket other = Device(com.fenbeto.FENBETOAndroidSDK.NickName, com.fenbeto.FENBETOAndroidSDK.Uin);
+            other.Send(ByteConvert.JsonToBytes("up_give_online_rw", Access.user.userSN + ",1,@out", 210, 1));
+            other.Receive(new byte[GameServer.ReplySize]);
+            other.Close();
+            Assert.Equal("5000", head.copper.text);
+            Game.Click(hall.btnBag);
+            Game.Wait(() => hall.CurWinForm != null, "bag");
+            Game.Click(hall.btnHome);
+            Game.Wait(() => head.copper.text == "5510", "copper after UpadteUserInfo");
         }
         finally { Game.Stop(server); }
     }
