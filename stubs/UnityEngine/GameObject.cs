@@ -126,7 +126,9 @@ namespace UnityEngine
                 foreach (Component c in go.components)
                     if (c is T && !c.destroyed) return (T)(object)c;
             }
-            return activeInHierarchy ? Lend<T>() : default(T);
+            // A blank lends its part when it is active itself, as Unity 3.5's per-object flag (which src relies on)
+            // finds a fresh copy put under a hidden window (WinCard.ApplyClans).
+            return selfActive ? Lend<T>() : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -161,24 +163,43 @@ namespace UnityEngine
             return null;
         }
 
-        // Instantiate: a new active object with new components of the same types; children are not copied.
+        // Instantiate: an active copy of the object and its children; the components' serialized fields are copied,
+        // and references into the copied tree point at the copies, as Unity does.
         internal GameObject Clone()
         {
-            GameObject go = new GameObject(name + "(Clone)");
-            go.selfActive = false;
-            go.layer = layer;
-            go.blank = blank;
+            Dictionary<Object, Object> map = new Dictionary<Object, Object>();
+            List<Component> originals = new List<Component>();
+            GameObject go = CopyTree(null, map, originals);
+            go.name = name + "(Clone)";
+            foreach (Component c in originals) Host.CopyFields(c, (Component)map[c], map);
+            foreach (Component c in originals) Host.AddedCopy((Component)map[c]);
+            go.SetActive(true);
+            return go;
+        }
+
+        GameObject CopyTree(GameObject parent, Dictionary<Object, Object> map, List<Component> originals)
+        {
+            GameObject go = new GameObject(name) { layer = layer, blank = blank };
+            go.selfActive = parent != null && selfActive;
+            map[this] = go;
+            map[tr] = go.tr;
             go.tr.localPosition = tr.localPosition;
             go.tr.localRotation = tr.localRotation;
             go.tr.localScale = tr.localScale;
+            if (parent != null) go.tr.parent = parent.tr;
             foreach (Component c in components.ToArray())
             {
                 if (c is Transform || c.destroyed) continue;
-                Component copy = go.AddComponent(c.GetType());
+                Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
+                copy.Attach(go);
+                go.components.Add(copy);
                 Behaviour b = c as Behaviour;
                 if ((object)b != null) ((Behaviour)copy).enabledFlag = b.enabledFlag;
+                map[c] = copy;
+                originals.Add(c);
             }
-            go.SetActive(true);
+            foreach (Transform child in tr.children.ToArray())
+                if (!child.gameObject.destroyed) child.gameObject.CopyTree(go, map, originals);
             return go;
         }
     }

@@ -200,6 +200,43 @@ namespace UnityEngine
             UpdateState(c);
         }
 
+        // A component copied by Instantiate: its fields come from the original, so no placeholders are made.
+        internal static void AddedCopy(Component c)
+        {
+            MonoBehaviour mb = c as MonoBehaviour;
+            if ((object)mb != null) behaviours.Add(mb);
+            UpdateState(c);
+        }
+
+        // Instantiate: the serialized fields' values (not delegates), with references into the copied tree remapped.
+        internal static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        {
+            for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(AnyInstance))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                    Type ft = f.FieldType;
+                    if (!ft.IsValueType && ft != typeof(string) && !ft.IsArray && !typeof(Object).IsAssignableFrom(ft)) continue;
+                    f.SetValue(to, Remap(f.GetValue(from), map));
+                }
+            }
+        }
+
+        static object Remap(object value, Dictionary<Object, Object> map)
+        {
+            Object o = value as Object;
+            Object copy;
+            if ((object)o != null) return map.TryGetValue(o, out copy) ? copy : o;
+            Array a = value as Array;
+            if (a == null) return value;
+            Array b = (Array)a.Clone();
+            if (!typeof(Object).IsAssignableFrom(a.GetType().GetElementType()) || a.Rank != 1) return b;
+            for (int i = 0; i < b.Length; i++) b.SetValue(Remap(b.GetValue(i), map), i);
+            return b;
+        }
+
         // Brings a component's Awake/OnEnable/OnDisable in line with its object's activation and its enabled flag.
         internal static void UpdateState(Component c)
         {
