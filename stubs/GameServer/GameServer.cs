@@ -33,6 +33,9 @@ public class GameServer
     }
 
     public int TcpPort { get { return tcpPort; } }
+
+    /// <summary>How many cards a player may hold (default 60).</summary>
+    public int CardSlots { get { return procs.CardSlots; } set { procs.CardSlots = value; } }
     public int HttpPort { get { return http.Port; } }
 
     public void Start()

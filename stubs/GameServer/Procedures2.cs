@@ -233,7 +233,8 @@ namespace GameServerStub
             return Reply.Ok(new BuySpreeResult { gold = p.Gold });
         }
 
-        const int CardSlots = 60;
+        /// <summary>How many cards a player may hold (the card slots).</summary>
+        public int CardSlots = 60;
 
         bool ShopRefresh(Player p, bool force)
         {
@@ -285,9 +286,15 @@ namespace GameServerStub
             if (p.Gold < price) return Fail("金币不足！", 12);
             if (p.Cards.Count >= CardSlots && opt != 2) return Fail("战灵栏已满！", ErrorCode.CardSlotFull);
             p.Gold -= price;
-            PCard c = w.NewCard(p, db);
             p.ShopCards[index - 1] = 0;
             Live(p, 11);
+            // Force 2 takes the card's refine stone (props sn = rarity + 1) instead of the card.
+            if (opt == 2)
+            {
+                p.AddProp(d.Rare + 1, 1);
+                return Reply.Ok(new BuyCardResult { cardDBSN = (ushort)db, gold = p.Gold, copper = p.Copper });
+            }
+            PCard c = w.NewCard(p, db);
             return Reply.Ok(new BuyCardResult { cardSN = c.Sn, cardDBSN = (ushort)c.Db, attack = c.Atk, damage = c.Dmg, gold = p.Gold, copper = p.Copper });
         }
 
