@@ -389,7 +389,8 @@ namespace GameServerStub
             return Reply.Ok(g);
         }
 
-        bool StrengthenLocked(Player p) { return p.Cd(3) >= 600; }
+        /// <summary>Each strengthen adds 120 s of cool-down; none may start while that would pass 600 s.</summary>
+        bool StrengthenLocked(Player p) { return p.Cd(3) > 600 - 120; }
 
         int SuccessRate(Player p) { return Math.Max(30, 100 - p.Cd(3) / 15); }
 
