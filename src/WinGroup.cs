@@ -17,7 +17,7 @@ public class WinGroup : WinForm
 	/// Slot rectangles in local space, fixed from the card positions at Start, so later drags are
 	/// measured against the original layout.
 	/// </summary>
-	Rect[] cardBounds = new Rect[4];
+	Rect[] cardBounds;
 	int selectIdx = -1;//当前上阵位置
 	// Use this for initialization
 	void Start ()
@@ -27,6 +27,7 @@ public class WinGroup : WinForm
 		btn_succinct.GetComponent<MouseEventForward>().SetClick( ToSuccinct );
 		btn_synthesis.GetComponent<MouseEventForward>().SetClick( ToSynthesis );
 		btn_altar.GetComponent<MouseEventForward>().SetClick( ToAltar );
+		cardBounds = new Rect[4];
 		for( int i = 0; i < 4; ++i )
 		{//记录上阵位置及范围
 			// Card is 159 by 212, so x-79.5 and y-106 put the rectangle's center on the card's
