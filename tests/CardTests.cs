@@ -1,0 +1,311 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Cards (jobs 34-40, 42): from the main hall of a new player with the starter deck.</summary>
+public class CardTests : IDisposable
+{
+    readonly GameServer server = Game.Server();
+    MainHallManager hall;
+
+    public CardTests()
+    {
+        Game.EnterMain();
+        hall = Game.Find<MainHallManager>();
+        foreach (GameObject tab in new[] { hall.btnHome, hall.btnSummon })
+            tab.transform.FindChild("glow");   // the tab's glow sprite, as the scene has it (BtnSelect)
+        ArrangePrefabs();
+    }
+
+    public void Dispose() { Game.Stop(server); }
+
+    T Open<T>(GameObject button) where T : WinForm
+    {
+        Game.Click(button);
+        Game.Wait(() => hall.CurWinForm is T, typeof(T).Name);
+        return (T)hall.CurWinForm;
+    }
+
+    static bool BoxSays(string text)
+    {
+        SystemMessage box = Game.Find<SystemMessage>();
+        return box != null && box.gameObject.active && box.message.text.Contains(text);
+    }
+
+    /// <summary>Clicks the message box's button with that label.</summary>
+    static void Answer(string label)
+    {
+        SystemMessage box = Game.Find<SystemMessage>();
+        Game.Click(box.win.GetComponentsInChildren<MouseEventForward>().First(b => (string)b.Param == label).gameObject);
+    }
+
+    static ItemTip[] Tips() { return Game.Find<ToolTip>().GetComponentsInChildren<ItemTip>(); }
+
+    /// <summary>Does act and runs until a new tip shows; its text.</summary>
+    static string NextTip(Action act)
+    {
+        ItemTip[] before = Tips();
+        act();
+        string text = null;
+        Game.Wait(() => (text = Tips().Where(t => !before.Contains(t)).Select(t => t.content.text).FirstOrDefault()) != null, "a tip");
+        return text;
+    }
+
+    static Card[] Shown(WinCard win) { return win.cardPanel.GetComponentsInChildren<Card>(); }
+
+    /// <summary>A prefab's script, to lay out the parts it indexes at fixed places as the prefab has them.</summary>
+    static T Prefab<T>(string name = null) where T : Component
+    {
+        return (Resources.Load("Prefab/" + (name ?? typeof(T).Name)) as GameObject).GetComponent<T>();
+    }
+
+    /// <summary>The parts the card windows index at fixed places, laid out in their prefabs as the prefabs have them.</summary>
+    static void ArrangePrefabs()
+    {
+        PopCardOption pop = Prefab<PopCardOption>("pop_card_option");
+        pop.card = Part<Card>(pop, "card");
+        FrameParticle sparks = pop.effect;
+        sparks.particles = Game.Blanks(sparks, "p", 8).Select(go => go.GetComponent<ParticleSystem>()).ToArray();
+        WinGroup deck = Prefab<WinGroup>();
+        deck.cards = Game.Blanks(deck, "card", 4).Select((go, i) => Slot(go, new Vector3(200 * i - 300, 0, 0))).ToArray();
+        WinStrengthen strengthen = Prefab<WinStrengthen>();
+        strengthen.backPic = new[] { new Texture2D(1, 1, TextureFormat.RGB24, false), new Texture2D(1, 1, TextureFormat.RGB24, false) };
+        StrengthenPage page = Prefab<StrengthenPage>();   // the pages are prefabs of their own
+        page.card = Part<Card>(page, "card");
+        strengthen.prefabStrength = page.gameObject;
+        RefreshSkillPage skill = Prefab<RefreshSkillPage>();
+        skill.oldCard = Part<Card>(skill, "oldCard");
+        skill.newCard = Part<Card>(skill, "newCard");
+        strengthen.prefabSkill = skill.gameObject;
+        WinBuyCard shop = Prefab<WinBuyCard>();
+        Transform[] slots = Game.Blanks(shop, "slot", 3).Select(go => go.transform).ToArray();
+        shop.cards = slots.Select(t => t.FindChild("card").GetComponent<Card>()).ToArray();
+        shop.prices = slots.Select(t => t.FindChild("price").GetComponent<UILabel>()).ToArray();
+        shop.buyBtns = slots.Select(t => t.FindChild("buy").gameObject).ToArray();
+    }
+
+    /// <summary>The prefab's own part (not one found elsewhere in the scene).</summary>
+    static T Part<T>(Component owner, string name) where T : Component
+    {
+        return owner.transform.FindChild(name).GetComponent<T>();
+    }
+
+    /// <summary>A card one drags by itself, at its place.</summary>
+    static Card Slot(GameObject go, Vector3 at)
+    {
+        go.transform.localPosition = at;
+        go.GetComponent<UIDragObject>().target = go.transform;
+        return go.GetComponent<Card>();
+    }
+
+    WinBuyCard OpenShop()
+    {
+        WinBuyCard shop = Open<WinBuyCard>(hall.btnSummon);
+        Assert.Equal(Access.shopCardList.cards.Select(c => c.dbsn), shop.cards.Select(c => c.DBSN));
+        return shop;
+    }
+
+    /// <summary>Buys the card in shop slot i (0..2); the new-card popup shows it.</summary>
+    static BuyCardResult Buy(WinBuyCard shop, int i)
+    {
+        Access.buyCardResult = new BuyCardResult();
+        Game.Click(shop.buyBtns[i]);
+        Game.Wait(() => Access.buyCardResult.cardSN != 0, "the bought card");
+        return Access.buyCardResult;
+    }
+
+    /// <summary>A touch that presses go, moves by `by` and lets go.</summary>
+    static void Drag(GameObject go, Vector2 by)
+    {
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnDrag", by);
+        UICamera.Notify(go, "OnPress", false);
+        Game.RunUntil(() => false, 0.5f);
+    }
+
+    static void Escape()
+    {
+        Host.PressKey(KeyCode.Escape);
+        Game.RunUntil(() => true);
+    }
+
+    [Fact]
+    public void TheCollectionShowsTheOwnedCardsAndAClanTabAddsItsUnownedOnesInGrey()
+    {
+        WinCard win = Open<WinCard>(hall.btnAtlas);
+        Card[] owned = Shown(win);
+        Assert.Equal(4, owned.Length);   // the starter cards
+        Assert.All(owned, c => Assert.NotEqual(0u, c.SN));
+
+        Game.Click(win.clanTran.Find("clan_2").gameObject);
+        Game.Wait(() => Shown(win).Any() && Shown(win).All(c => c.Clan == 2), "clan 2");
+        Assert.Equal(GameData.GetCards(2).Select(c => c.dbsn).OrderBy(db => db), Shown(win).Select(c => c.DBSN).OrderBy(db => db));
+        Card unowned = Shown(win).First(c => c.SN == 0);
+        Assert.DoesNotContain(unowned.DBSN, owned.Select(c => c.DBSN));
+        Assert.Equal("", unowned.atkLabel.text);
+
+        Game.Click(unowned.gameObject);   // a grey card is not the player's: no popup
+        Game.RunUntil(() => false, 0.3f);
+        Assert.True(Game.Find<PopCardOption>() == null || !Game.Find<PopCardOption>().gameObject.active);
+    }
+
+    [Fact]
+    public void ACardsPopupShowsItAndItsStrengthenButtonOpensStrengthenOnThatCard()
+    {
+        WinCard win = Open<WinCard>(hall.btnAtlas);
+        Card card = Shown(win)[1];
+        Game.Click(card.gameObject);
+        PopCardOption pop = Game.Find<PopCardOption>();
+        Assert.True(pop.gameObject.active);
+        Assert.Equal(card.SN, pop.card.SN);
+        Assert.Equal(GameData.GetCard(card.DBSN).name, pop.cardName.text);
+        Assert.Equal(GameData.GetRareColor(card.Rare), pop.cardName.color);
+        Assert.Equal("出  战", pop.btnFight.GetComponentInChildren<UILabel>().text);
+
+        Game.Click(pop.btnStren);
+        Game.Wait(() => hall.CurWinForm is WinStrengthen, "strengthen");
+        Assert.False(pop.gameObject.active);
+        Assert.Equal(card.SN, Game.Find<StrengthenPage>().card.SN);
+        Assert.Equal(WinFormStyle.WinCard, Access.winRecord);
+
+        Escape();   // back to where the popup was opened
+        Game.Wait(() => hall.CurWinForm is WinCard, "back to the collection");
+    }
+
+    [Fact]
+    public void TheCardShopSellsACardForGoldAndRefreshesItsOffer()
+    {
+        WinBuyCard shop = OpenShop();
+        int gold = Access.user.gold, price = Access.shopCardList.cards[0].gold;
+        Assert.Equal(price.ToString(), shop.prices[0].text);
+
+        BuyCardResult bought = Buy(shop, 0);
+        PopCardOption pop = Game.Find<PopCardOption>();
+        Game.Wait(() => pop.gameObject.active && pop.card.DBSN == bought.cardDBSN, "the new card shown");
+        Assert.Equal((gold - price).ToString(), shop.userGold.text);
+        Assert.False(shop.buyBtns[0].active);
+        Game.Click(pop.btnClose);
+
+        int times = Access.shopCardList.refreshNum;
+        Game.Click(shop.btnRefresh);
+        Game.Wait(() => shop.refreshTimes.text == (times - 1).ToString(), "a new offer");
+        Assert.True(shop.buyBtns[0].active);
+        Assert.Equal(Access.shopCardList.cards.Select(c => c.dbsn), shop.cards.Select(c => c.DBSN));
+    }
+
+    [Fact]
+    public void WithEveryCardSlotTakenTheShopOffersTheCardsRefineStoneInstead()
+    {
+        server.CardSlots = 4;   // the starter cards fill them
+        WinBuyCard shop = OpenShop();
+        int rare = shop.cards[0].Rare;
+        Game.Click(shop.buyBtns[0]);
+        Game.Wait(() => BoxSays("战灵栏已满"), "the full-slot box");
+        Answer("确定");
+        Game.Wait(() => BoxSays("您获得" + GameData.GetProps(rare + 1).name + "×1"), "the stone");
+    }
+
+    [Fact]
+    public void SellingACardOutsideTheDeckPaysItsPriceWhileDeckCardsCannotBeSold()
+    {
+        WinBuyCard shop = OpenShop();
+        uint sn = Buy(shop, 0).cardSN;
+        Game.Click(Game.Find<PopCardOption>().btnClose);
+        Open<WinGroup>(hall.btnCast);   // the deck is read
+        Escape();
+        WinCard win = Open<WinCard>(hall.btnAtlas);
+        PopCardOption pop = Game.Find<PopCardOption>();
+
+        Game.Click(Shown(win).First(c => Access.group.cardSN.Contains(c.SN)).gameObject);
+        Assert.True(pop.gameObject.active);
+        Assert.False(pop.btnSell.GetComponent<UIImageButton>().enabled);   // a deck card: no selling
+        Game.Click(pop.btnClose);
+
+        Game.Click(Shown(win).First(c => c.SN == sn).gameObject);
+        Assert.True(pop.btnSell.GetComponent<UIImageButton>().enabled);
+        int copper = Access.user.copper;
+        Game.Click(pop.btnSell);
+        Game.Wait(() => BoxSays("当前战灵可回收铜币"), "the price");
+        int price = Access.sellCardResult.price;
+        Answer("确定");
+        Game.Wait(() => BoxSays("回收战灵成功，您获得了" + price + "铜币。"), "the sale");
+        Assert.Equal(copper + price, Access.user.copper);
+        Assert.DoesNotContain(sn, Shown(win).Select(c => c.SN));
+        Assert.Equal(4, Shown(win).Length);
+    }
+
+    [Fact]
+    public void DraggingTheFirstDeckCardToTheLastPlaceSavesTheNewOrder()
+    {
+        WinGroup deck = Open<WinGroup>(hall.btnCast);
+        uint[] was = deck.cards.Select(c => c.SN).ToArray();
+        Assert.Equal(Access.group.cardSN, was);
+        uint[] order = { was[1], was[2], was[3], was[0] };
+
+        Drag(deck.cards[0].gameObject, new Vector2(600, 0));
+        Assert.Equal(order, deck.cards.Select(c => c.SN));
+        Escape();   // leaving saves it
+        Game.Wait(() => Access.group.cardSN.SequenceEqual(order), "the saved order");
+
+        deck = Open<WinGroup>(hall.btnCast);   // read back from the server
+        Assert.Equal(order, Access.group.cardSN);
+        Assert.Equal(order, deck.cards.Select(c => c.SN));
+    }
+
+    [Fact]
+    public void ReplacingADeckCardWithAnotherDeckCardIsRefused()
+    {
+        WinGroup deck = Open<WinGroup>(hall.btnCast);
+        Game.Click(deck.cards[0].gameObject);
+        PopCardOption pop = Game.Find<PopCardOption>();
+        Assert.Equal("替  换", pop.btnFight.GetComponentInChildren<UILabel>().text);
+        WinCard win = Open<WinCard>(pop.btnFight);
+        Game.Click(Shown(win).First(c => c.SN == deck.cards[1].SN).gameObject);
+        Game.Wait(() => BoxSays("你的战组中已存在此战灵！"), "the refusal");
+        Assert.Equal(Access.group.cardSN, deck.cards.Select(c => c.SN));
+    }
+
+    StrengthenPage OpenStrengthen()
+    {
+        Open<WinStrengthen>(Open<WinGroup>(hall.btnCast).btn_strengthen);
+        StrengthenPage page = Game.Find<StrengthenPage>();
+        Game.Wait(() => page.successRate.text != "", "the success rate");
+        return page;
+    }
+
+    /// <summary>Strengthens the page's card; the tip it brings.</summary>
+    static string Strengthen(StrengthenPage page)
+    {
+        return NextTip(() => Game.Click(page.btnStrengthen));
+    }
+
+    [Fact]
+    public void StrengtheningACardRaisesItsLevelForCopperAndStartsTheCoolDown()
+    {
+        StrengthenPage page = OpenStrengthen();
+        Assert.Equal("100%", page.successRate.text);   // no cool-down yet
+        int level = page.card.Level, copper = Access.user.copper, cost = int.Parse(page.spend.text);
+        Assert.Contains("强化成功", Strengthen(page));
+        Assert.Equal(level + 1, page.card.Level);
+        Assert.Equal((level + 1).ToString(), page.cardLv.text);
+        Assert.Equal(copper - cost, Access.user.copper);
+        Assert.Equal(Access.user.copper.ToString(), page.copper.text);
+        Assert.InRange(Access.coldTime.coldTime[3], 100, 120);
+    }
+
+    [Fact]
+    public void StrengtheningDuringALongCoolDownIsRefusedWithTheMessage()
+    {
+        StrengthenPage page = OpenStrengthen();
+        ItemCard common = Game.Find<WinStrengthen>().cardTrans.GetComponentsInChildren<ItemCard>().First(c => GameData.GetCard(c.DBSN).rare == 0);
+        Game.Click(common.gameObject);
+        Assert.Equal(common.SN, page.card.SN);
+        string tip = "";
+        for (int i = 0; i < 6 && !tip.Contains("强化冷却中"); i++)
+            tip = Strengthen(page);
+        Assert.Contains("强化冷却中", tip);
+        Assert.True(BoxSays("强化冷却中！是否花费"), Game.Find<SystemMessage>().message.text + Game.Find<SystemMessage>().gameObject.active);
+        Assert.Equal(1, Access.coldTime.coldLimit[3]);
+    }
+}
