@@ -308,4 +308,37 @@ public class CardTests : IDisposable
         Assert.True(BoxSays("强化冷却中！是否花费"), Game.Find<SystemMessage>().message.text + Game.Find<SystemMessage>().gameObject.active);
         Assert.Equal(1, Access.coldTime.coldLimit[3]);
     }
+
+    [Fact]
+    public void RefiningASkillWantsAStoneThenRollsANewValueThatReplacingKeeps()
+    {
+        Open<WinStrengthen>(Open<WinGroup>(hall.btnCast).btn_succinct);
+        RefreshSkillPage page = Game.Find<RefreshSkillPage>();
+        Game.Wait(() => page.propsNum.text == "×0", "the stones owned");
+        Assert.Equal(GameData.GetProps(page.oldCard.Rare + 1).name, page.propsName.text);
+
+        Game.Click(page.btnRfresh);   // no stone yet: the box offers one
+        Game.Wait(() => BoxSays("洗炼道具不足"), "the box");
+        Answer("购买");
+        BuyProps buy = Game.Find<BuyProps>();
+        Game.RunUntil(() => true);   // the popup shows (its buttons are wired as it starts)
+        Assert.Equal(page.propsName.text, buy.propsName.text);
+        Assert.Contains("获得:" + page.propsName.text + "×1", NextTip(() => Game.Click(buy.btnSure)));
+        Game.Wait(() => page.propsNum.text == "×1", "the stone");
+
+        Assert.Contains("洗练成功", NextTip(() => Game.Click(page.btnRfresh)));
+        Assert.Equal("×0", page.propsNum.text);
+        Game.Wait(() => page.btnRplace.active, "the new value (after the light trails land)");
+        int rolled = page.newCard.SkillValue;
+        Assert.Equal(Math.Abs(Access.reSkillResult.skillValue), Math.Abs(rolled));
+
+        Assert.Contains("替换成功", NextTip(() => Game.Click(page.btnRplace)));
+        Assert.Equal(rolled, page.oldCard.SkillValue);
+        Assert.False(page.btnRplace.active);
+
+        Escape();   // read back from the server
+        Open<WinStrengthen>(Open<WinGroup>(hall.btnCast).btn_succinct);
+        page = Game.Find<RefreshSkillPage>();
+        Assert.Equal(rolled, page.oldCard.SkillValue);
+    }
 }
