@@ -78,6 +78,10 @@ public class CardTests : IDisposable
         skill.oldCard = Part<Card>(skill, "oldCard");
         skill.newCard = Part<Card>(skill, "newCard");
         strengthen.prefabSkill = skill.gameObject;
+        WinUpStar star = Prefab<WinUpStar>();
+        star.upCards = Game.Blanks(star, "upCard", 2).Select((go, i) => Slot(go, new Vector3(i == 0 ? -309 : 303, 36, 0))).ToArray();
+        star.glows = Game.Blanks(star, "glow", 3).Select(go => go.GetComponent<TweenAlpha>()).ToArray();
+        star.effects = Game.Blanks(star, "effect", 2).Select(go => go.GetComponent<ParticleSystem>()).ToArray();
         WinBuyCard shop = Prefab<WinBuyCard>();
         Transform[] slots = Game.Blanks(shop, "slot", 3).Select(go => go.transform).ToArray();
         shop.cards = slots.Select(t => t.FindChild("card").GetComponent<Card>()).ToArray();
@@ -106,12 +110,12 @@ public class CardTests : IDisposable
         return shop;
     }
 
-    /// <summary>Buys the card in shop slot i (0..2); the new-card popup shows it.</summary>
+    /// <summary>Buys the card in shop slot i (0..2) and runs until the new-card popup shows it.</summary>
     static BuyCardResult Buy(WinBuyCard shop, int i)
     {
-        Access.buyCardResult = new BuyCardResult();
+        ushort db = shop.cards[i].DBSN;
         Game.Click(shop.buyBtns[i]);
-        Game.Wait(() => Access.buyCardResult.cardSN != 0, "the bought card");
+        Game.Wait(() => Game.Find<PopCardOption>() != null && Game.Find<PopCardOption>().gameObject.active && Game.Find<PopCardOption>().card.DBSN == db, "the new card shown");
         return Access.buyCardResult;
     }
 
@@ -121,7 +125,6 @@ public class CardTests : IDisposable
         UICamera.Notify(go, "OnPress", true);
         UICamera.Notify(go, "OnDrag", by);
         UICamera.Notify(go, "OnPress", false);
-        Game.RunUntil(() => false, 0.5f);
     }
 
     static void Escape()
@@ -182,7 +185,7 @@ public class CardTests : IDisposable
 
         BuyCardResult bought = Buy(shop, 0);
         PopCardOption pop = Game.Find<PopCardOption>();
-        Game.Wait(() => pop.gameObject.active && pop.card.DBSN == bought.cardDBSN, "the new card shown");
+        Assert.Equal(bought.cardSN, pop.card.SN);
         Assert.Equal((gold - price).ToString(), shop.userGold.text);
         Assert.False(shop.buyBtns[0].active);
         Game.Click(pop.btnClose);
@@ -305,7 +308,7 @@ public class CardTests : IDisposable
         for (int i = 0; i < 6 && !tip.Contains("强化冷却中"); i++)
             tip = Strengthen(page);
         Assert.Contains("强化冷却中", tip);
-        Assert.True(BoxSays("强化冷却中！是否花费"), Game.Find<SystemMessage>().message.text + Game.Find<SystemMessage>().gameObject.active);
+        Assert.True(BoxSays("强化冷却中！是否花费"));   // the offer to clear it for gold
         Assert.Equal(1, Access.coldTime.coldLimit[3]);
     }
 
@@ -340,5 +343,54 @@ public class CardTests : IDisposable
         Open<WinStrengthen>(Open<WinGroup>(hall.btnCast).btn_succinct);
         page = Game.Find<RefreshSkillPage>();
         Assert.Equal(rolled, page.oldCard.SkillValue);
+    }
+
+    /// <summary>Drags a card of the star window's list so that its picture lands on `at`.</summary>
+    static void DragItem(ItemCard item, Vector3 at)
+    {
+        Game.Wait(() => item.GetComponents<SpringPosition>().All(sp => !sp.enabled), "the card at rest");
+        Drag(item.role.gameObject, at + new Vector3(55, 0, 0) - item.transform.localPosition);
+    }
+
+    [Fact]
+    public void MergingASecondCopyRaisesTheKeptCardsStarButADeckCardIsNoOffering()
+    {
+        Open<WinGroup>(hall.btnCast);   // the deck is read
+        Escape();
+        // A second copy of a deck card: the shop draws at random, so refresh (5 free a day) until it offers one;
+        // six offers of three all missing the four deck cards out of twelve: about 1 in 1500.
+        WinBuyCard shop = OpenShop();
+        for (int i = 0; i < 5 && !shop.cards.Any(c => Access.group.cardDB.Contains(c.DBSN)); i++)
+        {
+            string times = shop.refreshTimes.text;
+            Game.Click(shop.btnRefresh);
+            Game.Wait(() => shop.refreshTimes.text != times, "a new offer");
+        }
+        BuyCardResult copy = Buy(shop, Array.FindIndex(shop.cards, c => Access.group.cardDB.Contains(c.DBSN)));
+        Game.Click(Game.Find<PopCardOption>().btnClose);
+        Escape();
+
+        WinCard cards = Open<WinCard>(hall.btnAtlas);
+        Game.Click(Shown(cards).First(c => c.SN == copy.cardSN).gameObject);
+        WinUpStar win = Open<WinUpStar>(Game.Find<PopCardOption>().btnStar);
+        Assert.Equal(copy.cardSN, win.upCards[1].SN);   // the card the popup was opened on
+        Func<ItemCard> listed = () => win.cardTrans.GetComponentsInChildren<ItemCard>().Single();
+        uint inDeck = listed().SN;
+        Assert.Contains(inDeck, Access.group.cardSN);
+
+        Assert.Contains("出战战灵无法被祭献", NextTip(() => DragItem(listed(), new Vector3(-309, 36, 0))));
+        Assert.Equal(0u, win.upCards[0].SN);
+
+        DragItem(listed(), new Vector3(303, 36, 0));   // the deck card is kept instead
+        Assert.Equal(inDeck, win.upCards[1].SN);
+        DragItem(listed(), new Vector3(-309, 36, 0));   // and the bought copy offered
+        Assert.Equal(copy.cardSN, win.upCards[0].SN);
+        int copper = Access.user.copper, cost = int.Parse(win.info.text.Replace("花费铜币:", ""));
+
+        Assert.Contains("战灵合成成功", NextTip(() => Game.Click(win.btnStart.gameObject)));
+        Game.Wait(() => win.upCards[1].StarLevel == 1, "the new star (after the light lands)");
+        Assert.Equal(inDeck, win.upCards[1].SN);
+        Assert.Equal(copper - cost, Access.user.copper);
+        Assert.False(win.upCards[0].gameObject.active);
     }
 }
