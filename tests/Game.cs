@@ -109,8 +109,8 @@ public static class Game
         return name;
     }
 
-    /// <summary>From the start to the main hall for a new platform account "pN" (server started by the caller).</summary>
-    public static void EnterMain()
+    /// <summary>From the start to the main hall for a new platform account "pN" (server started by the caller); arrange lays out the hall's scene data before it starts.</summary>
+    public static void EnterMain(Action<MainHallManager> arrange = null)
     {
         com.fenbeto.FENBETOAndroidSDK.NickName = "p" + ++accounts;
         com.fenbeto.FENBETOAndroidSDK.Uin = Guid.NewGuid().ToString("N");
@@ -130,6 +130,7 @@ public static class Game
         name.iptName.text = com.fenbeto.FENBETOAndroidSDK.NickName;
         Click(name.btnSure);
         MainHallManager main = Scene<MainHallManager>("main");
+        if (arrange != null) arrange(main);
         Wait(() => main.btnAccManage.GetComponents<MouseEventForward>().Length > 0, "main hall");
     }
 }
