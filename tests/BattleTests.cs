@@ -1,0 +1,147 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 43-54: battles from the main hall against the server stand-in.</summary>
+public class BattleTests
+{
+    static MainHallManager hall;
+    static BattleManager Bm { get { return hall.battle; } }
+    static BattleResult Res { get { return hall.battle.result; } }
+
+    static T[] Blanks<T>(Component owner, string name, int n) where T : Component
+    {
+        return Game.Blanks(owner, name, n).Select(go => go.GetComponent<T>()).ToArray();
+    }
+
+    /// <summary>The hall's tab buttons (an icon child each) and its battle panel as the scene lays them out: 4 cards a side,
+    /// 6 treasure slots, the frames the battle plays, 3 result buttons, 2 result backgrounds; the panel hidden until a battle.</summary>
+    static void ArrangeHall(MainHallManager main)
+    {
+        foreach (GameObject tab in new[] { main.btnHome, main.btnBattle, main.btnContest, main.btnTreasure, main.btnHell, main.btnFate, main.btnCommunity })
+            tab.transform.FindChild("icon");
+        BattleManager b = main.battle;
+        b.selfCards = Blanks<Card>(b, "self", 4);
+        b.rivalCards = Blanks<Card>(b, "rival", 4);
+        b.treasures = Blanks<UITexture>(b, "treasure", 6);
+        UIAtlas art = b.battleAnim;
+        foreach (string frame in "skill_trigger trigger_clan_skill life_add life_reduce attack_add attack_reduce damage_add damage_reduce skill_ban god gold fire devil trigger_soul treasure_show treasure_attack_add treasure_damage_add treasure_life_add".Split(' '))
+            art.spriteList.Add(new UIAtlas.Sprite { name = frame + "_1" });
+        b.skillBanAnim = b.attackSkillAnim = b.damageAddSkillAnim = b.damageReduceSkillAnim = b.lifeSkillAnim = b.soulAnim = b.clanAttackAnim = art;
+        b.treasureAtlas = new[] { art, art };
+        b.result.buttons = Game.Blanks(b.result, "button", 3);
+        b.result.resultBgs = new Texture2D[2];
+        GameObject particles = b.result.frameParticlePrefab;
+        particles.active = false;
+        particles.GetComponent<FrameParticle>().particles = Blanks<ParticleSystem>(particles.transform, "particle", 8);
+        b.result.gameObject.active = false;
+        b.gameObject.active = false;
+    }
+
+    static void Enter()
+    {
+        Game.EnterMain(ArrangeHall);
+        hall = Game.Find<MainHallManager>();
+    }
+
+    /// <summary>Clicks a hall tab; arrange lays out the window's prefab data while it loads; returns the window once it shows.</summary>
+    static T Open<T>(GameObject tab, Action<T> arrange = null) where T : WinForm
+    {
+        Game.Click(tab);
+        T win = Game.Find<T>();
+        if (arrange != null) arrange(win);
+        Game.Wait(() => hall.CurWinForm == win && win.Active, typeof(T).Name);
+        return win;
+    }
+
+    static WinMap OpenMap()
+    {
+        return Open<WinMap>(hall.btnBattle, m => m.item_detail_map.GetComponent<ItemDetailMap>().cardRole = Blanks<UITexture>(m.item_detail_map.transform, "role", 4));
+    }
+
+    static ItemDetailMap[] Stages(WinMap map)
+    {
+        return map.detailMapParent.GetComponentsInChildren<ItemDetailMap>();
+    }
+
+    static void WaitBattle(string mode)
+    {
+        Game.Wait(() => Bm.gameObject.active && Access.reBattleData.Contains("'" + mode + "'") && Bm.selfName.text != "", "battle " + mode);
+    }
+
+    /// <summary>The result panel once its scrolls have opened and its buttons take clicks.</summary>
+    static void WaitResult(float seconds = 60)
+    {
+        Assert.True(Game.RunUntil(() => Res.gameObject.active && Res.buttons[2].active && Res.buttons[2].GetComponent<BoxCollider>().enabled, seconds), "waiting for the result");
+    }
+
+    static string Label(GameObject button)
+    {
+        return button.GetComponentInChildren<UILabel>().text;
+    }
+
+    [Fact]
+    public void Job43_TheMapListsTheStagesAndTheFirstOneStartsAFight()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            WinMap map = OpenMap();
+            Assert.Equal(new[] { "青云山", "落霞谷" }, map.mapParent.GetComponentsInChildren<UILabel>().Select(l => l.text));
+            Assert.Equal(new[] { "btn_map_select", "btn_map_disable" }, map.mapParent.GetComponentsInChildren<UISprite>().Select(s => s.spriteName));
+            ItemDetailMap[] stages = Stages(map);
+            Assert.Equal(new[] { "山脚", "山腰", "山顶" }, stages.Select(s => s.mapName.text));
+            Assert.All(stages, s => Assert.Equal(0, s.stars.TotalCount));
+            Assert.Equal(new[] { true, false, false }, stages.Select(s => s.btnFight != null));
+
+            // The locked chapter takes no click: the first chapter stays.
+            Game.Click(map.mapParent.GetChild(1).gameObject);
+            Game.RunUntil(() => false, 0.5f);
+            Assert.Equal("山脚", Stages(map)[0].mapName.text);
+
+            Game.Click(stages[0].btnFight);
+            WaitBattle("1|1|1");
+            Assert.Equal("山脚", Bm.rivalName.text);
+            Assert.Equal(com.fenbeto.FENBETOAndroidSDK.NickName, Bm.selfName.text);
+            Assert.Equal(GameData.GetGameLevel(1, 1).cards.Select(c => c.name), Bm.rivalCards.Select(c => c.cardName.text));
+            Assert.Equal(9, Access.user.token);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    static bool Marked(Card card, bool won)
+    {
+        return card.GetComponentsInChildren<UISprite>().Any(s => s.spriteName == (won ? "card_win" : "card_lost"));
+    }
+
+    [Fact]
+    public void Job44_TheBattlePlaysTheServersRoundsOneByOneToTheResult()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            Game.Click(Stages(OpenMap())[0].btnFight);
+            WaitBattle("1|1|1");
+            BattleData data = Access.battle;
+            Assert.Equal(data.userInfo[0].life.ToString(), Bm.selfLifeLabel.text);
+            Assert.Equal(data.userInfo[1].life.ToString(), Bm.rivalLifeLabel.text);
+            // A first clear cannot be skipped: the view-result button is hidden.
+            Assert.False(Bm.btnViewResult.active);
+            Game.Click(Bm.btnViewResult);
+            for (int i = 0; i < data.round.Length; i++)
+            {
+                BattleRound round = data.round[i];
+                bool won = round.selfCard[0] > round.rivalCard[0] || round.selfCard[0] == round.rivalCard[0] && i % 2 == 0;
+                Game.Wait(() => Marked(Bm.selfCards[i], won) && Marked(Bm.rivalCards[i], !won), "round " + i);
+                Assert.False(Res.gameObject.active);
+                Game.Wait(() => Bm.selfLifeLabel.text == round.selfLife.ToString() && Bm.rivalLifeLabel.text == round.rivalLife.ToString(), "lives after round " + i);
+            }
+            WaitResult();
+            Assert.Equal(data.result > 0 ? "win" : "lost", Res.result.spriteName);
+        }
+        finally { Game.Stop(server); }
+    }
+}
