@@ -41,23 +41,32 @@ public class BattleTests
 
     static void Enter()
     {
+        DbgLog.Hook();
         Game.EnterMain(ArrangeHall);
         hall = Game.Find<MainHallManager>();
     }
 
-    /// <summary>Clicks a hall tab; arrange lays out the window's prefab data while it loads; returns the window once it shows.</summary>
+    /// <summary>The blank prefab asset carrying T, as the windows' prefabs reference their parts.</summary>
+    static T Asset<T>() where T : Component
+    {
+        return ((GameObject)Resources.Load("Prefab/" + typeof(T).Name)).GetComponent<T>();
+    }
+
+    /// <summary>Clicks a hall tab after arrange has laid out the window's prefab; returns the window once it shows.</summary>
     static T Open<T>(GameObject tab, Action<T> arrange = null) where T : WinForm
     {
+        if (arrange != null) arrange(Asset<T>());
         Game.Click(tab);
         T win = Game.Find<T>();
-        if (arrange != null) arrange(win);
         Game.Wait(() => hall.CurWinForm == win && win.Active, typeof(T).Name);
         return win;
     }
 
     static WinMap OpenMap()
     {
-        return Open<WinMap>(hall.btnBattle, m => m.item_detail_map.GetComponent<ItemDetailMap>().cardRole = Blanks<UITexture>(m.item_detail_map.transform, "role", 4));
+        ItemDetailMap item = Asset<ItemDetailMap>();
+        item.cardRole = Blanks<UITexture>(item, "role", 4);
+        return Open<WinMap>(hall.btnBattle, m => m.item_detail_map = item.gameObject);
     }
 
     static ItemDetailMap[] Stages(WinMap map)
@@ -65,9 +74,13 @@ public class BattleTests
         return map.detailMapParent.GetComponentsInChildren<ItemDetailMap>();
     }
 
-    static void WaitBattle(string mode)
+    /// <summary>Clicks a fight button and waits until the battle on the server's reply has begun (the last result closed).</summary>
+    static void Fight(GameObject button, string mode)
     {
-        Game.Wait(() => Bm.gameObject.active && Access.reBattleData.Contains("'" + mode + "'") && Bm.selfName.text != "", "battle " + mode);
+        BattleRound[] before = Access.battle.round;
+        Game.Click(button);
+        Game.Wait(() => Access.battle.round != before && Bm.gameObject.active && !hall.IsInvoking("EnBattle") && !Res.gameObject.active, "battle " + mode);
+        Assert.Contains("'" + mode + "'", Access.reBattleData);
     }
 
     /// <summary>The result panel once its scrolls have opened and its buttons take clicks.</summary>
@@ -101,8 +114,7 @@ public class BattleTests
             Game.RunUntil(() => false, 0.5f);
             Assert.Equal("山脚", Stages(map)[0].mapName.text);
 
-            Game.Click(stages[0].btnFight);
-            WaitBattle("1|1|1");
+            Fight(stages[0].btnFight, "1|1|1");
             Assert.Equal("山脚", Bm.rivalName.text);
             Assert.Equal(com.fenbeto.FENBETOAndroidSDK.NickName, Bm.selfName.text);
             Assert.Equal(GameData.GetGameLevel(1, 1).cards.Select(c => c.name), Bm.rivalCards.Select(c => c.cardName.text));
@@ -123,8 +135,7 @@ public class BattleTests
         try
         {
             Enter();
-            Game.Click(Stages(OpenMap())[0].btnFight);
-            WaitBattle("1|1|1");
+            Fight(Stages(OpenMap())[0].btnFight, "1|1|1");
             BattleData data = Access.battle;
             Assert.Equal(data.userInfo[0].life.ToString(), Bm.selfLifeLabel.text);
             Assert.Equal(data.userInfo[1].life.ToString(), Bm.rivalLifeLabel.text);
@@ -141,6 +152,61 @@ public class BattleTests
             }
             WaitResult();
             Assert.Equal(data.result > 0 ? "win" : "lost", Res.result.spriteName);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    static string Prize(string name)
+    {
+        Transform prize = Res.prizeGrid.transform.FindChild(name);
+        return prize == null ? null : prize.GetComponentInChildren<UILabel>().text;
+    }
+
+    /// <summary>Fights, then skips the playback with the view-result button.</summary>
+    static void FightAndSkip(GameObject button, string mode)
+    {
+        Fight(button, mode);
+        Assert.True(Bm.btnViewResult.active);
+        Game.Click(Bm.btnViewResult);
+        WaitResult();
+    }
+
+    [Fact]
+    public void Job45_AgainNextAndLeaveFromTheResultAndTheStarsAreRecorded()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            WinMap map = OpenMap();
+            Fight(Stages(map)[0].btnFight, "1|1|1");
+            BattleData first = Access.battle;
+            Assert.True(first.result > 0);
+            // "Again" pressed while the scrolls still open is ignored.
+            Game.Wait(() => Res.gameObject.active && Res.buttons[0].active, "the result");
+            Game.Click(Res.buttons[0]);
+            WaitResult();
+            Assert.Equal(first.round, Access.battle.round);
+            Assert.Equal(new[] { "再  战", "下一关" }, Res.buttons.Take(2).Select(Label));
+            Game.Wait(() => Res.stars.TotalCount == first.result && Prize("0_prize_copper") == first.copper.ToString() && Prize("1_prize_exp") == first.exp.ToString(), "stars and prizes");
+
+            FightAndSkip(Res.buttons[0], "1|1|1");
+            Assert.Equal(8, Access.user.token);
+            int best = Math.Max(first.result, Access.battle.result);
+
+            Fight(Res.buttons[1], "1|1|2");
+            WaitResult();
+            int second = Math.Max(0, Access.battle.result);
+            Game.Click(Res.buttons[2]);
+            Game.Wait(() => !Bm.gameObject.active && hall.CurWinForm == map && map.Active, "the map again");
+            Assert.Equal(new[] { best, second, 0 }, Access.levelRecord.record);
+            // A cleared stage shows its guards' strength, the others keep it hidden; the fight reaches up to the first stage not won.
+            ItemDetailMap[] stages = Stages(map);
+            Game.Click(stages[0].cardRole[0].gameObject);
+            Assert.Contains("力量:105", Game.Find<ToolTip>().propsIntro.text);
+            Game.Click(stages[2].cardRole[0].gameObject);
+            Assert.Contains("力量:???", Game.Find<ToolTip>().propsIntro.text);
+            Assert.Equal(new[] { true, true, second > 0 }, stages.Select(s => s.btnFight != null));
         }
         finally { Game.Stop(server); }
     }
