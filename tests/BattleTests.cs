@@ -171,6 +171,52 @@ public class BattleTests
         WaitResult();
     }
 
+    /// <summary>Waits for the message box saying `says`, then clicks its button `button`.</summary>
+    static void Answer(string says, string button)
+    {
+        SystemMessage box = Game.Find<SystemMessage>();
+        Func<MouseEventForward> find = () => box.message.text.Contains(says) ? box.win.GetComponentsInChildren<MouseEventForward>().FirstOrDefault(m => button.Equals(m.Param)) : null;
+        Game.Wait(() => find() != null, "the box " + says);
+        Game.Click(find().gameObject);
+    }
+
+    [Fact]
+    public void Job46_WithNoTokensLeftTheFightIsRefusedAndATokenBoughtWithGoldLetsItGoOn()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            Fight(Stages(OpenMap())[0].btnFight, "1|1|1");
+            WaitResult();
+            while (Access.user.token > 0)
+                FightAndSkip(Res.buttons[0], "1|1|1");
+
+            // Again with no token: the server refuses, the box offers the token prop (its box "use it when short" ticked),
+            // there is none, the box offers to buy one (its box "buy it when short" ticked).
+            Game.Click(Res.buttons[0]);
+            Answer("神魔令不足", "使用神魔令");
+            Answer("神魔令数量不足", "购买");
+            Assert.True(Access.autoUseToken && Access.autoBuyToken);
+            BuyProps buy = Game.Find<BuyProps>();
+            Game.Wait(() => buy.propsName.text == "神魔令" && buy.propsPrice.text == "10", "the buy box");
+            // Eleven cost more gold than the 100 the player has: the server says so and nothing is bought.
+            buy.input.text = "11";
+            buy.input.onSubmit("11");
+            Assert.Equal("110", buy.propsPrice.text);
+            Game.Click(buy.btnSure);
+            Answer("金币不足", "取消");
+            Assert.Equal(100, Access.user.gold);
+            Assert.Equal(0, Access.user.token);
+
+            // Again: now a token is bought with gold and used without asking, and the battle goes on.
+            Fight(Res.buttons[0], "1|1|1");
+            Assert.Equal(90, Access.user.gold);
+            Assert.Equal(4, Access.user.token);
+        }
+        finally { Game.Stop(server); }
+    }
+
     [Fact]
     public void Job45_AgainNextAndLeaveFromTheResultAndTheStarsAreRecorded()
     {
