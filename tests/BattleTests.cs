@@ -217,6 +217,101 @@ public class BattleTests
         finally { Game.Stop(server); }
     }
 
+    /// <summary>The player rows' prefab: four card pictures each.</summary>
+    static GameObject PlayerRow()
+    {
+        ItemPlayer row = Asset<ItemPlayer>();
+        row.role = Blanks<UITexture>(row, "role", 4);
+        return row.gameObject;
+    }
+
+    static WinRank OpenRank()
+    {
+        return Open<WinRank>(hall.btnContest, w => w.prefabPlayer = PlayerRow());
+    }
+
+    static ItemPlayer Row(Component list, string name)
+    {
+        return list.GetComponentsInChildren<ItemPlayer>().Single(r => r.player_name.text == name);
+    }
+
+    static void Leave()
+    {
+        Game.Click(Res.buttons[2]);
+        Game.Wait(() => !Bm.gameObject.active && hall.CurWinForm != null && hall.CurWinForm.Active, "back from the battle");
+    }
+
+    static bool Tipped(string text)
+    {
+        return Game.Find<ToolTip>().GetComponentsInChildren<ItemTip>().Any(t => t.content.text.Contains(text));
+    }
+
+    [Fact]
+    public void Job48_TheArenaListsTheRanksAndAChallengeIsFought()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            WinRank rank = OpenRank();
+            string me = com.fenbeto.FENBETOAndroidSDK.NickName;
+            ItemPlayer[] rows = rank.grid.GetComponentsInChildren<ItemPlayer>();
+            Assert.Equal(new[] { "守卫甲", "守卫乙", "守卫丙", me }, rows.Select(r => r.player_name.text));
+            Assert.Equal(new[] { "1", "2", "3", "4" }, rows.Select(r => r.rank.text));
+            Assert.Equal(new[] { "挑 战", "挑 战", "挑 战" }, rows.Take(3).Select(r => Label(r.btn_fight)));
+            Assert.True(rows[3].btn_fight == null);
+            Assert.Equal("4", rank.rank_number.text);
+            Assert.Equal("15", rank.challenge_number.text);
+
+            ItemPlayer rival = Row(rank.grid, "守卫丙");
+            FightAndSkip(rival.btn_fight, "0");
+            Assert.Equal("守卫丙", Bm.rivalName.text);
+            Assert.Equal(Access.battle.userInfo[1].cards.Select(c => GameData.GetCard((ushort)c[0]).name + "+" + c[1]), Bm.rivalCards.Select(c => c.cardName.text));
+            bool won = Access.battle.result > 0;
+            Leave();
+            Assert.Same(rank, hall.CurWinForm);
+            Game.Wait(() => rank.challenge_number.text == "14" && rank.time_show.text != "00:00:00", "the arena again");
+            Assert.Equal(won ? "3" : "4", rank.rank_number.text);
+
+            // Challenging again while cooling down: the server refuses; cancelling leaves everything as it was.
+            Game.Click(Row(rank.grid, "守卫甲").btn_fight);
+            Answer("挑战冷却中", "取消");
+            Game.RunUntil(() => false, 0.5f);
+            Assert.Same(rank, hall.CurWinForm);
+            Assert.False(Bm.gameObject.active);
+            Assert.Equal("14", rank.challenge_number.text);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void Job47_ACoolDownIsClearedWithGoldFromTheRefusalBox()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            WinRank rank = OpenRank();
+            // Speeding up with no cool-down running asks nothing.
+            Game.Click(rank.btn_speed_up);
+            Game.RunUntil(() => false, 0.5f);
+            Assert.DoesNotContain("冷却", Game.Find<SystemMessage>().message.text);
+
+            FightAndSkip(Row(rank.grid, "守卫丙").btn_fight, "0");
+            Leave();
+            Game.Wait(() => Access.coldTime.coldTime[0] > 0, "the cool-down");
+            Game.Click(Row(rank.grid, "守卫乙").btn_fight);
+            Answer("挑战冷却中", "清除冷却");
+            Answer("金币清除挑战冷却时间", "确定");
+            Game.Wait(() => Tipped("挑战冷却清除成功"), "the tip");
+            Assert.Equal(100 - Access.clearCdResult.spendGold, Access.user.gold);
+            Assert.True(Access.clearCdResult.spendGold > 0);
+            Assert.Equal(0, Access.coldTime.coldTime[0]);
+            FightAndSkip(Row(rank.grid, "守卫乙").btn_fight, "0");
+        }
+        finally { Game.Stop(server); }
+    }
+
     [Fact]
     public void Job45_AgainNextAndLeaveFromTheResultAndTheStarsAreRecorded()
     {
