@@ -312,6 +312,59 @@ public class BattleTests
         finally { Game.Stop(server); }
     }
 
+    /// <summary>Below VIP 5 the tower's and the maze's view-result button shows only after 15 s.</summary>
+    static void SkipWhenOffered()
+    {
+        Game.Wait(() => Bm.btnViewResult.active, "the view-result button");
+        Game.Click(Bm.btnViewResult);
+        WaitResult();
+    }
+
+    [Fact]
+    public void Job51_TheTowerIsClimbedFloorByFloor()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            ItemBabel floor = Asset<ItemBabel>();
+            floor.award_count = Enumerable.Range(0, 3).Select(i => floor.transform.FindChild("award" + i + "/count").GetComponent<UILabel>()).ToArray();
+            WinBabel babel = Open<WinBabel>(hall.btnHell, b => { b.rank = Blanks<UILabel>(b, "rank", 5); b.prefab = floor.gameObject; });
+            Assert.Equal("所在层:1", babel.cur.text);
+            Assert.Equal("0", babel.freeNum.text);
+            ItemBabel[] floors = babel.grid.GetComponentsInChildren<ItemBabel>();
+            Assert.Equal(GameData.GetBabels().Select(b => b.award[1].ToString()), floors.Select(f => f.award_count[0].text));
+            Assert.All(babel.rank, r => Assert.Equal("", r.text));
+
+            Fight(babel.btn_start, "5");
+            Assert.Contains(",1,'5'", Access.reBattleData);
+            Assert.Equal(GameData.GetBabel(1).cards.Select(c => c.name), Bm.rivalCards.Select(c => c.cardName.text));
+            Assert.False(Bm.btnViewResult.active);
+            SkipWhenOffered();
+            Assert.True(Access.battle.result > 0);
+            Assert.False(Res.buttons[0].active);
+            Assert.Equal("下一层", Label(Res.buttons[1]));
+
+            Fight(Res.buttons[1], "5");
+            Assert.Contains(",2,'5'", Access.reBattleData);
+            SkipWhenOffered();
+            // Lost on floor 2: the result offers the replay, which plays the same battle again without asking the server.
+            Assert.True(Access.battle.result < 0);
+            Assert.Equal("回  放", Label(Res.buttons[0]));
+            BattleRound[] lost = Access.battle.round;
+            Game.Click(Res.buttons[0]);
+            Game.Wait(() => !Res.gameObject.active && Bm.selfCards[0].GetComponentsInChildren<UISprite>().All(s => s.spriteName != "card_lost"), "the replay");
+            Assert.Same(lost, Access.battle.round);
+            SkipWhenOffered();
+
+            Leave();
+            Assert.Same(babel, hall.CurWinForm);
+            Game.Wait(() => babel.cur.text == "所在层:2", "the tower again");
+            Assert.Equal(com.fenbeto.FENBETOAndroidSDK.NickName + "(1)", babel.rank[0].text);
+        }
+        finally { Game.Stop(server); }
+    }
+
     [Fact]
     public void Job45_AgainNextAndLeaveFromTheResultAndTheStarsAreRecorded()
     {
