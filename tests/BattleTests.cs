@@ -158,7 +158,7 @@ public class BattleTests
 
     static string Prize(string name)
     {
-        Transform prize = Res.prizeGrid.transform.FindChild(name);
+        Transform prize = Res.prizeGrid.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
         return prize == null ? null : prize.GetComponentInChildren<UILabel>().text;
     }
 
@@ -361,6 +361,51 @@ public class BattleTests
             Assert.Same(babel, hall.CurWinForm);
             Game.Wait(() => babel.cur.text == "所在层:2", "the tower again");
             Assert.Equal(com.fenbeto.FENBETOAndroidSDK.NickName + "(1)", babel.rank[0].text);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void Job52_TheWorldBossIsFoughtAndTheFallenPlayerRevivedWithGold()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            WinBoss boss = Open<WinBoss>(hall.btnBoss, b => b.rank = Blanks<Transform>(b, "rank", 5));
+            FightBossInfo info = Access.mFightBossInfo;
+            Assert.Equal(info.bossInfo.boss_cur_life + "/" + info.bossInfo.boss_all_life, boss.boss_blood_number.text);
+            Assert.Equal(1f, boss.boss_blood.sliderValue);
+            Assert.Equal("begin", boss.flag.spriteName);
+            Assert.Equal("0", boss.my_number.text);
+            Game.Wait(() => boss.btn_fight.active && !boss.btn_revive.active, "the fight button");
+
+            FightAndSkip(boss.btn_fight, "6");
+            Assert.Equal(GameData.GetBoss(1).cards.Select(c => c.name), Bm.rivalCards.Select(c => c.cardName.text));
+            // The boss shows the prizes (the damage dealt as copper) even when the player lost: no loss shortcuts.
+            int dealt = Access.battle.copper;
+            Game.Wait(() => Prize("0_prize_copper") == (dealt > 0 ? dealt.ToString() : null) && Res.stars.TotalCount == Math.Max(0, Access.battle.result), "the prizes");
+            Assert.DoesNotContain(Res.clip.GetComponentsInChildren<Transform>(), t => t.name == "btn_card");
+            Leave();
+            Assert.Same(boss, hall.CurWinForm);
+            Game.Wait(() => boss.btn_revive.active && !boss.fight.gameObject.active, "the revive button");
+            Assert.Equal(dealt > 0 ? "1" : "0", boss.my_number.text);
+            Assert.Equal(dealt.ToString(), boss.my_score.text);
+            Assert.Equal(info.bossInfo.boss_cur_life - dealt + "/" + info.bossInfo.boss_all_life, boss.boss_blood_number.text);
+
+            // Fallen: the fight button does nothing until revived.
+            BattleRound[] before = Access.battle.round;
+            Game.Click(boss.btn_fight);
+            Game.RunUntil(() => false, 0.5f);
+            Assert.False(Bm.gameObject.active);
+            Assert.Same(before, Access.battle.round);
+
+            Game.Click(boss.btn_revive);
+            Answer("金币立即复活", "确定");
+            Game.Wait(() => boss.fight.gameObject.active && !boss.btn_revive.active, "revived");
+            Assert.True(Access.autoRevive);
+            Assert.Equal(100 - Access.clearCdResult.spendGold, Access.user.gold);
+            FightAndSkip(boss.btn_fight, "6");
         }
         finally { Game.Stop(server); }
     }
