@@ -357,14 +357,9 @@ namespace GameServerStub
             p.MazeLeft--;
             int die = Rng.Next(1, 7);
             MazeGo g = new MazeGo { step = die.ToString(), obstacleName = "nil" };
-            if (p.MazePos + die > cells.Count)
-            {
-                // Past the last square: the map is done and the next one opens.
-                p.MazeMap = p.MazeMap % MazeMapCount() + 1;
-                p.MazePos = 0;
-                return Reply.Ok(g);
-            }
-            p.MazePos += die;
+            // The last square's guard bars the way out: a walk stops there, and the next map opens once it is beaten (Fight "7").
+            // (The client reloads the maze only after a maze battle, so a map left without one would keep it on the old map.)
+            p.MazePos = Math.Min(p.MazePos + die, cells.Count);
             int index = cells[p.MazePos - 1];
             string name;
             T.MazeCell.TryGetValue(p.MazeMap + "," + index, out name);
