@@ -312,11 +312,12 @@ public class BattleTests
         finally { Game.Stop(server); }
     }
 
-    /// <summary>Below VIP 5 the tower's and the maze's view-result button shows only after 15 s.</summary>
+    /// <summary>Below VIP 5 the tower's and the maze's view-result button shows only after 15 s (a shorter battle ends first).</summary>
     static void SkipWhenOffered()
     {
-        Game.Wait(() => Bm.btnViewResult.active, "the view-result button");
-        Game.Click(Bm.btnViewResult);
+        Game.Wait(() => Bm.btnViewResult.active || Res.gameObject.active, "the view-result button");
+        if (Bm.btnViewResult.active)
+            Game.Click(Bm.btnViewResult);
         WaitResult();
     }
 
@@ -406,6 +407,58 @@ public class BattleTests
             Assert.True(Access.autoRevive);
             Assert.Equal(100 - Access.clearCdResult.spendGold, Access.user.gold);
             FightAndSkip(boss.btn_fight, "6");
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void Job53_TheMazeIsWalkedWithTheDieUntilAGuardIsFought()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            WinMaze maze = Open<WinMaze>(hall.btnFate, m => m.maps = Game.Blanks(m, "map", 6));
+            Assert.Equal("剩余次数:10", maze.remainTimes.text);
+            Assert.Empty(maze.maps[0].GetComponentsInChildren<UITexture>());
+            Assert.All(maze.maps.Skip(1), m => Assert.Same(maze.lockMat, m.GetComponentsInChildren<UITexture>().Single().material));
+            // A locked map does not open.
+            Game.Click(maze.maps[1]);
+            Game.RunUntil(() => false, 0.5f);
+            Assert.True(maze.map.active && !maze.detail.active);
+            Game.Click(maze.maps[0]);
+            Game.Wait(() => maze.detail.active && !maze.map.active, "the route");
+
+            // The die: its sprite with the faces, played by its frame animation, which keeps it.
+            FrameAnimation roll = maze.dice.GetComponent<FrameAnimation>();
+            roll.destroy = roll.disappear = false;
+            UIAtlas dice = (roll.sprite = maze.dice.GetComponent<UISprite>()).atlas = Asset<UIAtlas>();
+            for (int i = 1; i <= 6; i++)
+                dice.spriteList.Add(new UIAtlas.Sprite { name = "dice_" + i });
+            int length = GameData.GetMazeObstacles(1).Length, rolls = 0;
+            while (Access.mMazeGo.obstacleName != "fight" && rolls < 10)
+            {
+                ItemTip[] tips = Game.Find<ToolTip>().GetComponentsInChildren<ItemTip>();
+                int pos = Access.mMazeMap.pos;
+                Game.Click(maze.dice);
+                rolls++;
+                // Each roll walks the figure the die's number of squares, at most to the guard of the last one, and tells what is there.
+                Game.Wait(() => Game.Find<ToolTip>().GetComponentsInChildren<ItemTip>().Except(tips).Any(), "the walk");
+                int step = int.Parse(Access.mMazeGo.step);
+                Assert.Equal("dice_" + step, maze.dice.GetComponent<UISprite>().spriteName);
+                Assert.Equal(Math.Min(pos + step, length), Access.mMazeMap.pos);
+            }
+            Assert.True(Tipped(Access.mMazeGo.npcIndex == 3 ? "遇到秘境BOSS" : "遇到秘境守卫"));
+            Game.Wait(() => Bm.gameObject.active && !hall.IsInvoking("EnBattle"), "the maze battle");
+            Assert.Contains("'7|1|" + Access.mMazeGo.npcIndex + "'", Access.reBattleData);
+            Assert.Equal(GameData.GetMazeNpc(1, Access.mMazeGo.npcIndex).cards.Select(c => c.name), Bm.rivalCards.Select(c => c.cardName.text));
+            SkipWhenOffered();
+            bool reloaded = Access.battle.result < 0 || Access.mMazeGo.npcIndex == 3;
+            Assert.False(Res.buttons[1].active);
+            Leave();
+            Assert.Same(maze, hall.CurWinForm);
+            if (reloaded)
+                Assert.Equal("剩余次数:" + (10 - rolls), maze.remainTimes.text);
         }
         finally { Game.Stop(server); }
     }
