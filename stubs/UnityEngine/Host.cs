@@ -478,9 +478,9 @@ namespace UnityEngine
             return null;
         }
 
-        // Instantiate copies a component's serialized references: what lies outside the original (assets, other prefabs, scene
-        // objects) stays shared; arrays keep their elements, one inside the original becoming a blank object at the same place in
-        // the copy (the engine clones it with the object); a single reference inside keeps the copy's own placeholder.
+        // Instantiate copies a component's serialized references (arrays with their elements): what lies inside the original
+        // becomes the blank object at the same place in the copy (the engine clones it with the object); what lies outside
+        // (assets, other prefabs, scene objects) stays shared.
         internal static void CopyFields(Component from, Component to)
         {
             List<GameObject> inside = from.gameObject.Subtree();
@@ -493,24 +493,25 @@ namespace UnityEngine
                     Array a = v as Array;
                     if (a == null)
                     {
-                        Object o = v as Object;
-                        if ((object)o != null && !o.destroyed && !inside.Contains(o is Component ? ((Component)o).gameObject : o as GameObject)) f.SetValue(to, o);
+                        if (v is Object && !((Object)v).destroyed) f.SetValue(to, Copied(v, inside, from, to));
                         continue;
                     }
                     if (a.Length == 0) continue;
                     Array b = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
                     for (int i = 0; i < a.Length; i++)
-                    {
-                        object e = a.GetValue(i);
-                        Component ec = e as Component;
-                        GameObject eo = (object)ec != null ? ec.gameObject : e as GameObject;
-                        if ((object)eo == null || !inside.Contains(eo)) { b.SetValue(e, i); continue; }
-                        GameObject copy = SamePlace(from.transform, eo.transform, to.transform);
-                        b.SetValue((object)ec == null ? copy : (object)(copy.GetComponent(ec.GetType()) ?? copy.AddComponent(ec.GetType())), i);
-                    }
+                        b.SetValue(Copied(a.GetValue(i), inside, from, to), i);
                     f.SetValue(to, b);
                 }
             }
+        }
+
+        static object Copied(object e, List<GameObject> inside, Component from, Component to)
+        {
+            Component ec = e as Component;
+            GameObject eo = (object)ec != null ? ec.gameObject : e as GameObject;
+            if ((object)eo == null || !inside.Contains(eo)) return e;
+            GameObject copy = SamePlace(from.transform, eo.transform, to.transform);
+            return (object)ec == null ? copy : (object)(copy.GetComponent(ec.GetType()) ?? copy.AddComponent(ec.GetType()));
         }
 
         // The object under `copyRoot` at the path that leads from `root` to `original`, made of blank objects where missing.
