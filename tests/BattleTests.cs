@@ -463,6 +463,59 @@ public class BattleTests
         finally { Game.Stop(server); }
     }
 
+    /// <summary>A button of the prefab: its own child (a field of the project's MouseEventForward type would otherwise get one that lives in the scene).</summary>
+    static MouseEventForward Button(Component owner, string name)
+    {
+        return owner.transform.FindChild(name).GetComponent<MouseEventForward>();
+    }
+
+    [Fact]
+    public void Job54_AFriendIsFoughtFromTheSocialList()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            ItemSocial row = Asset<ItemSocial>();
+            row.role = Blanks<UITexture>(row, "role", 4);
+            row.btn_message = Button(row, "message");
+            row.btn_delete = Button(row, "delete");
+            WinSocial social = Open<WinSocial>(hall.btnCommunity, w =>
+            {
+                w.tableBgs = Enumerable.Range(0, 4).Select(i => new Texture2D(1, 1, TextureFormat.ARGB32, false)).ToArray();
+                w.item_social = row.gameObject;
+                w.btnFind = Button(w, "find");
+                w.btnBroad = Button(w, "broad");
+                w.btnFriend = Button(w, "friend");
+                w.btnBroadcast = Button(w, "broadcast");
+                w.btnMessage = Button(w, "message");
+                w.btnGrudge = Button(w, "grudge");
+            });
+            Game.Click(social.btnFriend.gameObject);
+            Game.Wait(() => !AppStatusBar.IsShow && social.tableBg.mainTexture == social.tableBgs[1], "the friends");
+            Assert.Empty(social.table.GetComponentsInChildren<ItemSocial>());
+            // Finding a friend with no name typed asks nothing.
+            Game.Click(social.btnFind.gameObject);
+            Game.RunUntil(() => false, 0.5f);
+            Assert.False(AppStatusBar.IsShow);
+
+            social.nameIpt.text = "守卫甲";
+            Game.Click(social.btnFind.gameObject);
+            Answer("添加好友成功", "确定");
+            Game.Wait(() => social.table.GetComponentsInChildren<ItemSocial>().Length == 1, "the friend's row");
+            ItemSocial friend = social.table.GetComponentsInChildren<ItemSocial>()[0];
+            Assert.Equal("守卫甲", friend.player_name.text);
+            Game.Wait(() => friend.btn_fight.GetComponents<MouseEventForward>().Length > 0, "the row's buttons");
+
+            FightAndSkip(friend.btn_fight, "4");
+            Assert.Equal("守卫甲", Bm.rivalName.text);
+            Assert.Equal(Access.battle.userInfo[1].cards.Select(c => GameData.GetCard((ushort)c[0]).name + "+" + c[1]), Bm.rivalCards.Select(c => c.cardName.text));
+            Leave();
+            Assert.Same(social, hall.CurWinForm);
+        }
+        finally { Game.Stop(server); }
+    }
+
     [Fact]
     public void Job45_AgainNextAndLeaveFromTheResultAndTheStarsAreRecorded()
     {
