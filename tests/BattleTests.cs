@@ -32,9 +32,12 @@ public class BattleTests
         b.treasureAtlas = new[] { art, art };
         b.result.buttons = Game.Blanks(b.result, "button", 3);
         b.result.resultBgs = new Texture2D[2];
-        GameObject particles = b.result.frameParticlePrefab;
-        particles.active = false;
-        particles.GetComponent<FrameParticle>().particles = Blanks<ParticleSystem>(particles.transform, "particle", 8);
+        FrameParticle particles = Asset<FrameParticle>();
+        particles.particles = Blanks<ParticleSystem>(particles, "particle", 8);
+        b.result.frameParticlePrefab = particles.gameObject;
+        PrizeAnim prize = Asset<PrizeAnim>();
+        prize.frameParticlePrefab = particles.gameObject;
+        b.result.prizeAnimPrefab = prize.gameObject;
         b.result.gameObject.active = false;
         b.gameObject.active = false;
     }
@@ -512,6 +515,52 @@ public class BattleTests
             Assert.Equal(Access.battle.userInfo[1].cards.Select(c => GameData.GetCard((ushort)c[0]).name + "+" + c[1]), Bm.rivalCards.Select(c => c.cardName.text));
             Leave();
             Assert.Same(social, hall.CurWinForm);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    /// <summary>Opens the treasures (fragment slots 0..7) and clicks the grab mark of missing fragment n of the treasure shown.</summary>
+    static void GrabMark(WinTreasure treasure, int n)
+    {
+        GameObject mark = treasure.GetComponentsInChildren<Transform>().Single(t => t.name == "spall_" + (n - 1)).gameObject;
+        Assert.Equal("sp_grab", mark.GetComponent<UISprite>().spriteName);
+        Game.Click(mark);
+    }
+
+    [Fact]
+    public void Job50_ATreasureFragmentIsGrabbedFromAnotherPlayer()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            WinTreasure treasure = Open<WinTreasure>(hall.btnTreasure, w => w.spallBgs = Blanks<UISprite>(w, "slot", 8));
+            Assert.Equal("射日弓", treasure.treNameLab.text);
+            Asset<WinGrab>().prefabPlayer = PlayerRow();
+            GrabMark(treasure, 1);
+            WinGrab grab = Game.Find<WinGrab>();
+            Game.Wait(() => hall.CurWinForm == grab && grab.Active, "the grab list");
+            Assert.Equal("射日弓碎片1", grab.spallName.text);
+            ItemPlayer[] rows = grab.pTrans.GetComponentsInChildren<ItemPlayer>();
+            Assert.Equal(new[] { "守卫甲", "守卫乙", "守卫丙" }, rows.Select(r => r.player_name.text));
+            Assert.All(rows, r => Assert.Equal("抢 夺", Label(r.btn_fight)));
+
+            FightAndSkip(rows[0].btn_fight, "3|1|1");
+            Assert.Equal("守卫甲", Bm.rivalName.text);
+            bool won = Access.battle.result > 0;
+            if (won)
+                Game.Wait(() => Res.prizeGrid.GetComponentsInChildren<Transform>().Any(t => t.name == "3_prize_spall") && !Res.GetComponentsInChildren<PrizeAnim>().Any(), "the fragment won");
+            Leave();
+            // Back to the treasure, the one fought for: its first fragment now owned if won.
+            Game.Wait(() => hall.CurWinForm == treasure && treasure.Active, "the treasures");
+            Assert.Equal("射日弓", treasure.treNameLab.text);
+            Assert.Equal(won ? 1 : 0, treasure.tTrans.GetComponentsInChildren<ItemTreasure>().Single(t => t.BaseData.sn == 1).SpallNum[0]);
+
+            // Grabbing again while cooling down: the server refuses; cancelled, the treasures stay.
+            Game.Wait(() => Access.coldTime.coldTime[2] > 0, "the cool-down");
+            GrabMark(treasure, 2);
+            Answer("抢夺冷却中", "取消");
+            Game.Wait(() => hall.CurWinForm == treasure && treasure.Active && !AppStatusBar.IsShow, "the treasures again");
         }
         finally { Game.Stop(server); }
     }
