@@ -44,7 +44,6 @@ public class BattleTests
 
     static void Enter()
     {
-        DbgLog.Hook();
         Game.EnterMain(ArrangeHall);
         hall = Game.Find<MainHallManager>();
     }
@@ -561,6 +560,32 @@ public class BattleTests
             GrabMark(treasure, 2);
             Answer("抢夺冷却中", "取消");
             Game.Wait(() => hall.CurWinForm == treasure && treasure.Active && !AppStatusBar.IsShow, "the treasures again");
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void Job49_ThePvpArenaAsksTheServerNothingAndRemovesItselfUnseen()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            WinLiveness live = Open<WinLiveness>(hall.btnActivity);
+            ItemLiveness pvp = live.grid.GetComponentsInChildren<ItemLiveness>().Single(i => i.SN == 3);
+            Assert.Equal("参加PVP", pvp.work_name.text);
+            Game.Click(pvp.btn_go);
+            WinPVP win = Game.Find<WinPVP>();
+            Assert.False(win.Active);
+            Assert.True(AppStatusBar.IsShow);
+            // Its load sends no request, so no answer comes: after its 30 s wait the window removes itself without showing,
+            // the loading bar goes at its own timeout, and the liveness list stays.
+            float end = Time.time + 31;
+            Game.Wait(() => Time.time > end, "31 s");
+            Assert.True(win == null);
+            Assert.False(AppStatusBar.IsShow);
+            Assert.Same(live, hall.CurWinForm);
+            Assert.True(live.Active);
         }
         finally { Game.Stop(server); }
     }
