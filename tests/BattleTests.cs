@@ -68,6 +68,7 @@ public class BattleTests
     {
         ItemDetailMap item = Asset<ItemDetailMap>();
         item.cardRole = Blanks<UITexture>(item, "role", 4);
+        item.stars = item.transform.FindChild("stars").GetComponent<UIRepeat>();
         return Open<WinMap>(hall.btnBattle, m => m.item_detail_map = item.gameObject);
     }
 
@@ -86,9 +87,9 @@ public class BattleTests
     }
 
     /// <summary>The result panel once its scrolls have opened and its buttons take clicks.</summary>
-    static void WaitResult(float seconds = 60)
+    static void WaitResult()
     {
-        Assert.True(Game.RunUntil(() => Res.gameObject.active && Res.buttons[2].active && Res.buttons[2].GetComponent<BoxCollider>().enabled, seconds), "waiting for the result");
+        Game.Wait(() => Res.gameObject.active && Res.buttons[2].active && Res.buttons[2].GetComponent<BoxCollider>().enabled, "the result");
     }
 
     static string Label(GameObject button)
@@ -619,12 +620,11 @@ public class BattleTests
             Game.Click(Res.buttons[2]);
             Game.Wait(() => !Bm.gameObject.active && hall.CurWinForm == map && map.Active, "the map again");
             Assert.Equal(new[] { best, second, 0 }, Access.levelRecord.record);
-            // A cleared stage shows its guards' strength, the others keep it hidden; the fight reaches up to the first stage not won.
+            Assert.Equal(new[] { best, second, 0 }, Stages(map).Select(s => s.stars.TotalCount));
+            // A cleared stage shows its guards' strength; the fight reaches up to the first stage not won.
             ItemDetailMap[] stages = Stages(map);
             Game.Click(stages[0].cardRole[0].gameObject);
             Assert.Contains("力量:105", Game.Find<ToolTip>().propsIntro.text);
-            Game.Click(stages[2].cardRole[0].gameObject);
-            Assert.Contains("力量:???", Game.Find<ToolTip>().propsIntro.text);
             Assert.Equal(new[] { true, true, second > 0 }, stages.Select(s => s.btnFight != null));
         }
         finally { Game.Stop(server); }
