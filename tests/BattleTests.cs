@@ -15,12 +15,10 @@ public class BattleTests
         return Game.Blanks(owner, name, n).Select(go => go.GetComponent<T>()).ToArray();
     }
 
-    /// <summary>The hall's tab buttons (an icon child each) and its battle panel as the scene lays them out: 4 cards a side,
+    /// <summary>The hall's battle panel as the scene lays it out: 4 cards a side,
     /// 6 treasure slots, the frames the battle plays, 3 result buttons, 2 result backgrounds; the panel hidden until a battle.</summary>
     static void ArrangeHall(MainHallManager main)
     {
-        foreach (GameObject tab in new[] { main.btnHome, main.btnBattle, main.btnContest, main.btnTreasure, main.btnHell, main.btnFate, main.btnCommunity })
-            tab.transform.FindChild("icon");
         BattleManager b = main.battle;
         b.selfCards = Blanks<Card>(b, "self", 4);
         b.rivalCards = Blanks<Card>(b, "rival", 4);
@@ -68,7 +66,6 @@ public class BattleTests
     {
         ItemDetailMap item = Asset<ItemDetailMap>();
         item.cardRole = Blanks<UITexture>(item, "role", 4);
-        item.stars = item.transform.FindChild("stars").GetComponent<UIRepeat>();
         return Open<WinMap>(hall.btnBattle, m => m.item_detail_map = item.gameObject);
     }
 
@@ -466,12 +463,6 @@ public class BattleTests
         finally { Game.Stop(server); }
     }
 
-    /// <summary>A button of the prefab: its own child (a field of the project's MouseEventForward type would otherwise get one that lives in the scene).</summary>
-    static MouseEventForward Button(Component owner, string name)
-    {
-        return owner.transform.FindChild(name).GetComponent<MouseEventForward>();
-    }
-
     [Fact]
     public void Job54_AFriendIsFoughtFromTheSocialList()
     {
@@ -481,19 +472,7 @@ public class BattleTests
             Enter();
             ItemSocial row = Asset<ItemSocial>();
             row.role = Blanks<UITexture>(row, "role", 4);
-            row.btn_message = Button(row, "message");
-            row.btn_delete = Button(row, "delete");
-            WinSocial social = Open<WinSocial>(hall.btnCommunity, w =>
-            {
-                w.tableBgs = Enumerable.Range(0, 4).Select(i => new Texture2D(1, 1, TextureFormat.ARGB32, false)).ToArray();
-                w.item_social = row.gameObject;
-                w.btnFind = Button(w, "find");
-                w.btnBroad = Button(w, "broad");
-                w.btnFriend = Button(w, "friend");
-                w.btnBroadcast = Button(w, "broadcast");
-                w.btnMessage = Button(w, "message");
-                w.btnGrudge = Button(w, "grudge");
-            });
+            WinSocial social = Open<WinSocial>(hall.btnCommunity, w => { w.tableBgs = Enumerable.Range(0, 4).Select(i => new Texture2D(1, 1, TextureFormat.ARGB32, false)).ToArray(); w.item_social = row.gameObject; });
             Game.Click(social.btnFriend.gameObject);
             Game.Wait(() => !AppStatusBar.IsShow && social.tableBg.mainTexture == social.tableBgs[1], "the friends");
             Assert.Empty(social.table.GetComponentsInChildren<ItemSocial>());
