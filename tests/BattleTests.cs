@@ -498,7 +498,7 @@ public class BattleTests
         finally { Game.Stop(server); }
     }
 
-    /// <summary>Opens the treasures (fragment slots 0..7) and clicks the grab mark of missing fragment n of the treasure shown.</summary>
+    /// <summary>Clicks the grab mark of the shown treasure's missing fragment n.</summary>
     static void GrabMark(WinTreasure treasure, int n)
     {
         GameObject mark = treasure.GetComponentsInChildren<Transform>().Single(t => t.name == "spall_" + (n - 1)).gameObject;
