@@ -116,25 +116,26 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        // Unity's rule: only objects active in the hierarchy are searched, this one first.
+        // Only active objects are searched, this one first; "active" is each object's own flag (the legacy `active`
+        // the game sets with SetActiveRecursively): windows fill new rows while they are still hidden (WinMap.BuildMaps).
         public T GetComponentInChildren<T>()
         {
             foreach (GameObject go in Subtree())
             {
-                if (!go.activeInHierarchy) continue;
+                if (!go.selfActive || go.destroyed) continue;
                 foreach (Component c in go.components)
                     if (c is T && !c.destroyed) return (T)(object)c;
             }
             // A blank lends its part when it is active itself, as Unity 3.5's per-object flag (which src relies on)
             // finds a fresh copy put under a hidden window (WinCard.ApplyClans).
-            return selfActive ? Lend<T>() : default(T);
+            return selfActive && !destroyed ? Lend<T>() : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
         {
             List<T> list = new List<T>();
             foreach (GameObject go in Subtree())
-                if (go.activeInHierarchy) list.AddRange(go.GetComponents<T>());
+                if (go.selfActive && !go.destroyed) list.AddRange(go.GetComponents<T>());
             return list.ToArray();
         }
 
