@@ -117,16 +117,17 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        // Unity's rule: only objects active in the hierarchy are searched, this one first.
+        // Unity 3.5's rule, which the game is written for: only active objects are searched, this one first,
+        // each by its own flag (a parent's flag is not inherited: a row just added to a hidden window is active).
         public T GetComponentInChildren<T>()
         {
             foreach (GameObject go in Subtree())
             {
-                if (!go.activeInHierarchy) continue;
+                if (!go.selfActive) continue;
                 foreach (Component c in go.components)
                     if (c is T && !c.destroyed) return (T)(object)c;
             }
-            return activeInHierarchy ? Lend<T>() : default(T);
+            return selfActive ? Lend<T>() : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
