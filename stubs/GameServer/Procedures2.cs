@@ -59,6 +59,15 @@ namespace GameServerStub
             return r;
         }
 
+        /// <summary>A new player starts with one treasure (the last of treasure.xml) and one of each piece of another (the first), to equip and to merge.</summary>
+        void StarterTreasures(Player p)
+        {
+            if (T.Treasures.Count < 2) return;
+            TreasureRow(p, Tables.Int(Tables.Get(T.Treasures[T.Treasures.Count - 1], "sn")))[0] = 1;
+            int[] pieces = TreasureRow(p, Tables.Int(Tables.Get(T.Treasures[0], "sn")));
+            for (int k = 1; k < pieces.Length; k++) pieces[k] = 1;
+        }
+
         Reply TreasureList(Player p)
         {
             List<int[]> info = new List<int[]>();
@@ -227,8 +236,15 @@ namespace GameServerStub
             int price = Tables.Int(Tables.Get(row, "pr"));
             if (p.Gold < price) return Fail("金币不足！", 12);
             p.Gold -= price;
-            // A gift bag holds copper worth a hundred times its price.
-            p.Copper += price * 100;
+            // The bag holds what its text lists after "内含": "铜币N" and "name×N" of props.xml.
+            string ds = Tables.Get(row, "ds");
+            foreach (string part in ds.Substring(ds.IndexOf("内含") + 2).Split('，'))
+            {
+                string[] nv = part.Split('×');
+                var prop = T.Props.FirstOrDefault(r => Tables.Get(r, "nm") == nv[0]);
+                if (part.StartsWith("铜币")) p.Copper += Tables.Int(part.Substring(2));
+                else if (prop != null && nv.Length > 1) p.AddProp(Tables.Int(Tables.Get(prop, "sn")), Tables.Int(nv[1]));
+            }
             Live(p, 9);
             return Reply.Ok(new BuySpreeResult { gold = p.Gold });
         }
@@ -539,16 +555,8 @@ namespace GameServerStub
             return sum;
         }
 
-        /// <summary>Five reward tiers, evenly up to what all of live.xml's tasks can give in a day.</summary>
-        int[] LiveThresholds
-        {
-            get
-            {
-                int max = T.Live.Sum(r => { int[] vv = Tables.Ints(Tables.Get(r, "vv")); return vv.Length > 1 ? vv[0] * vv[1] : 0; });
-                if (max <= 0) return new[] { 100 };
-                return Enumerable.Range(1, 5).Select(i => Math.Max(1, max * i / 5)).Distinct().ToArray();
-            }
-        }
+        /// <summary>Five reward tiers of the day's points; the first comes with one task done.</summary>
+        static readonly int[] LiveThresholds = { 10, 30, 60, 100, 150 };
 
         Reply Liveness(Player p)
         {
