@@ -1,0 +1,213 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>What the item, shop, treasure and social tests share: the hall, its windows, tips and boxes.</summary>
+static class Hall
+{
+    /// <summary>A new account in the main hall; the tab buttons carry their icon (scene data) that BtnSelect lights.</summary>
+    /// <summary>A new account in the main hall, as its scene data lays it out: the header's three treasure places.</summary>
+    public static MainHallManager Enter(params string[] prefs)
+    {
+        Game.EnterMain(prefs);
+        MainHallManager main = Game.Find<MainHallManager>();
+        main.userInfo.treasure = Game.Blanks(main.userInfo, "treasure", 3);
+        return main;
+    }
+
+    /// <summary>Runs until window T is the hall's current one, shown.</summary>
+    public static T Window<T>(MainHallManager main) where T : WinForm
+    {
+        Game.Wait(() => main.CurWinForm is T && main.CurWinForm.Active, typeof(T).Name);
+        return (T)main.CurWinForm;
+    }
+
+    /// <summary>Loads window T hidden, as the hall does on its first opening, so a test can lay out its scene data before the click that opens it.</summary>
+    public static T Load<T>(MainHallManager main, WinFormStyle style) where T : WinForm { return (T)WinForm.LoadWinForm(main, style); }
+
+    public static T[] Rows<T>(Component list) where T : Component { return list.GetComponentsInChildren<T>(); }
+
+    public static bool Tip(string text) { return Rows<ItemTip>(Game.Find<ToolTip>()).Any(t => t.content.text.Contains(text)); }
+
+    public static bool Box(string text) { return SystemMessage.IsShow && Game.Find<SystemMessage>().message.text.Contains(text); }
+
+    /// <summary>Clicks the button of the shown box that carries this label.</summary>
+    public static void Answer(string label)
+    {
+        Game.Click(Rows<MouseEventForward>(Game.Find<SystemMessage>().win.transform).First(b => (b.Param as string) == label).gameObject);
+    }
+
+    public static void Run(GameServer server, Action<MainHallManager> test, params string[] prefs)
+    {
+        try { test(Enter(prefs)); }
+        finally { Game.Stop(server); }
+    }
+}
+
+public class ItemTests
+{
+    static BuyProps BuyDialog()
+    {
+        BuyProps buy = Game.Find<BuyProps>();
+        Game.RunUntil(() => true);   // its Start wires the buttons
+        return buy;
+    }
+
+    static ItemProp Goods(WinShop shop, string name) { return Hall.Rows<ItemProp>(shop.grid).First(i => i.gName.text == name); }
+
+    [Fact]
+    public void BuyItemsWithGold()
+    {
+        Hall.Run(Game.Server(), main =>
+        {
+            Game.Click(main.btnShop);
+            WinShop shop = Hall.Window<WinShop>(main);
+            Game.Click(Goods(shop, "神魔令").btnBuy);
+            BuyProps buy = BuyDialog();
+            Assert.Equal("神魔令", buy.propsName.text);
+            Game.Click(buy.btnAdd);
+            Assert.Equal("20", buy.propsPrice.text);
+            Game.Click(buy.btnSure);
+            Game.Wait(() => Hall.Tip("获得:神魔令×2"), "bought");
+            Assert.Equal(80, Access.user.gold);
+
+            // Twenty of the dearest pill cost more gold than there is: the box offers to recharge.
+            Game.Click(Goods(shop, "大补魂丹").btnBuy);
+            buy = BuyDialog();
+            buy.input.text = "20";
+            buy.input.onSubmit(buy.input.text);
+            Assert.Equal("800", buy.propsPrice.text);
+            Game.Click(buy.btnSure);
+            Game.Wait(() => Hall.Box("金币不足"), "money box");
+            Assert.Equal(12, Access.error.errCode);
+            Assert.Equal(80, Access.user.gold);
+        });
+    }
+
+    [Fact]
+    public void UseABackpackItem()
+    {
+        Hall.Run(Game.Server(), main =>
+        {
+            Game.Click(main.btnShop);
+            Game.Click(Goods(Hall.Window<WinShop>(main), "小补魂丹").btnBuy);
+            Game.Click(BuyDialog().btnSure);
+            Game.Wait(() => Hall.Tip("获得:小补魂丹×1"), "a pill bought");
+
+            Game.Click(main.btnBag);
+            WinBackpack bag = Hall.Window<WinBackpack>(main);
+            ItemBackpack pill = Hall.Rows<ItemBackpack>(bag.grid).First(r => r.prop_name.text == "小补魂丹");
+            Assert.Equal("数量 1", pill.number.text);
+            Assert.Equal("使 用", pill.btnLab.text);
+            int life = Access.user.life;
+            Game.Click(pill.button);
+            Game.Wait(() => Hall.Tip("血魂+50"), "used");
+            Assert.Equal(life + 50, Access.user.life);
+            Assert.False(pill.gameObject.active);   // none left: the row hides
+
+            // The growth pack opens at level 5: below it the button takes no touch.
+            ItemBackpack pack = Hall.Rows<ItemBackpack>(bag.grid).First(r => r.prop_name.text.Contains("成长大礼包"));
+            Assert.Equal("5级成长大礼包", pack.prop_name.text);
+            Assert.False(pack.button.GetComponent<BoxCollider>().enabled);
+        });
+    }
+
+    [Fact]
+    public void BuyAGiftPack()
+    {
+        Hall.Run(Game.Server(), main =>
+        {
+            Game.Click(main.btnShop);
+            WinShop shop = Hall.Window<WinShop>(main);
+            Game.Click(shop.btn_spree);
+            Game.Click(Goods(shop, "修行礼包").btnBuy);
+            Game.Wait(() => Hall.Box("您确定购买吗？"), "the question");
+            Hall.Answer("取消");   // changed mind: nothing is bought
+            Game.Click(Goods(shop, "新手礼包").btnBuy);
+            Game.Wait(() => Hall.Box("您确定购买吗？"), "the question");
+            Hall.Answer("确定");
+            Game.Wait(() => Hall.Tip("获得:铜币5000\n获得:神魔令×2\n获得:小补魂丹×2"), "the contents");
+            Assert.Equal(90, Access.user.gold);
+            Assert.Equal(10000, Access.user.copper);
+        });
+    }
+
+    [Fact]
+    public void ExchangeMeritForGoods()
+    {
+        Hall.Run(Game.Server(), main =>
+        {
+            Game.Click(main.btnOnline);   // the online reward brings the first merit
+            Game.Wait(() => Hall.Tip("获得:战功×10"), "merit");
+            Game.Click(main.btnShop);
+            WinShop shop = Hall.Window<WinShop>(main);
+            Game.Click(shop.btn_exchange);
+            ItemExchange[] goods = Hall.Rows<ItemExchange>(shop.grid);
+            Assert.Equal(new[] { "战功:10", "战功:2000", "战功:5000" }, goods.Select(g => g.condition.text));
+            Game.Click(goods[0].btnExchange);
+            BuyProps buy = BuyDialog();
+            Game.Click(buy.btnSure);
+            Game.Wait(() => Hall.Tip("获得:神魔令×1"), "exchanged");
+            Assert.Equal(0, Access.user.score);
+
+            Game.Click(goods[0].btnExchange);
+            Game.Click(BuyDialog().btnSure);
+            Game.Wait(() => Hall.Box("战功不足"), "merit box");
+        });
+    }
+
+    static WinTreasure OpenTreasures(MainHallManager main)
+    {
+        WinTreasure win = Hall.Load<WinTreasure>(main, WinFormStyle.WinTreasure);
+        win.spallBgs = Game.Blanks(win, "spall_bg", 8).Select(g => g.GetComponent<UISprite>()).ToArray();   // the eight piece places
+        Game.Click(main.btnTreasure);
+        return Hall.Window<WinTreasure>(main);
+    }
+
+    static ItemTreasure Treasure(WinTreasure win, string name) { return Hall.Rows<ItemTreasure>(win.tTrans).First(t => t.treName.text == name); }
+
+    [Fact]
+    public void EquipAndUnequipATreasure()
+    {
+        Hall.Run(Game.Server(), main =>
+        {
+            WinTreasure win = OpenTreasures(main);
+            Assert.Equal(new[] { "青铜镜", "射日弓", "破军刃", "回魂珠" }, Hall.Rows<ItemTreasure>(win.tTrans).Select(t => t.treName.text));
+            Game.Click(Treasure(win, "青铜镜").gameObject);
+            Assert.Contains("[FFFF00]已获得[-]", win.treInfoLab.text);
+            Assert.Equal("装 备", win.btnLabel.text);
+            GameObject button = win.btnLabel.cachedTransform.parent.gameObject;
+            Game.Click(button);
+            Game.Wait(() => win.btnLabel.text == "卸 下", "equipped");
+            Assert.Contains("[00FF00]已装备[-]", win.treInfoLab.text);
+            Assert.Equal(4, Access.user.equip[0]);
+            Game.Click(button);
+            Game.Wait(() => win.btnLabel.text == "装 备", "unequipped");
+            Assert.Equal(0, Access.user.equip[0]);
+        });
+    }
+
+    [Fact]
+    public void MergeATreasureFromItsPieces()
+    {
+        Hall.Run(Game.Server(), main =>
+        {
+            WinTreasure win = OpenTreasures(main);
+            GameObject button = win.btnLabel.cachedTransform.parent.gameObject;
+            // A treasure with missing pieces: they show as places to grab, and the merge is refused.
+            Game.Click(Treasure(win, "破军刃").gameObject);
+            Assert.Equal("合 成", win.btnLabel.text);
+            Game.Click(button);
+            Game.Wait(() => Hall.Box("碎片不足"), "pieces box");
+
+            Game.Click(Treasure(win, "射日弓").gameObject);
+            Assert.Equal("合 成", win.btnLabel.text);
+            Assert.Equal(new[] { 1, 1, 1 }, Treasure(win, "射日弓").SpallNum);
+            Game.Click(button);
+            Game.Wait(() => win.btnLabel.text == "装 备", "merged");
+            Assert.Equal(1, Treasure(win, "射日弓").HaveNum);
+            Assert.Contains("[FFFF00]已获得[-]", win.treInfoLab.text);
+        }, "Effect=0");   // effects off: the lights' FrameParticle needs prefab data an instantiated blank can't carry
+    }
+}
