@@ -6,7 +6,6 @@ using Xunit;
 /// <summary>What the item, shop, treasure and social tests share: the hall, its windows, tips and boxes.</summary>
 static class Hall
 {
-    /// <summary>A new account in the main hall; the tab buttons carry their icon (scene data) that BtnSelect lights.</summary>
     /// <summary>A new account in the main hall, as its scene data lays it out: the header's three treasure places.</summary>
     public static MainHallManager Enter(params string[] prefs)
     {
@@ -80,7 +79,7 @@ public class ItemTests
             Assert.Equal("800", buy.propsPrice.text);
             Game.Click(buy.btnSure);
             Game.Wait(() => Hall.Box("金币不足"), "money box");
-            Assert.Equal(12, Access.error.errCode);
+            Assert.Equal(ErrorCode.MoneyNotEnough, (int)Access.error.errCode);
             Assert.Equal(80, Access.user.gold);
         });
     }
