@@ -109,13 +109,13 @@ public static class Game
         return name;
     }
 
-    /// <summary>From the start to the main hall for a new platform account "pN" with these PlayerPrefs (server started by the caller).</summary>
-    public static void EnterMain(params string[] prefs)
+    /// <summary>From the start to the main hall for a new platform account "pN" (server started by the caller).</summary>
+    public static void EnterMain()
     {
         com.fenbeto.FENBETOAndroidSDK.NickName = "p" + ++accounts;
         com.fenbeto.FENBETOAndroidSDK.Uin = Guid.NewGuid().ToString("N");
         Client.Close();   // a previous run's connection, if any
-        Boot(prefs.Concat(new[] { "Server Address=127.0.0.1" }).ToArray());
+        Boot();
         LoginManager login = Scene<LoginManager>("login");
         Wait(() => login.btnServer.GetComponentInChildren<UILabel>().text != "", "SDK sign-in");
         Click(login.touch.gameObject);
