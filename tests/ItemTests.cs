@@ -2,18 +2,28 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Srv = GameServerStub;
 
-/// <summary>What the item, shop, treasure and social tests share: the hall, its windows, tips and boxes.</summary>
-static class Hall
+/// <summary>What the item, shop, treasure and social tests share: a new account in the hall, its windows, tips and boxes.</summary>
+static class Ui
 {
-    /// <summary>A new account in the main hall, as its scene data lays it out: the header's three treasure places.</summary>
-    public static MainHallManager Enter(params string[] prefs)
+    /// <summary>Runs a test in the main hall of a new account whose belongings the server's database holds as arrange lays them out.</summary>
+    public static void Run(Action<Srv.World, Srv.Player> arrange, Action<MainHallManager> test)
     {
-        Game.EnterMain(prefs);
-        MainHallManager main = Game.Find<MainHallManager>();
-        main.userInfo.treasure = Game.Blanks(main.userInfo, "treasure", 3);
-        return main;
+        GameServer server = Game.Server();
+        if (arrange != null) server.World.OnNewPlayer = p => arrange(server.World, p);
+        try
+        {
+            Game.EnterMain();
+            test(Game.Find<MainHallManager>());
+        }
+        finally { Game.Stop(server); }
     }
+
+    public static uint Sn(Srv.World w, string name) { return w.Players.Values.First(x => x.Name == name).Sn; }
+
+    /// <summary>Loads window T hidden, as the hall does on its first opening, so a test can lay out its scene data before the click that opens it.</summary>
+    public static T Load<T>(MainHallManager main, WinFormStyle style) where T : WinForm { return (T)WinForm.LoadWinForm(main, style); }
 
     /// <summary>Runs until window T is the hall's current one, shown.</summary>
     public static T Window<T>(MainHallManager main) where T : WinForm
@@ -21,9 +31,6 @@ static class Hall
         Game.Wait(() => main.CurWinForm is T && main.CurWinForm.Active, typeof(T).Name);
         return (T)main.CurWinForm;
     }
-
-    /// <summary>Loads window T hidden, as the hall does on its first opening, so a test can lay out its scene data before the click that opens it.</summary>
-    public static T Load<T>(MainHallManager main, WinFormStyle style) where T : WinForm { return (T)WinForm.LoadWinForm(main, style); }
 
     public static T[] Rows<T>(Component list) where T : Component { return list.GetComponentsInChildren<T>(); }
 
@@ -36,12 +43,6 @@ static class Hall
     {
         Game.Click(Rows<MouseEventForward>(Game.Find<SystemMessage>().win.transform).First(b => (b.Param as string) == label).gameObject);
     }
-
-    public static void Run(GameServer server, Action<MainHallManager> test, params string[] prefs)
-    {
-        try { test(Enter(prefs)); }
-        finally { Game.Stop(server); }
-    }
 }
 
 public class ItemTests
@@ -53,22 +54,45 @@ public class ItemTests
         return buy;
     }
 
-    static ItemProp Goods(WinShop shop, string name) { return Hall.Rows<ItemProp>(shop.grid).First(i => i.gName.text == name); }
+    static ItemProp Goods(WinShop shop, string name) { return Ui.Rows<ItemProp>(shop.grid).First(i => i.gName.text == name); }
+
+    [Fact]
+    public void UseABackpackItem()
+    {
+        Ui.Run((w, p) => p.AddProp(6, 1), main =>
+        {
+            Game.Click(main.btnBag);
+            WinBackpack bag = Ui.Window<WinBackpack>(main);
+            ItemBackpack pill = Ui.Rows<ItemBackpack>(bag.grid).First(r => r.prop_name.text == "小补魂丹");
+            Assert.Equal("数量 1", pill.number.text);
+            Assert.Equal("使 用", pill.btnLab.text);
+            int life = Access.user.life;
+            Game.Click(pill.button);
+            Game.Wait(() => Ui.Tip("血魂+50"), "used");
+            Assert.Equal(life + 50, Access.user.life);
+            Assert.False(pill.gameObject.active);   // none left: the row hides
+
+            // The growth pack opens at level 5: below it the button takes no touch.
+            ItemBackpack pack = Ui.Rows<ItemBackpack>(bag.grid).First(r => r.prop_name.text.Contains("成长大礼包"));
+            Assert.Equal("5级成长大礼包", pack.prop_name.text);
+            Assert.False(pack.button.GetComponent<BoxCollider>().enabled);
+        });
+    }
 
     [Fact]
     public void BuyItemsWithGold()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run(null, main =>
         {
             Game.Click(main.btnShop);
-            WinShop shop = Hall.Window<WinShop>(main);
+            WinShop shop = Ui.Window<WinShop>(main);
             Game.Click(Goods(shop, "神魔令").btnBuy);
             BuyProps buy = BuyDialog();
             Assert.Equal("神魔令", buy.propsName.text);
             Game.Click(buy.btnAdd);
             Assert.Equal("20", buy.propsPrice.text);
             Game.Click(buy.btnSure);
-            Game.Wait(() => Hall.Tip("获得:神魔令×2"), "bought");
+            Game.Wait(() => Ui.Tip("获得:神魔令×2"), "bought");
             Assert.Equal(80, Access.user.gold);
 
             // Twenty of the dearest pill cost more gold than there is: the box offers to recharge.
@@ -78,55 +102,27 @@ public class ItemTests
             buy.input.onSubmit(buy.input.text);
             Assert.Equal("800", buy.propsPrice.text);
             Game.Click(buy.btnSure);
-            Game.Wait(() => Hall.Box("金币不足"), "money box");
+            Game.Wait(() => Ui.Box("金币不足"), "money box");
             Assert.Equal(ErrorCode.MoneyNotEnough, (int)Access.error.errCode);
             Assert.Equal(80, Access.user.gold);
         });
     }
 
     [Fact]
-    public void UseABackpackItem()
-    {
-        Hall.Run(Game.Server(), main =>
-        {
-            Game.Click(main.btnShop);
-            Game.Click(Goods(Hall.Window<WinShop>(main), "小补魂丹").btnBuy);
-            Game.Click(BuyDialog().btnSure);
-            Game.Wait(() => Hall.Tip("获得:小补魂丹×1"), "a pill bought");
-
-            Game.Click(main.btnBag);
-            WinBackpack bag = Hall.Window<WinBackpack>(main);
-            ItemBackpack pill = Hall.Rows<ItemBackpack>(bag.grid).First(r => r.prop_name.text == "小补魂丹");
-            Assert.Equal("数量 1", pill.number.text);
-            Assert.Equal("使 用", pill.btnLab.text);
-            int life = Access.user.life;
-            Game.Click(pill.button);
-            Game.Wait(() => Hall.Tip("血魂+50"), "used");
-            Assert.Equal(life + 50, Access.user.life);
-            Assert.False(pill.gameObject.active);   // none left: the row hides
-
-            // The growth pack opens at level 5: below it the button takes no touch.
-            ItemBackpack pack = Hall.Rows<ItemBackpack>(bag.grid).First(r => r.prop_name.text.Contains("成长大礼包"));
-            Assert.Equal("5级成长大礼包", pack.prop_name.text);
-            Assert.False(pack.button.GetComponent<BoxCollider>().enabled);
-        });
-    }
-
-    [Fact]
     public void BuyAGiftPack()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run(null, main =>
         {
             Game.Click(main.btnShop);
-            WinShop shop = Hall.Window<WinShop>(main);
+            WinShop shop = Ui.Window<WinShop>(main);
             Game.Click(shop.btn_spree);
             Game.Click(Goods(shop, "修行礼包").btnBuy);
-            Game.Wait(() => Hall.Box("您确定购买吗？"), "the question");
-            Hall.Answer("取消");   // changed mind: nothing is bought
+            Game.Wait(() => Ui.Box("您确定购买吗？"), "the question");
+            Ui.Answer("取消");   // changed mind: nothing is bought
             Game.Click(Goods(shop, "新手礼包").btnBuy);
-            Game.Wait(() => Hall.Box("您确定购买吗？"), "the question");
-            Hall.Answer("确定");
-            Game.Wait(() => Hall.Tip("获得:铜币5000\n获得:神魔令×2\n获得:小补魂丹×2"), "the contents");
+            Game.Wait(() => Ui.Box("您确定购买吗？"), "the question");
+            Ui.Answer("确定");
+            Game.Wait(() => Ui.Tip("获得:铜币5000\n获得:神魔令×2\n获得:小补魂丹×2"), "the contents");
             Assert.Equal(90, Access.user.gold);
             Assert.Equal(10000, Access.user.copper);
         });
@@ -135,44 +131,41 @@ public class ItemTests
     [Fact]
     public void ExchangeMeritForGoods()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run((w, p) => p.Score = 100, main =>
         {
-            Game.Click(main.btnOnline);   // the online reward brings the first merit
-            Game.Wait(() => Hall.Tip("获得:战功×10"), "merit");
             Game.Click(main.btnShop);
-            WinShop shop = Hall.Window<WinShop>(main);
+            WinShop shop = Ui.Window<WinShop>(main);
             Game.Click(shop.btn_exchange);
-            ItemExchange[] goods = Hall.Rows<ItemExchange>(shop.grid);
-            Assert.Equal(new[] { "战功:10", "战功:2000", "战功:5000" }, goods.Select(g => g.condition.text));
+            ItemExchange[] goods = Ui.Rows<ItemExchange>(shop.grid);
+            Assert.Equal(new[] { "战功:100", "战功:2000", "战功:5000" }, goods.Select(g => g.condition.text));
             Game.Click(goods[0].btnExchange);
-            BuyProps buy = BuyDialog();
-            Game.Click(buy.btnSure);
-            Game.Wait(() => Hall.Tip("获得:神魔令×1"), "exchanged");
+            Game.Click(BuyDialog().btnSure);
+            Game.Wait(() => Ui.Tip("获得:神魔令×1"), "exchanged");
             Assert.Equal(0, Access.user.score);
 
             Game.Click(goods[0].btnExchange);
             Game.Click(BuyDialog().btnSure);
-            Game.Wait(() => Hall.Box("战功不足"), "merit box");
+            Game.Wait(() => Ui.Box("战功不足"), "merit box");
         });
     }
 
     static WinTreasure OpenTreasures(MainHallManager main)
     {
-        WinTreasure win = Hall.Load<WinTreasure>(main, WinFormStyle.WinTreasure);
+        WinTreasure win = Ui.Load<WinTreasure>(main, WinFormStyle.WinTreasure);
         win.spallBgs = Game.Blanks(win, "spall_bg", 8).Select(g => g.GetComponent<UISprite>()).ToArray();   // the eight piece places
         Game.Click(main.btnTreasure);
-        return Hall.Window<WinTreasure>(main);
+        return Ui.Window<WinTreasure>(main);
     }
 
-    static ItemTreasure Treasure(WinTreasure win, string name) { return Hall.Rows<ItemTreasure>(win.tTrans).First(t => t.treName.text == name); }
+    static ItemTreasure Treasure(WinTreasure win, string name) { return Ui.Rows<ItemTreasure>(win.tTrans).First(t => t.treName.text == name); }
 
     [Fact]
     public void EquipAndUnequipATreasure()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run((w, p) => p.Treasures[4] = new[] { 1, 0, 0, 0 }, main =>
         {
             WinTreasure win = OpenTreasures(main);
-            Assert.Equal(new[] { "青铜镜", "射日弓", "破军刃", "回魂珠" }, Hall.Rows<ItemTreasure>(win.tTrans).Select(t => t.treName.text));
+            Assert.Equal(new[] { "青铜镜", "射日弓", "破军刃", "回魂珠" }, Ui.Rows<ItemTreasure>(win.tTrans).Select(t => t.treName.text));
             Game.Click(Treasure(win, "青铜镜").gameObject);
             Assert.Contains("[FFFF00]已获得[-]", win.treInfoLab.text);
             Assert.Equal("装 备", win.btnLabel.text);
@@ -190,23 +183,28 @@ public class ItemTests
     [Fact]
     public void MergeATreasureFromItsPieces()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run((w, p) => p.Treasures[1] = new[] { 0, 1, 1, 1 }, main =>
         {
+            // Effects off in the settings: the lights' end needs a FrameParticle prefab with eight particles, data an instantiated blank can't carry.
+            Game.Click(main.btnSetting);
+            SetDialog set = Game.Find<SetDialog>();
+            Game.Click(set.CheckboxEffect.gameObject);
+            set.gameObject.SendMessage("BtnEffect", set.CheckboxEffect.isChecked);   // as the prefab wires the box
+
             WinTreasure win = OpenTreasures(main);
             GameObject button = win.btnLabel.cachedTransform.parent.gameObject;
             // A treasure with missing pieces: they show as places to grab, and the merge is refused.
             Game.Click(Treasure(win, "破军刃").gameObject);
             Assert.Equal("合 成", win.btnLabel.text);
             Game.Click(button);
-            Game.Wait(() => Hall.Box("碎片不足"), "pieces box");
+            Game.Wait(() => Ui.Box("碎片不足"), "pieces box");
 
             Game.Click(Treasure(win, "射日弓").gameObject);
-            Assert.Equal("合 成", win.btnLabel.text);
             Assert.Equal(new[] { 1, 1, 1 }, Treasure(win, "射日弓").SpallNum);
             Game.Click(button);
             Game.Wait(() => win.btnLabel.text == "装 备", "merged");
             Assert.Equal(1, Treasure(win, "射日弓").HaveNum);
             Assert.Contains("[FFFF00]已获得[-]", win.treInfoLab.text);
-        }, "Effect=0");   // effects off: the lights' FrameParticle needs prefab data an instantiated blank can't carry
+        });
     }
 }

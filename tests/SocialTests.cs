@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Srv = GameServerStub;
 
 /// <summary>The friend row prefab as its data lays it out: four card pictures.</summary>
 class SocialRow : ItemSocial
@@ -17,17 +19,17 @@ class MessageRow : ItemMessage
 public class SocialTests
 {
     /// <summary>Opens the social window and lays out its data: a background for each of the four views and the two row prefabs.</summary>
-    internal static WinSocial Open(MainHallManager main)
+    static WinSocial Open(MainHallManager main)
     {
-        WinSocial win = Hall.Load<WinSocial>(main, WinFormStyle.WinSocial);
+        WinSocial win = Ui.Load<WinSocial>(main, WinFormStyle.WinSocial);
         win.tableBgs = Enumerable.Range(0, 4).Select(i => new Texture2D(1, 1, TextureFormat.ARGB32, false)).ToArray();
         win.item_social.AddComponent<SocialRow>();
         win.item_message.AddComponent<MessageRow>();
         Game.Click(main.btnCommunity);
-        return Hall.Window<WinSocial>(main);
+        return Ui.Window<WinSocial>(main);
     }
 
-    static ItemSocial[] Friends(WinSocial win) { return Hall.Rows<ItemSocial>(win.table); }
+    static ItemSocial[] Friends(WinSocial win) { return Ui.Rows<ItemSocial>(win.table); }
 
     static void AddFriend(WinSocial win, string name)
     {
@@ -35,16 +37,13 @@ public class SocialTests
         Game.Click(win.btnFind.gameObject);
     }
 
-    static WinSocial FriendOf(MainHallManager main, string name)
+    /// <summary>The social window on the friend list the server holds.</summary>
+    static WinSocial FriendView(MainHallManager main)
     {
         WinSocial win = Open(main);
         Game.Click(win.btnFriend.gameObject);
-        Game.Wait(() => win.tableBg.mainTexture == win.tableBgs[1], "friend view");
-        AddFriend(win, name);
-        Game.Wait(() => Hall.Box("添加好友成功!"), "added");
-        Hall.Answer("确定");
-        Game.Wait(() => Friends(win).Any(f => f.player_name.text == name), "the friend's row");
-        Game.RunUntil(() => true);   // the row starts
+        Game.Wait(() => win.tableBg.mainTexture == win.tableBgs[1] && Friends(win).Length > 0, "friend view");
+        Game.RunUntil(() => true);   // the rows start
         return win;
     }
 
@@ -60,15 +59,15 @@ public class SocialTests
     [Fact]
     public void SendABroadcast()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run(null, main =>
         {
             DialogMsg dialog = Send(Open(main), "");   // nothing written: nothing is sent
             Assert.Equal("发布广播", dialog.title.text);
             Game.RunUntil(() => false, 0.5f);
-            Assert.False(Hall.Tip("发送成功"));
+            Assert.False(Ui.Tip("发送成功"));
             dialog.msg_edit.text = "今晚攻城";
             Game.Click(dialog.btn_msg.gameObject);
-            Game.Wait(() => Hall.Tip("发送成功!"), "sent");
+            Game.Wait(() => Ui.Tip("发送成功!"), "sent");
             Game.Wait(() => !dialog.gameObject.active, "the dialog slides out");
         });
     }
@@ -76,42 +75,36 @@ public class SocialTests
     [Fact]
     public void ReadAndDeleteAMessage()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run((w, p) => p.Messages.Add(new Srv.Msg { Sn = w.NextMsg++, From = Ui.Sn(w, "守卫甲"), FromName = "守卫甲", FromLv = 1, Text = "今晚攻城", Time = DateTime.Now }), main =>
         {
             WinSocial win = Open(main);
-            Send(win, "今晚攻城");
-            Game.Wait(() => Hall.Tip("发送成功!"), "sent");
-            Game.Click(win.btnMessage.gameObject);
-            Game.Wait(() => win.tableBg.mainTexture == win.tableBgs[2], "private view");
-            Game.Click(win.btnBroadcast.gameObject);
-            Game.Wait(() => Hall.Rows<ItemMessage>(win.table).Length == 1, "the broadcast");
-            ItemMessage message = Hall.Rows<ItemMessage>(win.table)[0];
-            Assert.Equal("今晚攻城", message.content.text);
-            Assert.Equal(Access.user.account, message.playerName.text);
+            Assert.Same(win.tableBgs[2], win.tableBg.mainTexture);   // new mail: the private view first
+            ItemMessage message = Ui.Rows<ItemMessage>(win.table).Single();
+            Assert.Equal(new[] { "守卫甲", "Lv:1", "今晚攻城" }, new[] { message.playerName.text, message.playerLv.text, message.content.text });
             Assert.True(message.IsNew && message.newTag.active);
             Game.Click(message.gameObject);
             Game.RunUntil(() => message.newTag == null);
             Assert.False(message.IsNew);
             Game.Click(message.btnDelete.gameObject);
-            Game.Wait(() => Hall.Tip("删除成功!"), "deleted");
-            Assert.Empty(Hall.Rows<ItemMessage>(win.table));
+            Game.Wait(() => Ui.Tip("删除成功!"), "deleted");
+            Assert.Empty(Ui.Rows<ItemMessage>(win.table));
         });
     }
 
     [Fact]
     public void AddAFriend()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run(null, main =>
         {
             WinSocial win = Open(main);
             Game.Click(win.btnFriend.gameObject);
             Game.Wait(() => win.tableBg.mainTexture == win.tableBgs[1], "friend view");
             Assert.Empty(Friends(win));
             AddFriend(win, "无名氏");
-            Game.Wait(() => Hall.Box("玩家不存在"), "no such player");
-            Hall.Answer("确定");
+            Game.Wait(() => Ui.Box("玩家不存在"), "no such player");
+            Ui.Answer("确定");
             AddFriend(win, "守卫甲");
-            Game.Wait(() => Hall.Box("添加好友成功!"), "added");
+            Game.Wait(() => Ui.Box("添加好友成功!"), "added");
             Game.Wait(() => Friends(win).Length == 1, "the friend list again");
             Assert.Equal("守卫甲", Friends(win)[0].player_name.text);
             Assert.Equal("Lv:1", Friends(win)[0].level.text);
@@ -121,34 +114,34 @@ public class SocialTests
     [Fact]
     public void DeleteAFriendAndLookAtFoes()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run((w, p) => { p.Friends.Add(Ui.Sn(w, "守卫乙")); p.Foes.Add(Ui.Sn(w, "守卫丙")); }, main =>
         {
-            WinSocial win = FriendOf(main, "守卫乙");
-            ItemSocial friend = Friends(win)[0];
+            WinSocial win = FriendView(main);
+            ItemSocial friend = Friends(win).Single();
+            Assert.Equal(new[] { "守卫乙", "Lv:2" }, new[] { friend.player_name.text, friend.level.text });
             Game.Click(friend.btn_delete.gameObject);
-            Game.Wait(() => Hall.Box("你确定删除该好友吗？"), "the question");
-            Hall.Answer("取消");
+            Game.Wait(() => Ui.Box("你确定删除该好友吗？"), "the question");
+            Ui.Answer("取消");   // changed mind: the friend stays
             Game.RunUntil(() => !SystemMessage.IsShow);
             Assert.Single(Friends(win));
             Game.Click(friend.btn_delete.gameObject);
-            Game.Wait(() => Hall.Box("你确定删除该好友吗？"), "the question");
-            Hall.Answer("确定");
-            Game.Wait(() => Hall.Tip("删除成功!"), "deleted");
+            Game.Wait(() => Ui.Box("你确定删除该好友吗？"), "the question");
+            Ui.Answer("确定");
+            Game.Wait(() => Ui.Tip("删除成功!"), "deleted");
             Assert.Empty(Friends(win));
 
             Game.Click(win.btnGrudge.gameObject);
-            Game.Wait(() => win.tableBg.mainTexture == win.tableBgs[3], "foe view");
-            Assert.Empty(Friends(win));
+            Game.Wait(() => win.tableBg.mainTexture == win.tableBgs[3] && Friends(win).Length == 1, "foe view");
+            Assert.Equal("守卫丙", Friends(win)[0].player_name.text);
         });
     }
 
     [Fact]
     public void LookAtAnotherPlayersCards()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run((w, p) => p.Friends.Add(Ui.Sn(w, "守卫甲")), main =>
         {
-            ItemSocial friend = Friends(FriendOf(main, "守卫甲"))[0];
-            Game.Click(friend.role[0].gameObject);
+            Game.Click(Friends(FriendView(main))[0].role[0].gameObject);
             ToolTip tip = Game.Find<ToolTip>();
             Assert.Contains("青木童子", tip.propsTitle.text);
             // Without VIP the numbers stay hidden.
@@ -160,48 +153,42 @@ public class SocialTests
     [Fact]
     public void DailyActivityReward()
     {
-        Hall.Run(Game.Server(), main =>
+        // Today: three levels fought and four PVP fights, 70 points.
+        Ui.Run((w, p) => { p.LastLogin = DateTime.Today; p.LiveCount[1] = 3; p.LiveCount[3] = 4; }, main =>
         {
-            // One purchase in the shop is the first task of the day.
-            Game.Click(main.btnShop);
-            Game.Click(Hall.Rows<ItemProp>(Hall.Window<WinShop>(main).grid).First(i => i.gName.text == "神魔令").btnBuy);
-            Game.RunUntil(() => true);
-            Game.Click(Game.Find<BuyProps>().btnSure);
-            Game.Wait(() => Hall.Tip("获得:神魔令×1"), "bought");
-
             Game.Click(main.btnActivity);
-            WinLiveness win = Hall.Window<WinLiveness>(main);
-            Assert.Equal("当前进度:10/150", win.progress.text);
-            Assert.Equal("1/5", Hall.Rows<ItemLiveness>(win.grid).First(r => r.work_name.text == "商城购物").count.text);
+            WinLiveness win = Ui.Window<WinLiveness>(main);
+            Assert.Equal("当前进度:70/335", win.progress.text);
+            Assert.Equal(new[] { "3/3", "0/4", "4/5" }, Ui.Rows<ItemLiveness>(win.grid).Take(3).Select(r => r.count.text));
             Transform tiers = win.slider.transform.parent;
             UILabel first = tiers.FindChild("WidgetPrize_00").GetComponentInChildren<UILabel>();
             UILabel second = tiers.FindChild("WidgetPrize_01").GetComponentInChildren<UILabel>();
-            Assert.Equal("30", second.text);
+            Assert.Equal("134", second.text);
             Game.Click(second.gameObject);   // not reached yet: no reward to ask for
             Assert.Equal("可领取", first.text);
             Game.Click(first.gameObject);
-            Game.Wait(() => Hall.Tip("获得:金币×1\n获得:铜板×500\n获得:战功×5"), "the reward");
+            Game.Wait(() => Ui.Tip("获得:金币×6\n获得:铜板×3350\n获得:战功×33"), "the reward");
             Assert.Equal("已领取", first.text);
-            Assert.Equal("30", second.text);
+            Assert.Equal("134", second.text);
         });
     }
 
     [Fact]
     public void Leaderboards()
     {
-        Hall.Run(Game.Server(), main =>
+        Ui.Run(null, main =>
         {
             main.SendMessage("OnRank");   // as a button wired in the scene would
-            WinBillboard board = Hall.Window<WinBillboard>(main);
-            ItemBillboard[] rows = Hall.Rows<ItemBillboard>(board.grid);
+            WinBillboard board = Ui.Window<WinBillboard>(main);
+            ItemBillboard[] rows = Ui.Rows<ItemBillboard>(board.grid);
             Assert.Equal(4, rows.Length);
             Assert.Equal(new[] { "守卫丙", "排名:1", "等级:3" }, new[] { rows[0].player_name.text, rows[0].ranking.text, rows[0].level.text });
             Game.Click(board.btn_wealth);
-            Game.Wait(() => Hall.Rows<ItemBillboard>(board.grid).All(r => r.level.text == "铜板:5000"), "the wealth board");
-            rows = Hall.Rows<ItemBillboard>(board.grid);
+            Game.Wait(() => Ui.Rows<ItemBillboard>(board.grid).All(r => r.level.text == "铜板:5000"), "the wealth board");
+            rows = Ui.Rows<ItemBillboard>(board.grid);
             Game.Click(board.btn_wealth);   // the board shown already: nothing reloads
             Game.RunUntil(() => false, 0.5f);
-            Assert.Equal(rows, Hall.Rows<ItemBillboard>(board.grid));
+            Assert.Equal(rows, Ui.Rows<ItemBillboard>(board.grid));
         });
     }
 }

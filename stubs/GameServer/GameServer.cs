@@ -34,6 +34,8 @@ public class GameServer
 
     public int TcpPort { get { return tcpPort; } }
     public int HttpPort { get { return http.Port; } }
+    /// <summary>The server's state, for a test that arranges what the database holds.</summary>
+    public World World { get { return world; } }
 
     public void Start()
     {

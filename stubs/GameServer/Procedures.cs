@@ -173,7 +173,6 @@ namespace GameServerStub
             if (!account.Players.TryGetValue((ushort)server, out p))
             {
                 p = w.NewPlayer(account, (ushort)server);
-                StarterTreasures(p);
                 p.Rank = w.Players.Values.Count(x => x.Server == p.Server);
                 if (w.NameTaken(p.Name, p.Server, p)) p.Name = p.Name + p.Sn;
             }

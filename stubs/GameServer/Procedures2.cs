@@ -59,15 +59,6 @@ namespace GameServerStub
             return r;
         }
 
-        /// <summary>A new player starts with one treasure (the last of treasure.xml) and one of each piece of another (the first), to equip and to merge.</summary>
-        void StarterTreasures(Player p)
-        {
-            if (T.Treasures.Count < 2) return;
-            TreasureRow(p, Tables.Int(Tables.Get(T.Treasures[T.Treasures.Count - 1], "sn")))[0] = 1;
-            int[] pieces = TreasureRow(p, Tables.Int(Tables.Get(T.Treasures[0], "sn")));
-            for (int k = 1; k < pieces.Length; k++) pieces[k] = 1;
-        }
-
         Reply TreasureList(Player p)
         {
             List<int[]> info = new List<int[]>();
@@ -555,8 +546,16 @@ namespace GameServerStub
             return sum;
         }
 
-        /// <summary>Five reward tiers of the day's points; the first comes with one task done.</summary>
-        static readonly int[] LiveThresholds = { 10, 30, 60, 100, 150 };
+        /// <summary>Five reward tiers, evenly up to what all of live.xml's tasks can give in a day.</summary>
+        int[] LiveThresholds
+        {
+            get
+            {
+                int max = T.Live.Sum(r => { int[] vv = Tables.Ints(Tables.Get(r, "vv")); return vv.Length > 1 ? vv[0] * vv[1] : 0; });
+                if (max <= 0) return new[] { 100 };
+                return Enumerable.Range(1, 5).Select(i => Math.Max(1, max * i / 5)).Distinct().ToArray();
+            }
+        }
 
         Reply Liveness(Player p)
         {

@@ -119,6 +119,9 @@ namespace GameServerStub
         public int BossSn, BossLife, BossAllLife;
         public DateTime BossEnd;
 
+        /// <summary>A test's arrangement of each new player's belongings, as the database would hold them.</summary>
+        public Action<Player> OnNewPlayer;
+
         public World(Tables t) { T = t; }
 
         public Account FindAccount(string name)
@@ -144,6 +147,7 @@ namespace GameServerStub
             p.Avatar = 1;
             a.Players[server] = p;
             Players[p.Sn] = p;
+            if (OnNewPlayer != null) OnNewPlayer(p);
             return p;
         }
 
