@@ -116,17 +116,16 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        // Unity 3.5's rule, which the game is written for: only active objects are searched, this one first,
-        // each by its own flag (a parent's flag is not inherited: a row just added to a hidden window is active).
+        // Unity's rule: only objects active in the hierarchy are searched, this one first.
         public T GetComponentInChildren<T>()
         {
             foreach (GameObject go in Subtree())
             {
-                if (!go.selfActive) continue;
+                if (!go.activeInHierarchy) continue;
                 foreach (Component c in go.components)
                     if (c is T && !c.destroyed) return (T)(object)c;
             }
-            return selfActive ? Lend<T>() : default(T);
+            return activeInHierarchy ? Lend<T>() : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
