@@ -116,23 +116,24 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        // Unity's rule: only objects active in the hierarchy are searched, this one first.
+        // Only active objects are searched, this one first; "active" is each object's own flag (the legacy `active`
+        // the game sets with SetActiveRecursively): windows fill new rows while they are still hidden (WinMap.BuildMaps).
         public T GetComponentInChildren<T>()
         {
             foreach (GameObject go in Subtree())
             {
-                if (!go.activeInHierarchy) continue;
+                if (!go.selfActive || go.destroyed) continue;
                 foreach (Component c in go.components)
                     if (c is T && !c.destroyed) return (T)(object)c;
             }
-            return activeInHierarchy ? Lend<T>() : default(T);
+            return selfActive && !destroyed ? Lend<T>() : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
         {
             List<T> list = new List<T>();
             foreach (GameObject go in Subtree())
-                if (go.activeInHierarchy) list.AddRange(go.GetComponents<T>());
+                if (go.selfActive && !go.destroyed) list.AddRange(go.GetComponents<T>());
             return list.ToArray();
         }
 
@@ -160,7 +161,7 @@ namespace UnityEngine
             return null;
         }
 
-        // Instantiate: a new active object with new components of the same types; children are not copied.
+        // Instantiate: a new active object with new components of the same types; children are not copied, but serialized arrays keep their elements (Host.CopyArrays).
         internal GameObject Clone()
         {
             GameObject go = new GameObject(name + "(Clone)");
@@ -174,6 +175,7 @@ namespace UnityEngine
             {
                 if (c is Transform || c.destroyed) continue;
                 Component copy = go.AddComponent(c.GetType());
+                Host.CopyArrays(c, copy);
                 Behaviour b = c as Behaviour;
                 if ((object)b != null) ((Behaviour)copy).enabledFlag = b.enabledFlag;
             }

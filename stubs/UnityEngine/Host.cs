@@ -494,6 +494,41 @@ namespace UnityEngine
             return null;
         }
 
+        // Instantiate copies a component's serialized arrays: elements inside the original become blank objects at the same
+        // place in the copy (the engine clones them with the object), other elements (assets, scene objects) are shared.
+        internal static void CopyArrays(Component from, Component to)
+        {
+            for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(AnyInstance))
+                {
+                    Array a = f.GetValue(from) as Array;
+                    if (a == null || a.Length == 0 || f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
+                    Array b = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+                    for (int i = 0; i < a.Length; i++)
+                    {
+                        object e = a.GetValue(i);
+                        Component ec = e as Component;
+                        GameObject eo = (object)ec != null ? ec.gameObject : e as GameObject;
+                        if ((object)eo == null || !from.gameObject.Subtree().Contains(eo)) { b.SetValue(e, i); continue; }
+                        GameObject copy = SamePlace(from.transform, eo.transform, to.transform);
+                        b.SetValue((object)ec == null ? copy : (object)(copy.GetComponent(ec.GetType()) ?? copy.AddComponent(ec.GetType())), i);
+                    }
+                    f.SetValue(to, b);
+                }
+            }
+        }
+
+        // The object under `copyRoot` at the path that leads from `root` to `original`, made of blank objects where missing.
+        static GameObject SamePlace(Transform root, Transform original, Transform copyRoot)
+        {
+            if ((object)original == root) return copyRoot.gameObject;
+            Transform parent = SamePlace(root, original.parentTransform, copyRoot).transform;
+            foreach (Transform child in parent.children)
+                if (child.gameObject.name == original.gameObject.name) return child.gameObject;
+            return NewChild(parent, original.gameObject.name);
+        }
+
         static GameObject NewChild(Component owner, string name)
         {
             GameObject go = new GameObject(name);
