@@ -161,7 +161,7 @@ namespace UnityEngine
             return null;
         }
 
-        // Instantiate: a new active object with new components of the same types; children are not copied, but serialized arrays keep their elements (Host.CopyArrays).
+        // Instantiate: a new active object with new components of the same types; children are not copied, serialized references are (Host.CopyFields).
         internal GameObject Clone()
         {
             GameObject go = new GameObject(name + "(Clone)");
@@ -175,7 +175,7 @@ namespace UnityEngine
             {
                 if (c is Transform || c.destroyed) continue;
                 Component copy = go.AddComponent(c.GetType());
-                Host.CopyArrays(c, copy);
+                Host.CopyFields(c, copy);
                 Behaviour b = c as Behaviour;
                 if ((object)b != null) ((Behaviour)copy).enabledFlag = b.enabledFlag;
             }

@@ -494,23 +494,33 @@ namespace UnityEngine
             return null;
         }
 
-        // Instantiate copies a component's serialized arrays: elements inside the original become blank objects at the same
-        // place in the copy (the engine clones them with the object), other elements (assets, scene objects) are shared.
-        internal static void CopyArrays(Component from, Component to)
+        // Instantiate copies a component's serialized references: what lies outside the original (assets, other prefabs, scene
+        // objects) stays shared; arrays keep their elements, one inside the original becoming a blank object at the same place in
+        // the copy (the engine clones it with the object); a single reference inside keeps the copy's own placeholder.
+        internal static void CopyFields(Component from, Component to)
         {
+            List<GameObject> inside = from.gameObject.Subtree();
             for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(AnyInstance))
                 {
-                    Array a = f.GetValue(from) as Array;
-                    if (a == null || a.Length == 0 || f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
+                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
+                    object v = f.GetValue(from);
+                    Array a = v as Array;
+                    if (a == null)
+                    {
+                        Object o = v as Object;
+                        if ((object)o != null && !o.destroyed && !inside.Contains(o is Component ? ((Component)o).gameObject : o as GameObject)) f.SetValue(to, o);
+                        continue;
+                    }
+                    if (a.Length == 0) continue;
                     Array b = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
                     for (int i = 0; i < a.Length; i++)
                     {
                         object e = a.GetValue(i);
                         Component ec = e as Component;
                         GameObject eo = (object)ec != null ? ec.gameObject : e as GameObject;
-                        if ((object)eo == null || !from.gameObject.Subtree().Contains(eo)) { b.SetValue(e, i); continue; }
+                        if ((object)eo == null || !inside.Contains(eo)) { b.SetValue(e, i); continue; }
                         GameObject copy = SamePlace(from.transform, eo.transform, to.transform);
                         b.SetValue((object)ec == null ? copy : (object)(copy.GetComponent(ec.GetType()) ?? copy.AddComponent(ec.GetType())), i);
                     }
