@@ -754,6 +754,7 @@ public class WinTreasure : WinForm
 			curTreasure.SetHave();
 			
 			ApplyIntegral();
+			UpdateTextInfo();
 			
 			isAnim = false;
 		}
