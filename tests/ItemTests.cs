@@ -153,6 +153,8 @@ public class ItemTests
     {
         WinTreasure win = Ui.Load<WinTreasure>(main, WinFormStyle.WinTreasure);
         win.spallBgs = Game.Blanks(win, "spall_bg", 8).Select(g => g.GetComponent<UISprite>()).ToArray();   // the eight piece places
+        FrameParticle frame = win.frameParticlePrefab.AddComponent<FrameParticle>();   // the merge's frame of eight particles
+        frame.particles = Game.Blanks(frame, "particle", 8).Select(g => g.GetComponent<ParticleSystem>()).ToArray();
         Game.Click(main.btnTreasure);
         return Ui.Window<WinTreasure>(main);
     }
@@ -185,12 +187,6 @@ public class ItemTests
     {
         Ui.Run((w, p) => p.Treasures[1] = new[] { 0, 1, 1, 1 }, main =>
         {
-            // Effects off in the settings: the lights' end needs a FrameParticle prefab with eight particles, data an instantiated blank can't carry.
-            Game.Click(main.btnSetting);
-            SetDialog set = Game.Find<SetDialog>();
-            Game.Click(set.CheckboxEffect.gameObject);
-            set.gameObject.SendMessage("BtnEffect", set.CheckboxEffect.isChecked);   // as the prefab wires the box
-
             WinTreasure win = OpenTreasures(main);
             GameObject button = win.btnLabel.cachedTransform.parent.gameObject;
             // A treasure with missing pieces: they show as places to grab, and the merge is refused.

@@ -4,12 +4,6 @@ using UnityEngine;
 using Xunit;
 using Srv = GameServerStub;
 
-/// <summary>The friend row prefab as its data lays it out: four card pictures.</summary>
-class SocialRow : ItemSocial
-{
-    void Awake() { role = Game.Blanks(this, "role", 4).Select(g => g.GetComponent<UITexture>()).ToArray(); }
-}
-
 /// <summary>The message row prefab as its data lays it out: the content label sits in its own part, which the row hides at start.</summary>
 class MessageRow : ItemMessage
 {
@@ -23,7 +17,8 @@ public class SocialTests
     {
         WinSocial win = Ui.Load<WinSocial>(main, WinFormStyle.WinSocial);
         win.tableBgs = Enumerable.Range(0, 4).Select(i => new Texture2D(1, 1, TextureFormat.ARGB32, false)).ToArray();
-        win.item_social.AddComponent<SocialRow>();
+        ItemSocial row = win.item_social.AddComponent<ItemSocial>();
+        row.role = Game.Blanks(row, "role", 4).Select(g => g.GetComponent<UITexture>()).ToArray();   // four card pictures
         win.item_message.AddComponent<MessageRow>();
         Game.Click(main.btnCommunity);
         return Ui.Window<WinSocial>(main);
