@@ -42,22 +42,15 @@ public class SocialTests
         return win;
     }
 
-    static DialogMsg Send(WinSocial win, string text)
-    {
-        Game.Click(win.btnBroad.gameObject);
-        DialogMsg dialog = Game.Find<DialogMsg>();
-        dialog.msg_edit.text = text;
-        Game.Click(dialog.btn_msg.gameObject);
-        return dialog;
-    }
-
     [Fact]
     public void SendABroadcast()
     {
         Ui.Run(null, main =>
         {
-            DialogMsg dialog = Send(Open(main), "");   // nothing written: nothing is sent
+            Game.Click(Open(main).btnBroad.gameObject);
+            DialogMsg dialog = Game.Find<DialogMsg>();
             Assert.Equal("发布广播", dialog.title.text);
+            Game.Click(dialog.btn_msg.gameObject);   // nothing written: nothing is sent
             Game.RunUntil(() => false, 0.5f);
             Assert.False(Ui.Tip("发送成功"));
             dialog.msg_edit.text = "今晚攻城";
