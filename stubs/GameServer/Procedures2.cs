@@ -227,8 +227,15 @@ namespace GameServerStub
             int price = Tables.Int(Tables.Get(row, "pr"));
             if (p.Gold < price) return Fail("金币不足！", 12);
             p.Gold -= price;
-            // A gift bag holds copper worth a hundred times its price.
-            p.Copper += price * 100;
+            // The bag holds what its text lists after "内含": "铜币N" and "name×N" of props.xml.
+            string ds = Tables.Get(row, "ds");
+            foreach (string part in ds.Substring(ds.IndexOf("内含") + 2).Split('，'))
+            {
+                string[] nv = part.Split('×');
+                var prop = T.Props.FirstOrDefault(r => Tables.Get(r, "nm") == nv[0]);
+                if (part.StartsWith("铜币")) p.Copper += Tables.Int(part.Substring(2));
+                else if (prop != null && nv.Length > 1) p.AddProp(Tables.Int(Tables.Get(prop, "sn")), Tables.Int(nv[1]));
+            }
             Live(p, 9);
             return Reply.Ok(new BuySpreeResult { gold = p.Gold });
         }
