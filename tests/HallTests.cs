@@ -267,7 +267,7 @@ public class HallTests
             com.fenbeto.FENBETOAndroidSDK.NickName = "switched";
             com.fenbeto.FENBETOAndroidSDK.Uin = "another";
             Game.Click(login.touch.gameObject);
-            Game.Wait(() => Access.isLogin && Access.user.account == "switched", "other platform account");
+            Game.Wait(() => Access.isLogin && Access.user.account == "switched" && Client.gameStates.Count == 0, "other platform account");
             Game.Click(login.touch.gameObject);
             Game.Scene<FirstManager>("first");   // a new account chooses its first card
         }

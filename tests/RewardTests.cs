@@ -112,6 +112,7 @@ public class RewardTests
             Game.Click(gamble.btn_type_2);
             Game.Click(gamble.btn_start);
             Game.Wait(() => BoxSays("金币不足"), "the refusal of the 58 wheel");
+            Game.RunUntil(() => false, 0.3f);   // the wheel's own poll sees the refusal a frame after the box
             Game.Click(gamble.btn_type_1);
             Game.Click(gamble.btn_start);
             Game.Wait(() => TipSays("恭喜你抽到了"), "the prize");
