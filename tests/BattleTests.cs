@@ -15,34 +15,9 @@ public class BattleTests
         return Game.Blanks(owner, name, n).Select(go => go.GetComponent<T>()).ToArray();
     }
 
-    /// <summary>The hall's battle panel as the scene lays it out: 4 cards a side,
-    /// 6 treasure slots, the frames the battle plays, 3 result buttons, 2 result backgrounds; the panel hidden until a battle.</summary>
-    static void ArrangeHall(MainHallManager main)
-    {
-        BattleManager b = main.battle;
-        b.selfCards = Blanks<Card>(b, "self", 4);
-        b.rivalCards = Blanks<Card>(b, "rival", 4);
-        b.treasures = Blanks<UITexture>(b, "treasure", 6);
-        UIAtlas art = b.battleAnim;
-        foreach (string frame in "skill_trigger trigger_clan_skill life_add life_reduce attack_add attack_reduce damage_add damage_reduce skill_ban god gold fire devil trigger_soul treasure_show treasure_attack_add treasure_damage_add treasure_life_add".Split(' '))
-            art.spriteList.Add(new UIAtlas.Sprite { name = frame + "_1" });
-        b.skillBanAnim = b.attackSkillAnim = b.damageAddSkillAnim = b.damageReduceSkillAnim = b.lifeSkillAnim = b.soulAnim = b.clanAttackAnim = art;
-        b.treasureAtlas = new[] { art, art };
-        b.result.buttons = Game.Blanks(b.result, "button", 3);
-        b.result.resultBgs = new Texture2D[2];
-        FrameParticle particles = Asset<FrameParticle>();
-        particles.particles = Blanks<ParticleSystem>(particles, "particle", 8);
-        b.result.frameParticlePrefab = particles.gameObject;
-        PrizeAnim prize = Asset<PrizeAnim>();
-        prize.frameParticlePrefab = particles.gameObject;
-        b.result.prizeAnimPrefab = prize.gameObject;
-        b.result.gameObject.active = false;
-        b.gameObject.active = false;
-    }
-
     static void Enter()
     {
-        Game.EnterMain(ArrangeHall);
+        Game.EnterMain();
         hall = Game.Find<MainHallManager>();
     }
 

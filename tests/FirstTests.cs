@@ -49,8 +49,7 @@ public class FirstTests
             Game.Click(first.btn_choose);
             Game.Wait(() => first.show_go.active, "the starter cards");
             Game.Click(first.btn_start);
-            NewUserName user = Game.ArrangeNewUser();
-            Game.RunUntil(() => true);
+            NewUserName user = Game.NewUser();
             user.iptName.text = "一个太长的名字不能用";
             Game.Click(user.btnSure);
             Game.Wait(() => Game.Find<SystemMessage>() != null && Game.Find<SystemMessage>().message.text == "昵称不合法！", "the box");
@@ -62,6 +61,19 @@ public class FirstTests
             Game.Scene<MainHallManager>("main");
             Assert.Equal(name, Access.user.account);
             Assert.Equal(4, Access.user.userAvatar);
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void ANewPlayerGoesFromTheStartThroughTheFirstSceneAndTheNamingIntoTheHallWithNoError()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Game.EnterMain();
+            Game.RunUntil(() => false, 1f);
+            Assert.Empty(Game.Errors);
         }
         finally { Game.Stop(server); }
     }

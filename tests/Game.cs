@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -12,8 +13,17 @@ using Xunit;
 /// <summary>Starts the player on a fresh data folder and runs its frames, ten times faster than real time.</summary>
 public static class Game
 {
+    /// <summary>What the run logged as errors since the last Boot.</summary>
+    public static readonly List<string> Errors = new List<string>();
+
+    static Game()
+    {
+        Host.LogMessage += (level, text) => { if (level == "Error") lock (Errors) Errors.Add(text); };
+    }
+
     public static string Boot(params string[] prefs)
     {
+        lock (Errors) Errors.Clear();
         string dir = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         File.WriteAllLines(Path.Combine(dir, "PlayerPrefs.txt"), prefs.Length > 0 ? prefs : new[] { "Server Address=127.0.0.1" });
@@ -101,24 +111,15 @@ public static class Game
         return Enumerable.Range(0, n).Select(i => owner.transform.FindChild(name + i).gameObject).ToArray();
     }
 
-    /// <summary>Scene `first` as its scene data lays it out (role[0..3], two backgrounds), before it starts.</summary>
-    public static FirstManager ArrangeFirst()
+    /// <summary>The naming prefab the start button opened, once it has started.</summary>
+    public static NewUserName NewUser()
     {
-        FirstManager first = Scene<FirstManager>("first");
-        first.role = Blanks(first, "role", 4);
-        first.bg_anim = Blanks(first, "bg", 2);
-        return first;
+        Wait(() => Find<NewUserName>() != null, "the naming");
+        RunUntil(() => true);
+        return Find<NewUserName>();
     }
 
-    /// <summary>The NewUser prefab the start button opened, its four card pictures arranged, before it starts.</summary>
-    public static NewUserName ArrangeNewUser()
-    {
-        NewUserName name = Find<NewUserName>();
-        name.cards = Blanks(name, "card", 4).Select(go => go.GetComponent<UITexture>()).ToArray();
-        return name;
-    }
-
-    /// <summary>From the start to scene `first` (arranged, not started yet) for a new platform account "pN" (server started by the caller).</summary>
+    /// <summary>From the start to scene `first` (not started yet) for a new platform account "pN" (server started by the caller).</summary>
     public static FirstManager EnterFirst()
     {
         com.fenbeto.FENBETOAndroidSDK.NickName = "p" + ++accounts;
@@ -128,11 +129,11 @@ public static class Game
         LoginManager login = Scene<LoginManager>("login");
         Wait(() => login.btnServer.GetComponentInChildren<UILabel>().text != "", "SDK sign-in");
         Click(login.touch.gameObject);
-        return ArrangeFirst();
+        return Scene<FirstManager>("first");
     }
 
-    /// <summary>From the start to the main hall for a new platform account "pN" (server started by the caller); arrange lays out the hall's scene data before it starts.</summary>
-    public static void EnterMain(Action<MainHallManager> arrange = null)
+    /// <summary>From the start to the main hall for a new platform account "pN" (server started by the caller).</summary>
+    public static void EnterMain()
     {
         FirstManager first = EnterFirst();
         Wait(() => first.btn_choose.GetComponent<UIEventListener>().onClick != null, "roles");
@@ -140,12 +141,10 @@ public static class Game
         Click(first.btn_choose);
         Wait(() => first.show_go.active, "tiro cards");
         Click(first.btn_start);
-        NewUserName name = ArrangeNewUser();
-        RunUntil(() => true);
+        NewUserName name = NewUser();
         name.iptName.text = com.fenbeto.FENBETOAndroidSDK.NickName;
         Click(name.btnSure);
         MainHallManager main = Scene<MainHallManager>("main");
-        if (arrange != null) arrange(main);
         Wait(() => main.btnAccManage.GetComponents<MouseEventForward>().Length > 0, "main hall");
     }
 }

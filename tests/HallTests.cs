@@ -6,15 +6,11 @@ using Xunit;
 
 public class HallTests
 {
-    /// <summary>The main hall for a new platform account, its header's three treasure slots arranged as the scene has them.</summary>
+    /// <summary>The main hall for a new platform account.</summary>
     static MainHallManager Hall()
     {
         Game.EnterMain();
-        MainHallManager hall = Game.Find<MainHallManager>();
-        hall.userInfo.treasure = Game.Blanks(hall.userInfo, "treasure", 3);
-        hall.userInfo.gameObject.SetActive(false);   // the header wakes again with its slots (its first wake, at the load, found none)
-        hall.userInfo.gameObject.SetActive(true);
-        return hall;
+        return Game.Find<MainHallManager>();
     }
 
     static bool Tip(string text)
@@ -145,7 +141,6 @@ public class HallTests
             Answer("确定");
             Game.Wait(() => Game.Find<NoviceChest>() != null, "novice chest");
             NoviceChest chest = Game.Find<NoviceChest>();
-            chest.chestTexs = new[] { new Texture2D(2, 2, TextureFormat.RGBA32, false), new Texture2D(2, 2, TextureFormat.RGBA32, false) };   // its two frames, as the prefab has them
             Assert.Equal("0", hall.userInfo.copper.text);
             Game.RunUntil(() => true);
             Game.Click(chest.chest.gameObject);
@@ -188,13 +183,13 @@ public class HallTests
             MainHallManager hall = Hall();
             Game.Click(hall.btnSetting);
             SetDialog set = Game.Find<SetDialog>();
+            Game.RunUntil(() => true);
             Assert.True(set.CheckboxMusic.isChecked && set.CheckboxSound.isChecked && set.CheckboxEffect.isChecked);
-            // Each checkbox sends its new state to the dialog's handler, as the prefab wires them.
-            foreach (var box in new[] { new { c = set.CheckboxMusic, f = "BtnMusic" }, new { c = set.CheckboxSound, f = "BtnSound" }, new { c = set.CheckboxEffect, f = "BtnEffect" } })
+            // Each checkbox sends its new state to the dialog's handler.
+            foreach (UICheckbox box in new[] { set.CheckboxMusic, set.CheckboxSound, set.CheckboxEffect })
             {
-                Game.Click(box.c.gameObject);
-                set.gameObject.SendMessage(box.f, box.c.isChecked);
-                Assert.Equal("已关闭", box.c.GetComponentInChildren<UILabel>().text);
+                Game.Click(box.gameObject);
+                Assert.Equal("已关闭", box.GetComponentInChildren<UILabel>().text);
             }
             Assert.False(Access.music || Access.effect || Game.Find<MusicPlayer>().enabled);
             Assert.Equal(0f, NGUITools.soundVolume);
@@ -281,7 +276,7 @@ public class HallTests
         try
         {
             MainHallManager hall = Hall();
-            ChatWin chat = hall.btnChat.AddComponent<ChatWin>();   // the hall's chat panel, as the scene has it
+            ChatWin chat = hall.btnChat.GetComponent<ChatWin>();
             Game.RunUntil(() => true);
             Game.Click(chat.btnOpen.gameObject);
             Game.Click(chat.btnSend.gameObject);   // an empty line sends nothing

@@ -14,13 +14,7 @@ public class RewardTests
         server = Game.Server();
         server.World.OnNewPlayer = arrange;
         Game.EnterMain();
-        MainHallManager hall = Game.Find<MainHallManager>();
-        // The header woke during the load, before its three treasure slots could be laid out (its wake-up
-        // stopped there, so it never listened for user-info updates): it wakes again with them, as in the scene.
-        hall.userInfo.treasure = Game.Blanks(hall.userInfo, "treasure", 3);
-        hall.userInfo.enabled = false;
-        hall.userInfo.enabled = true;
-        return hall;
+        return Game.Find<MainHallManager>();
     }
 
     static GameServerStub.Player Me { get { return server.World.Players[Access.user.userSN]; } }

@@ -166,7 +166,7 @@ public class SocialTests
     {
         Ui.Run(null, main =>
         {
-            main.SendMessage("OnRank");   // as a button wired in the scene would
+            Game.Click(main.transform.FindChild("btnRank").gameObject);
             WinBillboard board = Ui.Window<WinBillboard>(main);
             ItemBillboard[] rows = Ui.Rows<ItemBillboard>(board.grid);
             Assert.Equal(4, rows.Length);

@@ -23,6 +23,7 @@ namespace Player
         public static void Boot(string dataFolder)
         {
             Host.Scenes = Scenes;
+            Host.Layouts = SceneData.Layouts;
             Host.Start(Path.GetFullPath(dataFolder), "system");
         }
 

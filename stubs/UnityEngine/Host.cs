@@ -12,6 +12,9 @@ namespace UnityEngine
         // Scene name -> manager component type (a null value is an empty scene); set by the player.
         public static IDictionary<string, Type> Scenes;
 
+        // Component type -> its scene and prefab data, laid out when such a component is made, before it wakes; set by the player.
+        public static IDictionary<Type, Action<Component>> Layouts;
+
         public static bool QuitRequested { get; internal set; }
 
         public static event Action<string, string> LogMessage;
@@ -204,7 +207,12 @@ namespace UnityEngine
             if ((object)mb != null) behaviours.Add(mb);
             filling.Add(c);
             fillDepth++;
-            try { FillPlaceholders(c); }
+            try
+            {
+                FillPlaceholders(c);
+                Action<Component> layout;
+                if (Layouts != null && Layouts.TryGetValue(c.GetType(), out layout)) layout(c);
+            }
             finally { fillDepth--; }
             if (fillDepth > 0) return;
             Component[] ready = filling.ToArray();
@@ -220,7 +228,7 @@ namespace UnityEngine
             UpdateState(c);
         }
 
-        // Instantiate: the serialized fields' values (not delegates), with references into the copied tree remapped.
+        // Instantiate: the serialized fields' values (not delegates; lists copied), with references into the copied tree remapped.
         internal static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
@@ -230,7 +238,8 @@ namespace UnityEngine
                     if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     Type ft = f.FieldType;
-                    if (!ft.IsValueType && ft != typeof(string) && !ft.IsArray && !typeof(Object).IsAssignableFrom(ft)) continue;
+                    bool list = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>);
+                    if (!ft.IsValueType && ft != typeof(string) && !ft.IsArray && !list && !typeof(Object).IsAssignableFrom(ft)) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
             }
@@ -241,6 +250,8 @@ namespace UnityEngine
             Object o = value as Object;
             Object copy;
             if ((object)o != null) return map.TryGetValue(o, out copy) ? copy : o;
+            IList list = value as IList;
+            if (list != null && !(value is Array)) return Activator.CreateInstance(value.GetType(), list);   // a serialized List<T>: a list of its own
             Array a = value as Array;
             if (a == null) return value;
             Array b = (Array)a.Clone();

@@ -1,4 +1,5 @@
-// Stands in for NGUI's UICheckbox: a click toggles it; checking one of a radio group unchecks the others; each change sends OnActivate(bool).
+// Stands in for NGUI's UICheckbox: a click toggles it; checking one of a radio group unchecks the others; each change sends OnActivate(bool),
+// and functionName(bool) to the receiver a scene sets.
 using UnityEngine;
 
 public class UICheckbox : MonoBehaviour
@@ -8,6 +9,8 @@ public class UICheckbox : MonoBehaviour
 
     public UISprite checkSprite;
     public bool startsChecked = true;
+    public GameObject eventReceiver;
+    public string functionName = "OnActivate";
     /// <summary>When set, the checkboxes under it with the same root form a radio group.
     /// Not serialized, so the player leaves it null instead of giving it a blank placeholder (which would make every checkbox a radio button).</summary>
     [System.NonSerialized]
@@ -57,5 +60,7 @@ public class UICheckbox : MonoBehaviour
         if (checkSprite != null) checkSprite.alpha = state ? 1f : 0f;
         current = this;
         gameObject.SendMessage("OnActivate", mChecked, SendMessageOptions.DontRequireReceiver);
+        if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+            eventReceiver.SendMessage(functionName, mChecked, SendMessageOptions.DontRequireReceiver);
     }
 }
