@@ -10,27 +10,15 @@ public class BattleTests
     static BattleManager Bm { get { return hall.battle; } }
     static BattleResult Res { get { return hall.battle.result; } }
 
-    static T[] Blanks<T>(Component owner, string name, int n) where T : Component
-    {
-        return Game.Blanks(owner, name, n).Select(go => go.GetComponent<T>()).ToArray();
-    }
-
     static void Enter()
     {
         Game.EnterMain();
         hall = Game.Find<MainHallManager>();
     }
 
-    /// <summary>The blank prefab asset carrying T, as the windows' prefabs reference their parts.</summary>
-    static T Asset<T>() where T : Component
+    /// <summary>Clicks a hall tab; returns the window once it shows.</summary>
+    static T Open<T>(GameObject tab) where T : WinForm
     {
-        return ((GameObject)Resources.Load("Prefab/" + typeof(T).Name)).GetComponent<T>();
-    }
-
-    /// <summary>Clicks a hall tab after arrange has laid out the window's prefab; returns the window once it shows.</summary>
-    static T Open<T>(GameObject tab, Action<T> arrange = null) where T : WinForm
-    {
-        if (arrange != null) arrange(Asset<T>());
         Game.Click(tab);
         T win = Game.Find<T>();
         Game.Wait(() => hall.CurWinForm == win && win.Active, typeof(T).Name);
@@ -39,9 +27,7 @@ public class BattleTests
 
     static WinMap OpenMap()
     {
-        ItemDetailMap item = Asset<ItemDetailMap>();
-        item.cardRole = Blanks<UITexture>(item, "role", 4);
-        return Open<WinMap>(hall.btnBattle, m => m.item_detail_map = item.gameObject);
+        return Open<WinMap>(hall.btnBattle);
     }
 
     static ItemDetailMap[] Stages(WinMap map)
@@ -192,17 +178,9 @@ public class BattleTests
         finally { Game.Stop(server); }
     }
 
-    /// <summary>The player rows' prefab: four card pictures each.</summary>
-    static GameObject PlayerRow()
-    {
-        ItemPlayer row = Asset<ItemPlayer>();
-        row.role = Blanks<UITexture>(row, "role", 4);
-        return row.gameObject;
-    }
-
     static WinRank OpenRank()
     {
-        return Open<WinRank>(hall.btnContest, w => w.prefabPlayer = PlayerRow());
+        return Open<WinRank>(hall.btnContest);
     }
 
     static ItemPlayer Row(Component list, string name)
@@ -303,9 +281,7 @@ public class BattleTests
         try
         {
             Enter();
-            ItemBabel floor = Asset<ItemBabel>();
-            floor.award_count = Enumerable.Range(0, 3).Select(i => floor.transform.FindChild("award" + i + "/count").GetComponent<UILabel>()).ToArray();
-            WinBabel babel = Open<WinBabel>(hall.btnHell, b => { b.rank = Blanks<UILabel>(b, "rank", 5); b.prefab = floor.gameObject; });
+            WinBabel babel = Open<WinBabel>(hall.btnHell);
             Assert.Equal("所在层:1", babel.cur.text);
             Assert.Equal("0", babel.freeNum.text);
             ItemBabel[] floors = babel.grid.GetComponentsInChildren<ItemBabel>();
@@ -348,7 +324,7 @@ public class BattleTests
         try
         {
             Enter();
-            WinBoss boss = Open<WinBoss>(hall.btnBoss, b => b.rank = Blanks<Transform>(b, "rank", 5));
+            WinBoss boss = Open<WinBoss>(hall.btnBoss);
             FightBossInfo info = Access.mFightBossInfo;
             Assert.Equal(info.bossInfo.boss_cur_life + "/" + info.bossInfo.boss_all_life, boss.boss_blood_number.text);
             Assert.Equal(1f, boss.boss_blood.sliderValue);
@@ -393,7 +369,7 @@ public class BattleTests
         try
         {
             Enter();
-            WinMaze maze = Open<WinMaze>(hall.btnFate, m => m.maps = Game.Blanks(m, "map", 6));
+            WinMaze maze = Open<WinMaze>(hall.btnFate);
             Assert.Equal("剩余次数:10", maze.remainTimes.text);
             Assert.Empty(maze.maps[0].GetComponentsInChildren<UITexture>());
             Assert.All(maze.maps.Skip(1), m => Assert.Same(maze.lockMat, m.GetComponentsInChildren<UITexture>().Single().material));
@@ -404,12 +380,6 @@ public class BattleTests
             Game.Click(maze.maps[0]);
             Game.Wait(() => maze.detail.active && !maze.map.active, "the route");
 
-            // The die: its sprite with the faces, played by its frame animation, which keeps it.
-            FrameAnimation roll = maze.dice.GetComponent<FrameAnimation>();
-            roll.destroy = roll.disappear = false;
-            UIAtlas dice = (roll.sprite = maze.dice.GetComponent<UISprite>()).atlas = Asset<UIAtlas>();
-            for (int i = 1; i <= 6; i++)
-                dice.spriteList.Add(new UIAtlas.Sprite { name = "dice_" + i });
             int length = GameData.GetMazeObstacles(1).Length, rolls = 0;
             while (Access.mMazeGo.obstacleName != "fight" && rolls < 10)
             {
@@ -445,9 +415,7 @@ public class BattleTests
         try
         {
             Enter();
-            ItemSocial row = Asset<ItemSocial>();
-            row.role = Blanks<UITexture>(row, "role", 4);
-            WinSocial social = Open<WinSocial>(hall.btnCommunity, w => { w.tableBgs = Enumerable.Range(0, 4).Select(i => new Texture2D(1, 1, TextureFormat.ARGB32, false)).ToArray(); w.item_social = row.gameObject; });
+            WinSocial social = Open<WinSocial>(hall.btnCommunity);
             Game.Click(social.btnFriend.gameObject);
             Game.Wait(() => !AppStatusBar.IsShow && social.tableBg.mainTexture == social.tableBgs[1], "the friends");
             Assert.Empty(social.table.GetComponentsInChildren<ItemSocial>());
@@ -488,9 +456,8 @@ public class BattleTests
         try
         {
             Enter();
-            WinTreasure treasure = Open<WinTreasure>(hall.btnTreasure, w => w.spallBgs = Blanks<UISprite>(w, "slot", 8));
+            WinTreasure treasure = Open<WinTreasure>(hall.btnTreasure);
             Assert.Equal("射日弓", treasure.treNameLab.text);
-            Asset<WinGrab>().prefabPlayer = PlayerRow();
             GrabMark(treasure, 1);
             WinGrab grab = Game.Find<WinGrab>();
             Game.Wait(() => hall.CurWinForm == grab && grab.Active, "the grab list");

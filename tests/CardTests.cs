@@ -13,9 +13,6 @@ public class CardTests : IDisposable
     {
         Game.EnterMain();
         hall = Game.Find<MainHallManager>();
-        foreach (GameObject tab in new[] { hall.btnHome, hall.btnSummon })
-            tab.transform.FindChild("glow");   // the tab's glow sprite, as the scene has it (BtnSelect)
-        ArrangePrefabs();
     }
 
     public void Dispose() { Game.Stop(server); }
@@ -53,55 +50,6 @@ public class CardTests : IDisposable
     }
 
     static Card[] Shown(WinCard win) { return win.cardPanel.GetComponentsInChildren<Card>(); }
-
-    /// <summary>A prefab's script, to lay out the parts it indexes at fixed places as the prefab has them.</summary>
-    static T Prefab<T>(string name = null) where T : Component
-    {
-        return (Resources.Load("Prefab/" + (name ?? typeof(T).Name)) as GameObject).GetComponent<T>();
-    }
-
-    /// <summary>The parts the card windows index at fixed places, laid out in their prefabs as the prefabs have them.</summary>
-    static void ArrangePrefabs()
-    {
-        PopCardOption pop = Prefab<PopCardOption>("pop_card_option");
-        pop.card = Part<Card>(pop, "card");
-        FrameParticle sparks = pop.effect;
-        sparks.particles = Game.Blanks(sparks, "p", 8).Select(go => go.GetComponent<ParticleSystem>()).ToArray();
-        WinGroup deck = Prefab<WinGroup>();
-        deck.cards = Game.Blanks(deck, "card", 4).Select((go, i) => Slot(go, new Vector3(200 * i - 300, 0, 0))).ToArray();
-        WinStrengthen strengthen = Prefab<WinStrengthen>();
-        strengthen.backPic = new[] { new Texture2D(1, 1, TextureFormat.RGB24, false), new Texture2D(1, 1, TextureFormat.RGB24, false) };
-        StrengthenPage page = Prefab<StrengthenPage>();   // the pages are prefabs of their own
-        page.card = Part<Card>(page, "card");
-        strengthen.prefabStrength = page.gameObject;
-        RefreshSkillPage skill = Prefab<RefreshSkillPage>();
-        skill.oldCard = Part<Card>(skill, "oldCard");
-        skill.newCard = Part<Card>(skill, "newCard");
-        strengthen.prefabSkill = skill.gameObject;
-        WinUpStar star = Prefab<WinUpStar>();
-        star.upCards = Game.Blanks(star, "upCard", 2).Select((go, i) => Slot(go, new Vector3(i == 0 ? -309 : 303, 36, 0))).ToArray();
-        star.glows = Game.Blanks(star, "glow", 3).Select(go => go.GetComponent<TweenAlpha>()).ToArray();
-        star.effects = Game.Blanks(star, "effect", 2).Select(go => go.GetComponent<ParticleSystem>()).ToArray();
-        WinBuyCard shop = Prefab<WinBuyCard>();
-        Transform[] slots = Game.Blanks(shop, "slot", 3).Select(go => go.transform).ToArray();
-        shop.cards = slots.Select(t => t.FindChild("card").GetComponent<Card>()).ToArray();
-        shop.prices = slots.Select(t => t.FindChild("price").GetComponent<UILabel>()).ToArray();
-        shop.buyBtns = slots.Select(t => t.FindChild("buy").gameObject).ToArray();
-    }
-
-    /// <summary>The prefab's own part (not one found elsewhere in the scene).</summary>
-    static T Part<T>(Component owner, string name) where T : Component
-    {
-        return owner.transform.FindChild(name).GetComponent<T>();
-    }
-
-    /// <summary>A card one drags by itself, at its place.</summary>
-    static Card Slot(GameObject go, Vector3 at)
-    {
-        go.transform.localPosition = at;
-        go.GetComponent<UIDragObject>().target = go.transform;
-        return go.GetComponent<Card>();
-    }
 
     WinBuyCard OpenShop()
     {

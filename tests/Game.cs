@@ -69,12 +69,14 @@ public static class Game
         return server;
     }
 
-    /// <summary>Ends a run: the client's connection and threads, then the server.</summary>
+    /// <summary>Ends a run: the client's connection and threads, then the server; the run must have logged no error.</summary>
     public static void Stop(GameServer server)
     {
         Client.Close();
         if (server != null)
             server.Stop();
+        lock (Errors)
+            Assert.True(Errors.Count == 0, "the run logged: " + string.Join("\n", Errors));
     }
 
     public static T Find<T>() where T : Component
@@ -103,12 +105,6 @@ public static class Game
     {
         Wait(() => Application.loadedLevelName == name && Find<T>() != null, "scene " + name);
         return Find<T>();
-    }
-
-    /// <summary>n blank children name0.. of owner, as scene data.</summary>
-    public static GameObject[] Blanks(Component owner, string name, int n)
-    {
-        return Enumerable.Range(0, n).Select(i => owner.transform.FindChild(name + i).gameObject).ToArray();
     }
 
     /// <summary>The naming prefab the start button opened, once it has started.</summary>

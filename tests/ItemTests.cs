@@ -151,10 +151,6 @@ public class ItemTests
 
     static WinTreasure OpenTreasures(MainHallManager main)
     {
-        WinTreasure win = Ui.Load<WinTreasure>(main, WinFormStyle.WinTreasure);
-        win.spallBgs = Game.Blanks(win, "spall_bg", 8).Select(g => g.GetComponent<UISprite>()).ToArray();   // the eight piece places
-        FrameParticle frame = win.frameParticlePrefab.AddComponent<FrameParticle>();   // the merge's frame of eight particles
-        frame.particles = Game.Blanks(frame, "particle", 8).Select(g => g.GetComponent<ParticleSystem>()).ToArray();
         Game.Click(main.btnTreasure);
         return Ui.Window<WinTreasure>(main);
     }

@@ -129,7 +129,6 @@ public class RewardTests
             ItemBackpack row = cube();
             Game.Click(row.button);
             SlotMachine slot = Game.Find<SlotMachine>();
-            slot.effects = Game.Blanks(slot, "effect", 1).Select(g => g.GetComponent<ParticleSystem>()).ToArray();
             Game.RunUntil(() => true);
             Game.Click(slot.btn_start);
             Game.Wait(() => slot.info.text == "恭喜你抽到了" + Access.playResult.desc, "the prize");

@@ -4,22 +4,11 @@ using UnityEngine;
 using Xunit;
 using Srv = GameServerStub;
 
-/// <summary>The message row prefab as its data lays it out: the content label sits in its own part, which the row hides at start.</summary>
-class MessageRow : ItemMessage
-{
-    void Awake() { content.transform.parent = transform.FindChild("detail"); }
-}
-
 public class SocialTests
 {
-    /// <summary>Opens the social window and lays out its data: a background for each of the four views and the two row prefabs.</summary>
+    /// <summary>Opens the social window.</summary>
     static WinSocial Open(MainHallManager main)
     {
-        WinSocial win = Ui.Load<WinSocial>(main, WinFormStyle.WinSocial);
-        win.tableBgs = Enumerable.Range(0, 4).Select(i => new Texture2D(1, 1, TextureFormat.ARGB32, false)).ToArray();
-        ItemSocial row = win.item_social.AddComponent<ItemSocial>();
-        row.role = Game.Blanks(row, "role", 4).Select(g => g.GetComponent<UITexture>()).ToArray();   // four card pictures
-        win.item_message.AddComponent<MessageRow>();
         Game.Click(main.btnCommunity);
         return Ui.Window<WinSocial>(main);
     }

@@ -46,11 +46,21 @@ namespace Player
                 atlas.spriteList.Add(new UIAtlas.Sprite { name = name });
         }
 
-        /// <summary>A die that rolls through its own sprite's frames dice_1..dice_6.</summary>
+        /// <summary>A die that rolls through its own sprite's frames dice_1..dice_6 and stays.</summary>
         static void Dice(UISprite die)
         {
-            die.GetComponent<FrameAnimation>().sprite = die;
+            FrameAnimation roll = die.GetComponent<FrameAnimation>();
+            roll.sprite = die;
+            roll.destroy = roll.disappear = false;
             Frames(die.atlas, "dice_1", "dice_2", "dice_3", "dice_4", "dice_5", "dice_6");
+        }
+
+        /// <summary>A card that is dragged by itself, at its place in the window.</summary>
+        static Card Slot(GameObject go, Vector3 at)
+        {
+            go.transform.localPosition = at;
+            go.GetComponent<UIDragObject>().target = go.transform;
+            return go.GetComponent<Card>();
         }
 
         /// <summary>A child of the owner whose click sends a method's name to the target, as a scene wires a button.</summary>
@@ -121,6 +131,72 @@ namespace Player
             });
             Add<FrameParticle>(p => p.particles = Blanks<ParticleSystem>(p, "particle", 8));
             Add<PrizeAnim>(p => p.frameParticlePrefab = Prefab("FrameParticle"));
+            Add<PopUpLevel>(p => p.frameParticlePrefab = Prefab("FrameParticle"));
+
+            // The card windows.
+            Add<PopCardOption>(p => p.card = p.transform.FindChild("card").GetComponent<Card>());
+            Add<WinGroup>(w => w.cards = Blanks(w, "card", 4).Select((go, i) => Slot(go, new Vector3(200 * i - 300, 0, 0))).ToArray());
+            Add<WinStrengthen>(w =>
+            {
+                w.backPic = Textures(2);
+                w.prefabStrength = Prefab("StrengthenPage");
+                w.prefabSkill = Prefab("RefreshSkillPage");
+            });
+            Add<StrengthenPage>(p => p.card = p.transform.FindChild("card").GetComponent<Card>());
+            Add<RefreshSkillPage>(p =>
+            {
+                p.oldCard = p.transform.FindChild("oldCard").GetComponent<Card>();
+                p.newCard = p.transform.FindChild("newCard").GetComponent<Card>();
+            });
+            Add<WinUpStar>(w =>
+            {
+                w.upCards = Blanks(w, "upCard", 2).Select((go, i) => Slot(go, new Vector3(i == 0 ? -309 : 303, 36, 0))).ToArray();
+                w.glows = Blanks<TweenAlpha>(w, "glow", 3);
+                w.effects = Blanks<ParticleSystem>(w, "effect", 2);
+            });
+            Add<WinBuyCard>(w =>
+            {
+                Transform[] slots = Blanks(w, "slot", 3).Select(go => go.transform).ToArray();
+                w.cards = slots.Select(t => t.FindChild("card").GetComponent<Card>()).ToArray();
+                w.prices = slots.Select(t => t.FindChild("price").GetComponent<UILabel>()).ToArray();
+                w.buyBtns = slots.Select(t => t.FindChild("buy").gameObject).ToArray();
+            });
+
+            // The battle windows.
+            Add<WinMap>(w => w.item_detail_map = Prefab("ItemDetailMap"));
+            Add<ItemDetailMap>(i => i.cardRole = Blanks<UITexture>(i, "role", 4));
+            Add<WinRank>(w => w.prefabPlayer = Prefab("ItemPlayer"));
+            Add<WinGrab>(w => w.prefabPlayer = Prefab("ItemPlayer"));
+            Add<ItemPlayer>(i => i.role = Blanks<UITexture>(i, "role", 4));
+            Add<WinTreasure>(w =>
+            {
+                w.spallBgs = Blanks<UISprite>(w, "spall_bg", 8);
+                w.frameParticlePrefab = Prefab("FrameParticle");
+            });
+            Add<WinBabel>(w =>
+            {
+                w.rank = Blanks<UILabel>(w, "rank", 5);
+                w.prefab = Prefab("ItemBabel");
+            });
+            Add<ItemBabel>(i => i.award_count = Enumerable.Range(0, 3).Select(n => i.transform.FindChild("award" + n + "/count").GetComponent<UILabel>()).ToArray());
+            Add<WinBoss>(w => w.rank = Blanks<Transform>(w, "rank", 5));
+            Add<WinMaze>(w =>
+            {
+                w.maps = Blanks(w, "map", 6);
+                Dice(w.dice.GetComponent<UISprite>());
+            });
+
+            // The social window, its rows, and the rows that hide a part of their own.
+            Add<WinSocial>(w =>
+            {
+                w.tableBgs = Textures(4);
+                w.item_social = Prefab("ItemSocial");
+                w.item_message = Prefab("ItemMessage");
+            });
+            Add<ItemSocial>(i => i.role = Blanks<UITexture>(i, "role", 4));
+            Add<ItemMessage>(i => i.content.transform.parent = i.transform.FindChild("detail"));
+            Add<ItemVIP>(i => i.bg.parent = i.transform.FindChild("detail"));
+            Add<SlotMachine>(m => m.effects = Blanks<ParticleSystem>(m, "effect", 8));
         }
     }
 }
