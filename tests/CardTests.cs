@@ -393,4 +393,44 @@ public class CardTests : IDisposable
         Assert.Equal(copper - cost, Access.user.copper);
         Assert.False(win.upCards[0].gameObject.active);
     }
+
+    [Fact]
+    public void TheAltarSacrificesTwoBoughtCardsButRefusesADeckCard()
+    {
+        WinBuyCard shop = OpenShop();
+        uint first = Buy(shop, 0).cardSN;
+        Game.Click(Game.Find<PopCardOption>().btnClose);
+        uint second = Buy(shop, 1).cardSN;
+        Game.Click(Game.Find<PopCardOption>().btnClose);
+        Func<uint[]> onServer = () => server.World.Players[Access.user.userSN].Cards.Select(c => c.Sn).ToArray();
+
+        WinUpSoul altar = Open<WinUpSoul>(Open<WinGroup>(hall.btnCast).btn_altar);   // the deck window's altar: nothing picked
+        Func<ItemCard[]> listed = () => altar.cardGrid.GetComponentsInChildren<ItemCard>();
+        Assert.Equal(onServer().OrderBy(sn => sn), listed().Select(c => c.SN).OrderBy(sn => sn));
+        Assert.DoesNotContain(listed(), c => c.Selected);
+        ItemCard inDeck = listed().First(c => Access.group.cardSN.Contains(c.SN));
+        Game.Click(inDeck.gameObject);
+        Game.Click(altar.btnStart.gameObject);
+        Game.Wait(() => BoxSays("上阵的战灵不能献祭！"), "the refusal");
+        Answer("确定");
+        Assert.Equal(6, onServer().Length);
+        Assert.Equal(6, listed().Length);
+        Escape();
+
+        WinCard win = Open<WinCard>(hall.btnAtlas);
+        Game.Click(Shown(win).First(c => c.SN == first).gameObject);
+        altar = Open<WinUpSoul>(Game.Find<PopCardOption>().btnSoul);   // the popup's card is picked already
+        Assert.Equal(new[] { first }, listed().Where(c => c.Selected).Select(c => c.SN));
+        Game.Click(listed().First(c => c.SN == second).gameObject);
+        Assert.Contains("战灵祭献成功", NextTip(() => Game.Click(altar.btnStart.gameObject)));
+        Assert.Equal(4, onServer().Length);
+        Assert.DoesNotContain(first, onServer());
+        Assert.DoesNotContain(second, onServer());
+        Assert.Equal(onServer().OrderBy(sn => sn), listed().Select(c => c.SN).OrderBy(sn => sn));
+
+        Escape();   // back to the collection, read again
+        Game.Wait(() => hall.CurWinForm is WinCard, "the collection");
+        Game.Wait(() => Shown(win).Length == 4, "the four cards left");
+        Assert.Empty(Game.Errors);
+    }
 }
