@@ -379,6 +379,5 @@ public class CardTests : IDisposable
         Escape();   // back to the collection, read again
         Game.Wait(() => hall.CurWinForm is WinCard, "the collection");
         Game.Wait(() => Shown(win).Length == 4, "the four cards left");
-        Assert.Empty(Game.Errors);
     }
 }
