@@ -134,19 +134,12 @@ namespace Player
             Add<PopUpLevel>(p => p.frameParticlePrefab = Prefab("FrameParticle"));
 
             // The card windows.
-            Add<PopCardOption>(p => p.card = p.transform.FindChild("card").GetComponent<Card>());
             Add<WinGroup>(w => w.cards = Blanks(w, "card", 4).Select((go, i) => Slot(go, new Vector3(200 * i - 300, 0, 0))).ToArray());
             Add<WinStrengthen>(w =>
             {
                 w.backPic = Textures(2);
                 w.prefabStrength = Prefab("StrengthenPage");
                 w.prefabSkill = Prefab("RefreshSkillPage");
-            });
-            Add<StrengthenPage>(p => p.card = p.transform.FindChild("card").GetComponent<Card>());
-            Add<RefreshSkillPage>(p =>
-            {
-                p.oldCard = p.transform.FindChild("oldCard").GetComponent<Card>();
-                p.newCard = p.transform.FindChild("newCard").GetComponent<Card>();
             });
             Add<WinUpStar>(w =>
             {
