@@ -21,15 +21,14 @@ public static class Game
         Host.LogMessage += (level, text) => { if (level == "Error") lock (Errors) Errors.Add(text); };
     }
 
-    public static string Boot(params string[] prefs)
+    /// <summary>Starts the player on a fresh data folder with those command-line options (Player.Program.NoSdk).</summary>
+    public static string Boot(params string[] options)
     {
         lock (Errors) Errors.Clear();
         string dir = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
-        File.WriteAllLines(Path.Combine(dir, "PlayerPrefs.txt"), prefs.Length > 0 ? prefs : new[] { "Server Address=127.0.0.1" });
-        Player.Program.Boot(dir);   // the data path first: the game's statics read it when they are set up
-        ResetGameStatics();
-        Player.Program.Boot(dir);
+        File.WriteAllLines(Path.Combine(dir, "PlayerPrefs.txt"), new[] { "Server Address=127.0.0.1" });
+        Restart(dir, options);
         return dir;
     }
 
@@ -83,12 +82,13 @@ public static class Game
     }
 
     /// <summary>Starts the player again on the data folder of an earlier run, as a new process would.</summary>
-    public static void Restart(string dir)
+    public static void Restart(string dir, params string[] options)
     {
-        Client.Close();
-        Player.Program.Boot(dir);
+        Client.Close();   // a previous run's connection, if any
+        string[] args = new[] { dir }.Concat(options).ToArray();
+        Player.Program.Boot(args);   // the data path first: the game's statics read it when they are set up
         ResetGameStatics();
-        Player.Program.Boot(dir);
+        Player.Program.Boot(args);
     }
 
     static int accounts;
@@ -124,7 +124,6 @@ public static class Game
     {
         com.fenbeto.FENBETOAndroidSDK.NickName = "p" + ++accounts;
         com.fenbeto.FENBETOAndroidSDK.Uin = Guid.NewGuid().ToString("N");
-        Client.Close();   // a previous run's connection, if any
         Boot();
         LoginManager login = Scene<LoginManager>("login");
         Wait(() => login.btnServer.GetComponentInChildren<UILabel>().text != "", "SDK sign-in");

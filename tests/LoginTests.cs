@@ -34,17 +34,26 @@ public class LoginTests
         return login;
     }
 
-    /// <summary>The login scene without the platform SDK: the login window, with its two backgrounds as the prefab has them.</summary>
-    static WinLogin LoginWindow()
+    /// <summary>The player started without the platform SDK (again on an earlier run's data folder, if given): its login window.</summary>
+    static WinLogin LoginWindow(string dir = null)
     {
-        LoginManager login = Login();
-        SDKComponent.Open = false;
-        WinLogin win = (WinLogin)WinForm.LoadWinForm(login, WinFormStyle.WinLogin);
-        win.bgs = new Texture2D[2];
-        win.bg.material = new Material(null);
-        Game.Wait(() => win.Active, "the login window");
+        if (dir == null)
+            Game.Boot(Player.Program.NoSdk);
+        else
+            Game.Restart(dir, Player.Program.NoSdk);
+        Login();
+        WinLogin win = null;
+        Game.Wait(() => (win = (WinLogin)WinForm.GetWinForm(WinFormStyle.WinLogin)) != null && win.Active, "the login window");
         Game.RunUntil(() => true);
         return win;
+    }
+
+    /// <summary>The account the window made enters the game: the touch area leads a new one to scene `first`.</summary>
+    static void Enter()
+    {
+        Game.Wait(() => serverLabel.text == "一区", "the server button");
+        Game.Click(Game.Find<LoginManager>().touch.gameObject);
+        Game.Scene<FirstManager>("first");
     }
 
     static void Register(WinLogin win, string account, string password)
@@ -120,11 +129,9 @@ public class LoginTests
         GameServer server = Game.Server();
         try
         {
-            Game.Boot();
             Register(LoginWindow(), "lianghe", "secret1");
             Game.Wait(() => serverLabel.text == "一区", "the registration");
-            Game.Restart(Application.persistentDataPath);
-            WinLogin win = LoginWindow();
+            WinLogin win = LoginWindow(Application.persistentDataPath);
             Assert.Equal("lianghe", win.account.text);
             string saved = win.password.text;
             win.password.text = "wrong12";
@@ -145,14 +152,14 @@ public class LoginTests
         GameServer server = Game.Server();
         try
         {
-            Game.Boot();
             WinLogin win = LoginWindow();
             Register(win, "a", "secret1");
             Game.Wait(() => Box().Contains("账号长度不足"), "the short account box");
             win.account.text = "xinren";
             Game.Click(win.btnRight);
-            Game.Wait(() => serverLabel.text == "一区", "the server button");
+            Enter();
             Assert.Equal("xinren", PlayerPrefs.GetString("Account", ""));
+            Assert.Equal("xinren", GameData.User.account);
         }
         finally { Game.Stop(server); }
     }
@@ -163,14 +170,14 @@ public class LoginTests
         GameServer server = Game.Server();
         try
         {
-            Game.Boot();
             WinLogin win = LoginWindow();
             Game.Click(win.btnRight);
             Game.Click(win.btnCenter);
-            Game.Wait(() => serverLabel.text == "一区", "the server button");
+            Enter();
             Assert.True(Access.fastReg);
             Assert.StartsWith("guest", Access.account);
             Assert.Equal(Access.account, PlayerPrefs.GetString("Account", ""));
+            Assert.Equal(1, GameData.User.fastUser);
         }
         finally { Game.Stop(server); }
     }

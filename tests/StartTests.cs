@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -42,5 +45,36 @@ public class StartTests
             Assert.Equal("system", Application.loadedLevelName);
         }
         finally { Game.Stop(server); }
+    }
+
+    [Fact]
+    public void WithoutThePlatformSdkTheStartOffersANewerClientAndDownloadsIt()
+    {
+        // The server's files: its content with a newer client version in UpdateFile.xml and that package under dl/.
+        string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "content");
+        string content = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N"));
+        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(content + file.Substring(shipped.Length)));
+            File.Copy(file, content + file.Substring(shipped.Length));
+        }
+        string update = Path.Combine(content, "rlsz/UpdateFile.xml");
+        File.WriteAllText(update, File.ReadAllText(update).Replace("v=\"3.5.6.1\"", "v=\"3.5.7.0\""));
+        byte[] package = new byte[300000];
+        new System.Random(16).NextBytes(package);
+        Directory.CreateDirectory(Path.Combine(content, "rlsz/dl"));
+        File.WriteAllBytes(Path.Combine(content, "rlsz/dl/game.apk"), package);
+        GameServer server = new GameServer(content);
+        server.Start();
+        try
+        {
+            Game.Boot(Player.Program.NoSdk);
+            Assert.True(Game.RunUntil(() => BoxSays("客户端有新版本，是否更新？")));
+            Game.Click(Game.Find<SystemMessage>().win.GetComponentsInChildren<MouseEventForward>().First(m => (string)m.Param == "确定").gameObject);
+            string apk = Application.temporaryCachePath + "/apk/game.apk";
+            Assert.True(Game.RunUntil(() => Game.Find<DownloadCom>() == null && File.Exists(apk)));
+            Assert.Equal(package, File.ReadAllBytes(apk));
+        }
+        finally { Game.Stop(server); Directory.Delete(content, true); }
     }
 }

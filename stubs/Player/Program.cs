@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 
@@ -20,16 +21,22 @@ namespace Player
             { "main", typeof(MainHallManager) },
         };
 
-        public static void Boot(string dataFolder)
+        /// <summary>The start's option for a build without the platform SDK (SDKComponent.Open = false).</summary>
+        public const string NoSdk = "--no-sdk";
+
+        /// <summary>The command line: [data folder] [--no-sdk].</summary>
+        public static void Boot(string[] args)
         {
             Host.Scenes = Scenes;
             Host.Layouts = SceneData.Layouts;
-            Host.Start(Path.GetFullPath(dataFolder), "system");
+            if (args.Contains(NoSdk))
+                SDKComponent.Open = false;
+            Host.Start(Path.GetFullPath(args.FirstOrDefault(a => a != NoSdk) ?? "data"), "system");
         }
 
         public static int Main(string[] args)
         {
-            Boot(args.Length > 0 ? args[0] : "data");
+            Boot(args);
             Stopwatch clock = Stopwatch.StartNew();
             double last = 0;
             while (!Host.QuitRequested)

@@ -507,7 +507,7 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || f.IsNotSerialized) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-                    if (f.GetValue(c) != null) continue;
+                    if (f.GetValue(c) != null || (!f.IsPublic && f.FieldType == typeof(Material))) continue;   // a widget's own material: copied, never blank (a sprite draws with its atlas's)
                     object value = Placeholder(c, f.Name, f.FieldType);
                     if (value != null) f.SetValue(c, value);
                 }

@@ -8,7 +8,7 @@ public class UIWidget : MonoBehaviour
     Color mColor = Color.white;
     int mDepth;
     Pivot mPivot = Pivot.Center;
-    Material mMat;
+    [SerializeField] Material mMat;   // serialized as in NGUI: Instantiate copies it
     Transform mTrans;
     UIPanel mPanel;
 
