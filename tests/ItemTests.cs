@@ -22,9 +22,6 @@ static class Ui
 
     public static uint Sn(Srv.World w, string name) { return w.Players.Values.First(x => x.Name == name).Sn; }
 
-    /// <summary>Loads window T hidden, as the hall does on its first opening, so a test can lay out its scene data before the click that opens it.</summary>
-    public static T Load<T>(MainHallManager main, WinFormStyle style) where T : WinForm { return (T)WinForm.LoadWinForm(main, style); }
-
     /// <summary>Runs until window T is the hall's current one, shown.</summary>
     public static T Window<T>(MainHallManager main) where T : WinForm
     {
