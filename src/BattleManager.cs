@@ -237,10 +237,10 @@ public class BattleManager : MonoBehaviour
                             // or beyond the array throws, and the catch only logs it, leaving
                             // isFirst as it was set before the failing read.
                             isFirst = Access.levelRecord.record[subLevel - 1] == 0;
-                            // When the cleared stage is the last one the record array holds,
-                            // highLevel is advanced here because there is no further entry to
-                            // unlock.
-                            if (isFirst && subLevel >= Access.levelRecord.record.Length)//无数据库，后面关卡为零
+                            // When the stage is won for the first time and is the last one the
+                            // record array holds, highLevel is advanced here because there is no
+                            // further entry to unlock.
+                            if (isFirst && Access.battle.result > 0 && subLevel >= Access.levelRecord.record.Length)//无数据库，后面关卡为零
                             {
                                 Access.levelRecord.highLevel += 1;
                             }

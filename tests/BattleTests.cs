@@ -550,4 +550,48 @@ public class BattleTests
         }
         finally { Game.Stop(server); }
     }
+
+    [Fact]
+    public void Job45_ALostFirstTryOfAChaptersLastStageLeavesTheNextChapterLocked()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            Enter();
+            GameServerStub.Player me = server.World.Players[Access.user.userSN];
+            me.Stars["1,1"] = me.Stars["1,2"] = 1;
+            Action<int> deck = strength => { foreach (uint sn in me.Deck) me.Card(sn).Atk = me.Card(sn).Dmg = strength; };
+            deck(0);
+            WinMap map = OpenMap();
+            Func<string> next = () => map.mapParent.GetChild(1).GetComponentInChildren<UISprite>().spriteName;
+
+            Fight(Stages(map)[2].btnFight, "1|1|3");
+            WaitResult();
+            Assert.True(Access.battle.result <= 0);
+            Game.Click(Res.buttons[2]);
+            Game.Wait(() => !Bm.gameObject.active && hall.CurWinForm == map && map.Active, "the map again");
+            Assert.Equal("btn_map_disable", next());
+            Game.Click(map.mapParent.GetChild(1).gameObject);
+            Game.RunUntil(() => false, 0.5f);
+            Assert.Equal("山脚", Stages(map)[0].mapName.text);
+
+            deck(1000);
+            Fight(Stages(map)[2].btnFight, "1|1|3");
+            // The chapter's first clear tells its story before the result.
+            Game.Wait(() => Game.Find<BattlePlot>() != null && Game.Find<BattlePlot>().GetComponent<BoxCollider>().enabled, "the story");
+            while (Game.Find<BattlePlot>() != null)
+            {
+                Game.Click(Game.Find<BattlePlot>().gameObject);
+                Game.RunUntil(() => Game.Find<BattlePlot>() == null, 0.2f);
+            }
+            WaitResult();
+            Assert.True(Access.battle.result > 0);
+            Game.Click(Res.buttons[2]);
+            Game.Wait(() => !Bm.gameObject.active && hall.CurWinForm == map && map.Active, "the map again");
+            Assert.NotEqual("btn_map_disable", next());
+            Game.Click(map.mapParent.GetChild(1).gameObject);
+            Game.Wait(() => Stages(map)[0].mapName.text == "谷口", "the next chapter's stages");
+        }
+        finally { Game.Stop(server); }
+    }
 }
