@@ -100,6 +100,9 @@ public static class Game
 
     public static void Wait(Func<bool> done, string what) { Assert.True(RunUntil(done), "waiting for " + what); }
 
+    /// <summary>A row's folding part, shown and unfolded (y scale 1).</summary>
+    public static bool Unfolded(Transform part) { return part.gameObject.active && part.localScale.y == 1; }
+
     /// <summary>Runs until scene `name` is loaded with its manager T, before the manager starts.</summary>
     public static T Scene<T>(string name) where T : Component
     {

@@ -208,7 +208,16 @@ public class HallTests
             Game.Click(hall.btnHelp);
             HelpDialog help = Game.Find<HelpDialog>();
             Game.RunUntil(() => true);
-            Assert.Equal(new[] { "游戏简介", "关卡", "竞技场" }, help.GetComponentsInChildren<ItemHelp>().Take(3).Select(i => i.outline.text));
+            ItemHelp[] outlines = help.GetComponentsInChildren<ItemHelp>();
+            Assert.Equal(new[] { "游戏简介", "关卡", "竞技场" }, outlines.Take(3).Select(i => i.outline.text));
+            Assert.False(Game.Unfolded(outlines[1].node.transform));
+            Game.Click(outlines[1].gameObject);
+            Game.Wait(() => Game.Unfolded(outlines[1].node.transform), "the outline's topics");
+            UILabel[] topics = outlines[1].node.GetComponentsInChildren<UILabel>();
+            Assert.Equal(new[] { "挑战关卡", "星级" }, topics.Select(t => t.text));
+            Game.Click(topics[1].gameObject);
+            Assert.Equal("关卡:星级", help.title.text);
+            Assert.Equal("关卡：星级的说明。", help.desc.text);
             Game.Click(help.btnShut.gameObject);
 
             Game.Click(hall.btnBoss);

@@ -30,6 +30,13 @@ public class RewardTests
         return box != null && box.gameObject.active && box.message.text.Contains(text);
     }
 
+    /// <summary>The back key.</summary>
+    static void Back()
+    {
+        Host.PressKey(KeyCode.Escape);
+        Game.RunUntil(() => true);
+    }
+
     static T Field<T>(object owner, string name)
     {
         return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
@@ -179,7 +186,11 @@ public class RewardTests
             WinRecharge win = Game.Find<WinRecharge>();
             Game.RunUntil(() => true);
             Game.Click(win.btn_vip);
-            Assert.Equal("VIP 10 (需充值10000金币)", win.scroll_weight.FindChild("vip_9").GetComponent<ItemVIP>().title.text);
+            ItemVIP top = win.scroll_weight.FindChild("vip_9").GetComponent<ItemVIP>();
+            Assert.Equal("VIP 10 (需充值10000金币)", top.title.text);
+            Assert.False(Game.Unfolded(top.bg.parent));
+            Game.Click(top.gameObject);
+            Game.Wait(() => Game.Unfolded(top.bg.parent), "the tier's background");
         }
         finally { Game.Stop(server); }
     }
@@ -242,9 +253,25 @@ public class RewardTests
             Game.RunUntil(() => true);
             Game.Click(anno.GetComponentsInChildren<MouseEventForward>().First(m => m.Param is string[] && ((string[])m.Param)[1] == "25,10").gameObject);
             WinRechargeType win = Game.Find<WinRechargeType>();
-            ItemRechargeType cards = win.scroll_weight.GetComponentsInChildren<ItemRechargeType>().Single();
-            Assert.Equal("充值卡充值", cards.title.text);
-            RcTyButton mobile = cards.allBtn.GetComponentsInChildren<RcTyButton>().Single();
+            ItemRechargeType[] types = win.scroll_weight.GetComponentsInChildren<ItemRechargeType>();
+            Assert.Equal(new[] { "充值卡充值", "支付宝充值", "游戏卡充值" }, types.Select(t => t.title.text));
+            // Only the first row starts unfolded; a folded row's click shows its buttons.
+            Assert.Empty(types[2].allBtn.GetComponentsInChildren<RcTyButton>());
+            Game.Click(types[2].gameObject);
+            Game.Wait(() => Game.Unfolded(types[2].bg.parent), "the game cards");
+            RcTyButton[] games = types[2].allBtn.GetComponentsInChildren<RcTyButton>();
+            Assert.Equal(10, games.Length);   // all but 完美, which has no 10
+            Game.Click(games[0].btn.gameObject);
+            Assert.Equal("骏网游戏卡充值", win.title.text);
+            Assert.Equal(new[] { "序列号", "密码" }, Game.Find<RechargeDialog>().w_2.GetComponentsInChildren<RechargeInput>().Select(i => i.title.text));
+            Back();
+            Assert.Equal("请选择充值方式", win.title.text);
+            Game.Click(types[1].gameObject);
+            Assert.Equal("支付宝充值", win.title.text);
+            Assert.Equal("10", Game.Find<RechargeDialog>().w_2.GetComponentInChildren<RechargeInput>().input.text);
+            Back();
+
+            RcTyButton mobile = types[0].allBtn.GetComponentsInChildren<RcTyButton>().Single();
             Assert.Equal("移动", mobile.label.text);
             Game.Click(mobile.btn.gameObject);
             Assert.Equal("移动手机话费充值", win.title.text);

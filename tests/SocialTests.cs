@@ -59,8 +59,9 @@ public class SocialTests
             ItemMessage message = Ui.Rows<ItemMessage>(win.table).Single();
             Assert.Equal(new[] { "守卫甲", "Lv:1", "今晚攻城" }, new[] { message.playerName.text, message.playerLv.text, message.content.text });
             Assert.True(message.IsNew && message.newTag.active);
+            Assert.False(Game.Unfolded(message.content.transform.parent));
             Game.Click(message.gameObject);
-            Game.RunUntil(() => message.newTag == null);
+            Game.Wait(() => message.newTag == null && Game.Unfolded(message.content.transform.parent), "the text shown");
             Assert.False(message.IsNew);
             Game.Click(message.btnDelete.gameObject);
             Game.Wait(() => Ui.Tip("删除成功!"), "deleted");

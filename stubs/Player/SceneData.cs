@@ -71,6 +71,15 @@ namespace Player
             button.functionName = method;
         }
 
+        /// <summary>A row whose click folds its part open and shut: NGUI's button tween on the row, aimed at the part's tween of its y scale (0 folded, 1 open).</summary>
+        static void Folding(Component row, GameObject part)
+        {
+            TweenScale fold = part.GetComponent<TweenScale>();
+            fold.from = new Vector3(1, 0, 1);
+            fold.enabled = false;
+            row.GetComponent<UIButtonTween>().tweenTarget = part;
+        }
+
         static SceneData()
         {
             // Scene `first` and the naming prefab.
@@ -179,7 +188,7 @@ namespace Player
                 Dice(w.dice.GetComponent<UISprite>());
             });
 
-            // The social window, its rows, and the rows that hide a part of their own.
+            // The social window, its rows, and the rows that fold a part of their own open.
             Add<WinSocial>(w =>
             {
                 w.tableBgs = Textures(4);
@@ -187,8 +196,22 @@ namespace Player
                 w.item_message = Prefab("ItemMessage");
             });
             Add<ItemSocial>(i => i.role = Blanks<UITexture>(i, "role", 4));
-            Add<ItemMessage>(i => i.content.transform.parent = i.transform.FindChild("detail"));
-            Add<ItemVIP>(i => i.bg.parent = i.transform.FindChild("detail"));
+            Add<ItemMessage>(i =>
+            {
+                i.content.transform.parent = i.transform.FindChild("detail");
+                Folding(i, i.content.transform.parent.gameObject);
+            });
+            Add<ItemVIP>(i =>
+            {
+                i.bg.parent = i.transform.FindChild("detail");
+                Folding(i, i.bg.parent.gameObject);
+            });
+            Add<ItemRechargeType>(i =>
+            {
+                i.bg.parent = i.allBtn.transform.parent = i.transform.FindChild("detail");
+                Folding(i, i.bg.parent.gameObject);
+            });
+            Add<ItemHelp>(i => Folding(i, i.node));
             Add<SlotMachine>(m => m.effects = Blanks<ParticleSystem>(m, "effect", 8));
         }
     }
