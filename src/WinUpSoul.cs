@@ -6,6 +6,8 @@ using System.Collections.Generic;
 /// Altar screen. The list shows every card the player owns; a click picks a card as an offering or
 /// puts it back, and the start button sacrifices the picked cards. The server refuses deck cards.
 /// Opened with 127 from the card popup, the popup's card (Access.selectData) starts out picked.
+/// The soul buttons choose the soul that the offerings feed (attack, damage, life: GameData.GetSoulData's
+/// types 1, 2, 3); the window shows that soul's level, exp and value, attack's on opening.
 /// </summary>
 public class WinUpSoul : WinForm {
 
@@ -13,13 +15,20 @@ public class WinUpSoul : WinForm {
 	public MouseEventForward btnStart;
 	public UIGrid cardGrid;
 	public UIDraggablePanel cardPanel;
+	public MouseEventForward[] btnSouls;
+	public UILabel soulInfo;
 
 	private List<ItemCard> cards = new List<ItemCard> ();
 	//祭献的战灵
 	private List<uint> offers = new List<uint> ();
+	//祭献喂养的战魂
+	private int soulType = 1;
 
 	void Awake() {
 		btnStart.SetClick (Sacrifice);
+		for (int i = 0; i < btnSouls.Length; i++) {
+			btnSouls [i].SetClick<int> (ChooseSoul, i + 1);
+		}
 	}
 
 	public override void Initialization(int value)
@@ -30,6 +39,7 @@ public class WinUpSoul : WinForm {
 		if (initValue == 127 && Access.selectData.sn != 0) {
 			offers.Add (Access.selectData.sn);
 		}
+		ChooseSoul (1);
 		Messenger.Broadcast<string>(MessageType.AppStatusBarEnter, "努力加载中...");
 		Manager.StartCoroutine (OnLoad ());
 	}
@@ -102,6 +112,17 @@ public class WinUpSoul : WinForm {
 		}
 	}
 
+	void ChooseSoul(int type) {
+		soulType = type;
+		ShowSoul ();
+	}
+
+	void ShowSoul() {
+		int curLevel, nxtLevel, curExp, nxtExp, curValue, nxtValue;
+		GameData.GetSoulData (soulType, out curLevel, out nxtLevel, out curExp, out nxtExp, out curValue, out nxtValue);
+		soulInfo.text = "等级:" + curLevel + "→" + nxtLevel + "\n经验:" + curExp + "/" + nxtExp + "\n数值:" + curValue + "→" + nxtValue;
+	}
+
 	void Sacrifice() {
 		if (offers.Count > 0) {
 			StartCoroutine (OnSacrifice ());
@@ -112,8 +133,7 @@ public class WinUpSoul : WinForm {
 		Messenger.Broadcast<string>(MessageType.AppStatusBarEnter, "请稍后...");
 		float timeout = 0;
 		Access.optionFlag = 0;
-		// The window offers no choice of option.
-		Client.SacrificeCard (string.Empty, offers.ToArray ());
+		Client.SacrificeCard (soulType.ToString (), offers.ToArray ());
 		while (Access.optionFlag == 0) {
 			timeout += 0.1f;
 			if (timeout > 30f) {
@@ -137,6 +157,18 @@ public class WinUpSoul : WinForm {
 			offers.Clear ();
 			cardGrid.Reposition ();
 			Messenger.Broadcast<string>(MessageType.TipTool, "[00FF00]战灵祭献成功！[-]");
+			// The player's info again, for the fed soul's new exp.
+			bool waiting = true;
+			Callback updated = delegate { waiting = false; };
+			Messenger.AddListener (MessageType.UpadteUserInfo, updated);
+			Client.UpdateUserInfo ();
+			timeout = 0;
+			while (waiting && timeout <= 30f) {
+				timeout += 0.1f;
+				yield return new WaitForSeconds (0.1f);
+			}
+			Messenger.RemoveListener (MessageType.UpadteUserInfo, updated);
+			ShowSoul ();
 		}
 		Messenger.Broadcast (MessageType.AppStatusBarExit);
 	}

@@ -343,19 +343,23 @@ public class CardTests : IDisposable
     }
 
     [Fact]
-    public void TheAltarSacrificesTwoBoughtCardsButRefusesADeckCard()
+    public void TheAltarFeedsTheChosenSoulWithTwoBoughtCardsButRefusesADeckCard()
     {
+        GameServerStub.Player me = server.World.Players[Access.user.userSN];
+        me.ShopCards = new[] { 2, 5, 1 };   // two of rarity 1: 20 exp each
+        me.ShopRefreshAt = DateTime.Now.AddHours(1);
         WinBuyCard shop = OpenShop();
         uint first = Buy(shop, 0).cardSN;
         Game.Click(Game.Find<PopCardOption>().btnClose);
         uint second = Buy(shop, 1).cardSN;
         Game.Click(Game.Find<PopCardOption>().btnClose);
-        Func<uint[]> onServer = () => server.World.Players[Access.user.userSN].Cards.Select(c => c.Sn).ToArray();
+        Func<uint[]> onServer = () => me.Cards.Select(c => c.Sn).ToArray();
 
         WinUpSoul altar = Open<WinUpSoul>(Open<WinGroup>(hall.btnCast).btn_altar);   // the deck window's altar: nothing picked
         Func<ItemCard[]> listed = () => altar.cardGrid.GetComponentsInChildren<ItemCard>();
         Assert.Equal(onServer().OrderBy(sn => sn), listed().Select(c => c.SN).OrderBy(sn => sn));
         Assert.DoesNotContain(listed(), c => c.Selected);
+        Assert.Equal("等级:0→1\n经验:0/100\n数值:0→5", altar.soulInfo.text);   // the attack soul
         ItemCard inDeck = listed().First(c => Access.group.cardSN.Contains(c.SN));
         Game.Click(inDeck.gameObject);
         Game.Click(altar.btnStart.gameObject);
@@ -370,7 +374,12 @@ public class CardTests : IDisposable
         altar = Open<WinUpSoul>(Game.Find<PopCardOption>().btnSoul);   // the popup's card is picked already
         Assert.Equal(new[] { first }, listed().Where(c => c.Selected).Select(c => c.SN));
         Game.Click(listed().First(c => c.SN == second).gameObject);
+        Game.Click(altar.btnSouls[1].gameObject);
+        Assert.Equal("伤害", altar.btnSouls[1].GetComponentInChildren<UILabel>().text);
+        Assert.Equal("等级:0→1\n经验:0/100\n数值:0→3", altar.soulInfo.text);
         Assert.Contains("战灵祭献成功", NextTip(() => Game.Click(altar.btnStart.gameObject)));
+        Assert.Equal(new[] { 0, 40, 0 }, new[] { me.AttackExp, me.DamageExp, me.LifeExp });
+        Game.Wait(() => altar.soulInfo.text == "等级:0→1\n经验:40/100\n数值:0→3", "the damage soul's new exp");
         Assert.Equal(4, onServer().Length);
         Assert.DoesNotContain(first, onServer());
         Assert.DoesNotContain(second, onServer());

@@ -512,8 +512,8 @@ namespace GameServerStub
             foreach (PCard c in cards.Distinct())
             {
                 int exp = 10 * (Rare(c) + 1) * c.Level;
-                if (opt.Contains("d")) p.DamageExp += exp;
-                else if (opt.Contains("l")) p.LifeExp += exp;
+                if (opt == "2") p.DamageExp += exp;
+                else if (opt == "3") p.LifeExp += exp;
                 else p.AttackExp += exp;
                 p.Cards.Remove(c);
             }

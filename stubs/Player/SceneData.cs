@@ -156,6 +156,13 @@ namespace Player
                 w.glows = Blanks<TweenAlpha>(w, "glow", 3);
                 w.effects = Blanks<ParticleSystem>(w, "effect", 2);
             });
+            Add<WinUpSoul>(w =>
+            {
+                w.btnSouls = Blanks<MouseEventForward>(w, "soul", 3);
+                string[] names = { "攻击", "伤害", "血魂" };
+                for (int i = 0; i < 3; i++)
+                    w.btnSouls[i].GetComponentInChildren<UILabel>().text = names[i];
+            });
             Add<WinBuyCard>(w =>
             {
                 Transform[] slots = Blanks(w, "slot", 3).Select(go => go.transform).ToArray();

@@ -5,7 +5,7 @@ public class UILabel : UIWidget
 {
     public enum Effect { None, Shadow }
 
-    string mText = "";
+    [SerializeField] string mText = "";
     [SerializeField] UIFont mFont;
     int mLineWidth;
     int mMaxLineCount;
