@@ -697,18 +697,16 @@ public class ByteConvert
         }
         else if (type == typeof(short) || type == typeof(ushort))
         {
-            // Convert.ToUInt16 on a negative short throws OverflowException. The cast path in
-            // Int16ToBytes does not.
-            bytes = UInt16ToBytes(Convert.ToUInt16(value));
+            // The casts keep the bit pattern, so a negative short is written as its two's complement.
+            bytes = type == typeof(short) ? Int16ToBytes((short)value) : UInt16ToBytes((ushort)value);
         }
         else if (type == typeof(int) || type == typeof(uint))
         {
-            bytes = UInt32ToBytes(Convert.ToUInt32(value));
+            bytes = type == typeof(int) ? Int32ToBytes((int)value) : UInt32ToBytes((uint)value);
         }
         else if (type == typeof(long) || type == typeof(ulong))
         {
-            // Convert.ToInt64 throws for ulong values above long.MaxValue.
-            bytes = Int64ToBytes(Convert.ToInt64(value));
+            bytes = type == typeof(long) ? Int64ToBytes((long)value) : UInt64ToBytes((ulong)value);
         }
         return bytes;
     }

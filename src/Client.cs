@@ -130,7 +130,7 @@ public class Client
         	Debug.Log(server);
 			IPAddress serverAdd = Dns.GetHostAddresses(server)[0];
 			IPEndPoint iep = new IPEndPoint(serverAdd, port);	
-			client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			client = new Socket(serverAdd.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 			client.Connect(iep);	
 			Heartbeat();
 				
@@ -147,7 +147,13 @@ public class Client
 		{
 			while (true)
 			{				
-				receivedBytes += client.Receive(buffer, receivedBytes, Math.Min(1024, buffer.Length - receivedBytes), SocketFlags.None);
+				int received = client.Receive(buffer, receivedBytes, Math.Min(1024, buffer.Length - receivedBytes), SocketFlags.None);
+				// Zero bytes: the server closed the connection; the timer's heartbeat check reconnects.
+				if (received == 0)
+				{
+					break;
+				}
+				receivedBytes += received;
 				if (receivedBytes > 0)
 				{					
 					AnalysisPacket();

@@ -19,7 +19,7 @@ public class DownloadCom:MonoBehaviour
 
 	private void Update ()
 	{
-		if(isDownload&&totleBytes>0)
+		if(isDownload&&(totleBytes>0||done))
 		{
 			text.text=percent+"% ("+(totleBytes/1048576.00f).ToString("f2")+"MB)";
 			

@@ -1617,7 +1617,7 @@ public class GameData
 	{
 		if (Access.language == 0)
 			return;
-		TextAsset asset = Resources.Load("Language/Language.txt", typeof(TextAsset)) as TextAsset;
+		TextAsset asset = Resources.Load("Language/Language", typeof(TextAsset)) as TextAsset;
 		if (asset == null || asset.bytes == null)
 		{
 			Access.language = 0;
@@ -1641,7 +1641,7 @@ public class GameData
 			if (string.IsNullOrEmpty(text))
 				continue;
 			
-			string[] texts = text.Split(split, StringSplitOptions.RemoveEmptyEntries);
+			string[] texts = line.Substring(line.IndexOf('\t') + 1).Split(split, StringSplitOptions.RemoveEmptyEntries);
 			if (texts.Length <= Access.language)
 				continue;
 			

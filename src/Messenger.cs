@@ -44,12 +44,12 @@ public static class Messenger
         }
         List<Delegate> list = eventTable[MessageType];
         // Duplicates are compared by delegate equality, so the same target and method is refused
-        // with a warning; a static handler has a null Target, so ToString here would throw.
+        // with a warning; a static handler has a null Target, which prints as empty.
         foreach (Delegate d in list)
         {
             if (d == handler)
             {
-                Debug.LogWarning(string.Format("The event type {0} contains a method {1},you can't add the same method {2}.", MessageType, (d.Target.ToString() + ":" + d.Method.ToString()), (handler.Target.ToString() + ":" + handler.Method.ToString())));
+                Debug.LogWarning(string.Format("The event type {0} contains a method {1},you can't add the same method {2}.", MessageType, (d.Target + ":" + d.Method), (handler.Target + ":" + handler.Method)));
                 return;
             }
         }
@@ -194,11 +194,10 @@ public static class Messenger
                     d.DynamicInvoke(parm);
                     b = true;
                 }
-                catch
+                catch (Exception e)
                 {
-                    // A throwing handler resets the result to false even if earlier handlers
-                    // succeeded; only the last call's outcome counts.
-                    b = false;
+                    // A throwing handler is logged; the result still tells whether any call succeeded.
+                    Debug.LogError(e);
                 }
             }
         }

@@ -26,7 +26,7 @@ public struct Task
             return;
         }
         // Arguments are matched by exact runtime type, so a derived type or boxed int passed for a
-        // long parameter is rejected, and a null argument throws here.
+        // long parameter is rejected; a null argument is bound as it is.
         ParameterInfo[] pArray = func.Method.GetParameters();
         int pLength = pArray.Length;
 
@@ -36,7 +36,7 @@ public struct Task
         {
             if (i < aLength)
             {
-                if (pArray[i].ParameterType != param[i].GetType())
+                if (param[i] != null && pArray[i].ParameterType != param[i].GetType())
                 {
                     Debug.LogError(string.Format("建立任务失败！输入的第[{0}]个参数类型[{1}]与任务委托所需的参数类型[{2}]不匹配。", i + 1, param[i].GetType(), pArray[i].ParameterType));
                     return;

@@ -57,8 +57,7 @@ public class Test:MonoBehaviour
                      
                      if (lines[i].Contains(".") && lines[i].Contains(":"))
                      {
-                            // An address is written out only when the next one starts, so the
-                            // final address is never added.
+                            // An address is written out when the next one starts; the last one after the loop.
                             if (!string.IsNullOrEmpty(oneAddr)) ips.Add(oneAddr.Replace("\n",string.Empty));
                             oneAddr = lines[i].Trim()+"@";
                      }
@@ -68,7 +67,7 @@ public class Test:MonoBehaviour
                             oneAddr += lines[i].Trim();
 
               }
-
+              if (!string.IsNullOrEmpty(oneAddr)) ips.Add(oneAddr.Replace("\n",string.Empty));
 
               text = string.Join("\n", ips.ToArray());
               FileHelper.WriteFile("d:/temp/http2.txt", Encoding.UTF8.GetBytes(text));

@@ -76,8 +76,9 @@ public abstract class WinForm : MonoBehaviour
 	void OnDestroy()
 	{
 		// Removing the entry by style lets the next LoadWinForm for that style instantiate a fresh
-		// instance.
-		forms.Remove(style);
+		// instance; an entry already taken by a newer instance stays.
+		if (GetWinForm(style) == this)
+			forms.Remove(style);
 		Resources.UnloadUnusedAssets();
 		if (manager != null)
 			manager.SendMessage("WinFormRemoved", SendMessageOptions.DontRequireReceiver);
@@ -245,9 +246,7 @@ public abstract class WinForm : MonoBehaviour
 		{
 			if (wf != null)
 			{
-				// Only the component is destroyed, not the GameObject, and the registry is
-				// emptied.
-				Destroy(wf);
+				Destroy(wf.gameObject);
 			}
 		}
 		forms.Clear();

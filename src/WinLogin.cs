@@ -170,7 +170,7 @@ public class WinLogin : WinForm
 
 	private void OnRegisterSubmit()
 	{
-		if (curView == 0)
+		if (curView == 1)
 		{
 			Register();
 		}

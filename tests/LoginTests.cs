@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using com.fenbeto;
 using UnityEngine;
 using Xunit;
@@ -192,7 +194,10 @@ public class LoginTests
             string key = Access.user.key;
             AppStatusBar bar = Game.Find<AppStatusBar>();
             Game.Wait(() => !AppStatusBar.IsShow, "a quiet hall");
+            Thread reader = (Thread)typeof(Client).GetField("socketThread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             server.DropConnections();
+            // The closed connection ends the reading thread at once; the heartbeat timeout then reconnects.
+            Assert.True(Game.RunUntil(() => !reader.IsAlive, 3), "the reading thread ends");
             Game.Wait(() => AppStatusBar.IsShow && bar.message.text.StartsWith("正在连接服务器"), "the reconnection");
             Game.Wait(() => !AppStatusBar.IsShow, "the re-login");
             Assert.Equal("网络连接超时，请重新连接！", Access.error.content);

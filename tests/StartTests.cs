@@ -63,13 +63,16 @@ public class StartTests
         byte[] package = new byte[300000];
         new System.Random(16).NextBytes(package);
         Directory.CreateDirectory(Path.Combine(content, "rlsz/dl"));
-        File.WriteAllBytes(Path.Combine(content, "rlsz/dl/game.apk"), package);
         GameServer server = new GameServer(content);
         server.Start();
         try
         {
             Game.Boot(Player.Program.NoSdk);
             Assert.True(Game.RunUntil(() => BoxSays("客户端有新版本，是否更新？")));
+            Game.Click(Game.Find<SystemMessage>().win.GetComponentsInChildren<MouseEventForward>().First(m => (string)m.Param == "确定").gameObject);
+            // The package is not on the server yet: the failed download offers to try again, and the retry gets it.
+            Assert.True(Game.RunUntil(() => BoxSays("下载意外中断，您是否重新下载？")));
+            File.WriteAllBytes(Path.Combine(content, "rlsz/dl/game.apk"), package);
             Game.Click(Game.Find<SystemMessage>().win.GetComponentsInChildren<MouseEventForward>().First(m => (string)m.Param == "确定").gameObject);
             string apk = Application.temporaryCachePath + "/apk/game.apk";
             Assert.True(Game.RunUntil(() => Game.Find<DownloadCom>() == null && File.Exists(apk)));
