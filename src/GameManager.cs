@@ -681,12 +681,13 @@ public class GameManager : MonoBehaviour {
         yield return new WaitForSeconds(0.5f);
         float timeout = 0;
         bool option = true;
-        Messenger.AddListener(MessageType.UpadteUserInfo, delegate { option = false; });
+        Callback updated = delegate { option = false; };
+        Messenger.AddListener(MessageType.UpadteUserInfo, updated);
         Client.UpdateUserInfo();
         while (option) {
             timeout += 0.1f;
             if (timeout > 30) {
-                Messenger.RemoveListener(MessageType.UpadteUserInfo);
+                Messenger.RemoveListener(MessageType.UpadteUserInfo, updated);
                 if (Application.loadedLevelName != "login") {
                     LoadScene("login");
                 }
@@ -694,7 +695,7 @@ public class GameManager : MonoBehaviour {
             }
             yield return new WaitForSeconds(0.1f);
         }
-        Messenger.RemoveListener(MessageType.UpadteUserInfo);
+        Messenger.RemoveListener(MessageType.UpadteUserInfo, updated);
 
         timeout = 0;
         Access.optionFlag = 0;

@@ -185,6 +185,46 @@ public class LoginTests
     }
 
     [Fact]
+    public void AnotherAccountTakenInTheHallKeepsTheHeaderListening()
+    {
+        GameServer server = Game.Server();
+        try
+        {
+            // Two accounts with their decks, as the database holds them.
+            foreach (string name in new[] { "zhanghu1", "zhanghu2" })
+            {
+                GameServerStub.Account a = server.World.NewAccount(name, MD5Provider.GetMD5("secret1", true));
+                GameServerStub.Player p = server.World.NewPlayer(a, 1);
+                a.LastServer = 1;
+                for (int i = 0; i < 4; i++)
+                    p.Deck[i] = server.World.NewCard(p, i + 1).Sn;
+            }
+            WinLogin win = LoginWindow();
+            win.account.text = "zhanghu1";
+            win.password.text = "secret1";
+            Game.Click(win.btnLeft);
+            Game.Wait(() => serverLabel.text == "一区", "the server button");
+            Game.Click(Game.Find<LoginManager>().touch.gameObject);
+            MainHallManager hall = Game.Scene<MainHallManager>("main");
+            Game.Wait(() => hall.btnAccManage.GetComponents<MouseEventForward>().Length > 0, "the hall");
+            Game.Click(hall.btnAccManage);
+            AccountManage acc = Game.Find<AccountManage>();
+            Game.RunUntil(() => true);
+            Game.Click(acc.btnChangeAcc.gameObject);
+            SystemMessage box = Game.Find<SystemMessage>();
+            UIInput[] inputs = box.win.GetComponentsInChildren<UIInput>();
+            inputs[0].text = "zhanghu2";
+            inputs[1].text = "secret1";
+            Game.Click(box.win.GetComponentsInChildren<MouseEventForward>().First(m => (string)m.Param == "确定").gameObject);
+            Game.Wait(() => Access.user.account == "zhanghu2" && Client.gameStates.Count == 0 && !AppStatusBar.IsShow, "the other account");
+            Assert.Equal("main", Application.loadedLevelName);
+            // The header still takes the player's info updates.
+            Assert.True(Messenger.ContainsMessage(MessageType.UpadteUserInfo));
+        }
+        finally { Game.Stop(server); }
+    }
+
+    [Fact]
     public void AfterTheConnectionDropsTheGameReconnectsAndLogsInAgain()
     {
         GameServer server = Game.Server();
