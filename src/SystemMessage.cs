@@ -361,16 +361,14 @@ public class SystemMessage : MonoBehaviour
        }
 
        /// <summary>
-       /// Only callBack_0 and callBack_1 are cleared here. SetDelegate resets all of them on the
-       /// next Show.
+       /// Clears every callback, so a click on a button of the fading box runs none again.
        /// </summary>
        void Exit()
        {
               if (show)
               {
                      show = false;
-                     callBack_0 = null;
-                     callBack_1 = null;
+                     SetDelegate(null);
                      mask.Play(false);
                      winA.Play(false);
                      winS.Play(false);

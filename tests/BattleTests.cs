@@ -354,9 +354,13 @@ public class BattleTests
 
             Game.Click(boss.btn_revive);
             Answer("金币立即复活", "确定");
+            int price = Access.clearCdResult.spendGold;
+            Answer("金币立即复活", "确定");   // tapped again while the box fades out: no second payment
             Game.Wait(() => boss.fight.gameObject.active && !boss.btn_revive.active, "revived");
+            Game.RunUntil(() => false, 0.5f);
             Assert.True(Access.autoRevive);
-            Assert.Equal(100 - Access.clearCdResult.spendGold, Access.user.gold);
+            Assert.Equal(price, Access.clearCdResult.spendGold);
+            Assert.Equal(100 - price, Access.user.gold);
             FightAndSkip(boss.btn_fight, "6");
         }
         finally { Game.Stop(server); }
