@@ -1067,6 +1067,7 @@ public class MainHallManager : MonoBehaviour {
 		GameData.SaveAppParams();
 		cardFont.ClearExpandChar(false);
 		mainFont.ClearExpandChar(false);
+		Messenger.RemoveListener(MessageType.ReturnKey, OnReturn);
 		Messenger.RemoveListener(MessageType.Battle, ToBattle);
 	}
 }

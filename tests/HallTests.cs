@@ -274,6 +274,9 @@ public class HallTests
             Game.Wait(() => Access.isLogin && Access.user.account == "switched" && Client.gameStates.Count == 0, "other platform account");
             Game.Click(login.touch.gameObject);
             Game.Scene<FirstManager>("first");   // a new account chooses its first card
+            Host.PressKey(KeyCode.Escape);   // the hall is gone: its back key handler with it
+            Game.RunUntil(() => false, 0.3f);
+            Assert.False(SystemMessage.IsShow);
         }
         finally { Game.Stop(server); }
     }
