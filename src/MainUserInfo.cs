@@ -71,13 +71,13 @@ public class MainUserInfo : MonoBehaviour
 
         UpdateUserInfo();  
 
-        // The listener is added on every enable while OnDisable removes nothing.
+        // The listener is added on every enable and removed on disable.
         Messenger.AddListener(MessageType.UpadteUserInfo, UpdateExtInfo);
     }
 
     private void OnDisable()
     {
-        
+        Messenger.RemoveListener(MessageType.UpadteUserInfo, UpdateExtInfo);
     }
 
     private void CanUpdateUserInfo()
@@ -327,6 +327,7 @@ public class MainUserInfo : MonoBehaviour
             {
                 if (GameData.GetTreasure(Access.user.equip[i]).sn != 0)
                 {
+                    treasure[i].transform.FindChild("t_" + i).gameObject.SetActiveRecursively(true);
                     GameData.WriteTexture(treasure[i].transform.FindChild("t_" + i).GetComponent<UISprite>(), GameData.LoadTreasureLiteWithFrame(Access.user.equip[i], false));
                     treasure[i].transform.FindChild("t_" + i + "_bg").GetComponent<UISprite>().spriteName = "treasure_bg_0";                    
                     treasure[i].GetComponent<MouseEventForward>().SetClick(ClickTreasure, Access.user.equip[i]);
