@@ -169,6 +169,13 @@ public class ItemTests
             Game.Wait(() => win.btnLabel.text == "卸 下", "equipped");
             Assert.Contains("[00FF00]已装备[-]", win.treInfoLab.text);
             Assert.Equal(4, Access.user.equip[0]);
+            // The header's slot, empty until now, shows it once the header refreshes (on claiming the online reward).
+            Game.Click(main.btnHome);
+            Game.Click(main.btnOnline);
+            Game.Wait(() => main.userInfo.treasure[0].transform.FindChild("t_0").gameObject.active, "the treasure in the header");
+            win = OpenTreasures(main);
+            Game.Click(Treasure(win, "青铜镜").gameObject);
+            button = win.btnLabel.cachedTransform.parent.gameObject;
             Game.Click(button);
             Game.Wait(() => win.btnLabel.text == "装 备", "unequipped");
             Assert.Equal(0, Access.user.equip[0]);
