@@ -584,6 +584,7 @@ public class MainHallManager : MonoBehaviour {
 				mainPanel.SetActiveRecursively(true);
 			}else if (curWin!=null && !curWin.Active) {
 				curWin.Enter();
+				return;
 			}else return;
 		}
 		
