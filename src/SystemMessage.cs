@@ -224,7 +224,7 @@ public class SystemMessage : MonoBehaviour
                      if (checkboxLength > 0)
                      {
                             foreach (string s in checkboxLabels)
-                                   checkboxWidth = Mathf.Max(checkboxWidth, Mathf.CeilToInt(message.font.GetStrWidth(s, 32, 0)))+35;
+                                   checkboxWidth = Mathf.Max(checkboxWidth, Mathf.CeilToInt(message.font.GetStrWidth(s, 32, 0))+35);
                      }
                      if (inputLength > 0)
                      {
@@ -264,6 +264,8 @@ public class SystemMessage : MonoBehaviour
                                    wd += l + 30;
                             }
                      }
+                     // The last row counts too, so a single row is centred on its own width.
+                     checkboxWidth = Mathf.Max(wd-30, checkboxWidth);
               }
 
               // Height = message height + 2*padding. If there are buttons, add padding + 60, then
@@ -593,8 +595,8 @@ public class SystemMessage : MonoBehaviour
                                           try
                                           {
                                                  // A non-numeric value leaves no limit, and the tag
-                                                 // stays in the label. Only the first numeric tag is
-                                                 // read.
+                                                 // stays in the label. Scanning goes on after the
+                                                 // tag, so a "[*]" behind it is still read.
                                                  maxChars = (int)Convert.ChangeType(num, typeof(int));
                                                  des = des.Replace(label.Substring(i, j - i + 1), string.Empty);
                                           }
@@ -603,7 +605,7 @@ public class SystemMessage : MonoBehaviour
                                                  bytes = false;
                                                  maxChars = 0;
                                           }
-                                          break;
+                                          i = j;
                                    }
                             }
                      }
