@@ -55,7 +55,7 @@ public class FrameAnimation : MonoBehaviour
 	{
 		if (playOnAwake)
 		{
-			sprite = sprite ?? gameObject.GetComponent<UISprite>();
+			if (sprite == null) sprite = gameObject.GetComponent<UISprite>();
 			if (sprite != null)
 			{
 				GetSingleSpriteNames(prefix);
@@ -166,11 +166,13 @@ public class FrameAnimation : MonoBehaviour
 	public void ApplySingleAtlas(UIAtlas atlas, string prefix, float fps = 30, Style style = Style.Once)
 	{
 		// Reuses an existing UISprite on this object rather than adding a second one.
-		sprite = gameObject.GetComponent<UISprite>() ?? gameObject.AddComponent<UISprite>();
+		sprite = gameObject.GetComponent<UISprite>();
+		if (sprite == null) sprite = gameObject.AddComponent<UISprite>();
+		// The name list is rebuilt when the mode, the prefix or the atlas changes.
+		bool rebuild = isMulti || this.prefix != prefix || sprite.atlas != atlas;
 		sprite.atlas = atlas;
 
-		// The name list is rebuilt only when the prefix changes.
-		if (this.prefix != prefix)
+		if (rebuild)
 			GetSingleSpriteNames(prefix);
 		FPS = fps;
 		this.style = style;
@@ -184,10 +186,12 @@ public class FrameAnimation : MonoBehaviour
 		if (atlas == null)
 			return;
 
-		sprite = gameObject.GetComponent<UISprite>() ?? gameObject.AddComponent<UISprite>();
+		sprite = gameObject.GetComponent<UISprite>();
+		if (sprite == null) sprite = gameObject.AddComponent<UISprite>();
+		bool rebuild = !isMulti || this.prefix != prefix || this.atlas != atlas;
 		this.atlas = atlas;
 
-		if (this.prefix != prefix)
+		if (rebuild)
 			GetMultiSpriteNames(prefix);
 		FPS = fps;
 		this.style = style;
@@ -202,10 +206,11 @@ public class FrameAnimation : MonoBehaviour
 		this.delay = delay;
 		this.time = time;
 		mIndex = 0;
-		// The first Play with no list yet builds it from prefix and the current atlas.
-		if (sprites == null)
+		// The first Play of a single atlas with no list yet builds it from prefix and the current
+		// atlas.
+		if (!isMulti && sprites == null)
 		{
-			sprite = sprite ?? gameObject.GetComponent<UISprite>();
+			if (sprite == null) sprite = gameObject.GetComponent<UISprite>();
 			if (sprite != null)
 			{
 				GetSingleSpriteNames(prefix);
