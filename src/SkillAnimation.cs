@@ -89,7 +89,8 @@ public class SkillAnimation : MonoBehaviour
         isPlay = true;
         if (audioClip != null)
         {
-            AudioSource ads = GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>();
+            AudioSource ads = GetComponent<AudioSource>();
+            if (ads == null) ads = gameObject.AddComponent<AudioSource>();
             ads.PlayOneShot(audioClip, NGUITools.soundVolume);
         }
     }
@@ -168,8 +169,8 @@ public class SkillAnimation : MonoBehaviour
     }
 
     /// <summary>
-    /// Collects every atlas sprite whose name starts with the prefix and orders them by their
-    /// numeric suffix.
+    /// Collects every atlas sprite named the prefix, an underscore and a number, so "attack"
+    /// takes "attack_1" but not "attack_add_1", and orders them by that number.
     /// </summary>
     private void GetSpriteNames(string prefix)
     {
@@ -183,7 +184,7 @@ public class SkillAnimation : MonoBehaviour
         }
         foreach (UIAtlas.Sprite s in sprite.atlas.spriteList)
         {
-            if (s.name.StartsWith(prefix))
+            if (s.name.StartsWith(prefix) && s.name.LastIndexOf("_") == prefix.Length)
             {
                 sprites.Add(s.name);
             }
@@ -191,10 +192,9 @@ public class SkillAnimation : MonoBehaviour
 
         sprites.Sort(delegate(string x, string y)
         {
-            // The suffix after the last underscore must be digits: "x_003" gives 3. An all-zero
-            // suffix trims to an empty string and int.Parse throws.
-            int p1 = int.Parse(x.Substring(x.LastIndexOf("_") + 1).TrimStart(new char[] { '0' })); 
-            int p2 = int.Parse(y.Substring(y.LastIndexOf("_") + 1).TrimStart(new char[] { '0' }));
+            // The suffix after the last underscore must be digits: "x_003" gives 3 and "x_0" gives 0.
+            int p1 = int.Parse(x.Substring(x.LastIndexOf("_") + 1)); 
+            int p2 = int.Parse(y.Substring(y.LastIndexOf("_") + 1));
             if (p1 > p2)
                 return 1;
             else if (p1 < p2)
