@@ -42,7 +42,8 @@ public class BMFontCharSet : MonoBehaviour {
 	}
 
 	public void Init() {
-		if (isInit && chars != null) return;
+		// After a ReInit with no new raw data (it is dropped once parsed) the parsed set stays.
+		if ((isInit || charData == null) && chars != null) return;
 		chars = new Dictionary<int, Char>();
 		if(kernings != null) kernings.Clear();
 		else kernings = new kernings();
