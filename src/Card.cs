@@ -295,7 +295,8 @@ public class Card : MonoBehaviour
 			// The scale is the card's pixel size, so the mask covers the whole card.
 			mT.localScale = new Vector3(159, 212, 1);
 			
-			UISlicedSprite sprite = mask.GetComponent<UISlicedSprite>() ?? mask.AddComponent<UISlicedSprite>();
+			UISlicedSprite sprite = mask.GetComponent<UISlicedSprite>();
+			if (sprite == null) sprite = mask.AddComponent<UISlicedSprite>();
 			sprite.atlas = rare.atlas;
 			sprite.spriteName = "mask";
 			sprite.depth = 10;
@@ -332,7 +333,8 @@ public class Card : MonoBehaviour
 			mT.localPosition = new Vector3(56, 52, 0);
 			mT.localScale = Vector3.one;
 			
-			UISprite mSprite = bunko.GetComponent<UISprite>() ?? bunko.AddComponent<UISprite>();
+			UISprite mSprite = bunko.GetComponent<UISprite>();
+			if (mSprite == null) mSprite = bunko.AddComponent<UISprite>();
 			mSprite.atlas = rare.atlas;
 			mSprite.spriteName = flag ? "card_win" : "card_lost";
 			mSprite.depth = 15;
@@ -345,8 +347,9 @@ public class Card : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Shows a glow and lifts the card 13 units, up for the player's own cards and down otherwise.
-	/// Turning it off fades the glow over 0.5 s before destroying it.
+	/// Shows a glow and moves the card to y 13 (own cards) or -13 (the rival's), out of their battle
+	/// rows at -13.5 and 13.5. Turning it off fades the glow out over 0.5 s, destroys it and moves
+	/// the card back to its row; turning it on meanwhile makes a new glow.
 	/// </summary>
 	public void Glow(bool flag, bool myself)
 	{
@@ -360,14 +363,16 @@ public class Card : MonoBehaviour
 				mT.localPosition = Vector3.zero;
 				mT.localScale = new Vector3(205, 257, 1);
 				
-				UISlicedSprite mSprite = glow.GetComponent<UISlicedSprite>() ?? glow.AddComponent<UISlicedSprite>();
+				UISlicedSprite mSprite = glow.GetComponent<UISlicedSprite>();
+				if (mSprite == null) mSprite = glow.AddComponent<UISlicedSprite>();
 				mSprite.atlas = rare.atlas;
 				mSprite.spriteName = "card_glow";
 				mSprite.depth = 2;
 			}
 			glow.active = true;
 			
-			TweenAlpha tw = glow.GetComponent<TweenAlpha>() ?? glow.AddComponent<TweenAlpha>();
+			TweenAlpha tw = glow.GetComponent<TweenAlpha>();
+			if (tw == null) tw = glow.AddComponent<TweenAlpha>();
 			tw.Reset();
 			tw.duration = 0.5f;
 			tw.method = UITweener.Method.Linear;
@@ -391,8 +396,8 @@ public class Card : MonoBehaviour
 				tw.Play(false);
 				Destroy(glow, 0.5f);
 			}
-			// The return offset is 13.5, not 13, so repeated on/off pairs do not end at the start
-			// height.
+			glow = null;
+			// Back to the battle row's height (BattleManager's battlePos), not to the glow's 13.
 			iTween.MoveTo(gameObject, iTween.Hash("y", myself ? -13.5f : 13.5f, "time", 0.5f, "islocal", true));
 		}
 	}
