@@ -23,9 +23,9 @@ public class SliderSpring : MonoBehaviour
 
     private void OnTween(float val)
     {
-        // Keeps only the fractional part, so a value above 1 wraps around: 1.3 shows 0.3. A
-        // negative value gives 1 - val + its integer part, so -0.25 shows 1.25.
-        slider.sliderValue = val < 0 ? (1F - val) + (int)val : val - (int)val;
+        // A value above 1 keeps only its fractional part, so it wraps around: 1.3 shows 0.3, while
+        // 1 stays a full bar. A negative value gives 1 - val + its integer part, so -0.25 shows 1.25.
+        slider.sliderValue = val < 0 ? (1F - val) + (int)val : val > 1 ? val - (int)val : val;
     }
 
     private void OnTweenOver()
@@ -49,7 +49,8 @@ public class SliderSpring : MonoBehaviour
     /// </summary>
     public static void Begin(UISlider slider, float target, float time, Callback<SliderSpring> springOver = null, bool overLoad = false)
     {
-        SliderSpring sp = slider.gameObject.GetComponent<SliderSpring>() ?? slider.gameObject.AddComponent<SliderSpring>();
+        SliderSpring sp = slider.gameObject.GetComponent<SliderSpring>();
+        if (sp == null) sp = slider.gameObject.AddComponent<SliderSpring>();
         sp.targetValue = overLoad ? target : Mathf.Min(target, 1);
         sp.time = time;
         sp.SpringOver = springOver;
