@@ -25,7 +25,8 @@ public class BackGround : MonoBehaviour
 
 	void Start()
 	{
-		background = GetComponent<UITexture>() ?? gameObject.AddComponent<UITexture>();
+		background = GetComponent<UITexture>();
+		if (background == null) background = gameObject.AddComponent<UITexture>();
 		// The shader is chosen once here, so needAplha must be set before Start.
 		background.material = new Material(Shader.Find(needAplha ? "Unlit/Transparent Colored" : "Unlit/Texture"));
 		if(isInit)
@@ -34,10 +35,11 @@ public class BackGround : MonoBehaviour
 
 	public void SetBackground(string name)
 	{
-		// Asking for the current name again skips the reload.
-		if(textureName == name)
+		// Asking for the current name again skips the reload, unless a random one is shown.
+		if(textureName == name && !isRandom)
 			return;
 		textureName = name;
+		isRandom = false;
 		SetBackground();
 	}
 
@@ -50,8 +52,8 @@ public class BackGround : MonoBehaviour
 	
 	public void SetBackground()
 	{
-		// The path is packageName/name. This class never clears isRandom, so after
-		// SetRandomBackground every call picks from randomNames.
+		// The path is packageName/name. After SetRandomBackground every call picks from
+		// randomNames, until SetBackground(name) asks for a named one.
 		Texture2D t = Resources.Load("" + packageName + "/" + (isRandom ? randomNames[UnityEngine.Random.Range(0, randomNames.Length)] : textureName), typeof(Texture2D)) as Texture2D;
 		if (t != null) {
 			if(!gameObject.active)
@@ -62,7 +64,8 @@ public class BackGround : MonoBehaviour
 			if(isFade)
 			{
 				// Each successful load fades in again from 0 to 1 over fadeTime.
-				TweenAlpha ta = GetComponent<TweenAlpha>() ?? gameObject.AddComponent<TweenAlpha>();
+				TweenAlpha ta = GetComponent<TweenAlpha>();
+				if (ta == null) ta = gameObject.AddComponent<TweenAlpha>();
 				ta.duration = fadeTime;
 				ta.from = 0;
 				ta.to = 1;
