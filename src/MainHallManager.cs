@@ -584,6 +584,7 @@ public class MainHallManager : MonoBehaviour {
 				mainPanel.SetActiveRecursively(true);
 			}else if (curWin!=null && !curWin.Active) {
 				curWin.Enter();
+				return;
 			}else return;
 		}
 		
@@ -1067,6 +1068,7 @@ public class MainHallManager : MonoBehaviour {
 		GameData.SaveAppParams();
 		cardFont.ClearExpandChar(false);
 		mainFont.ClearExpandChar(false);
+		Messenger.RemoveListener(MessageType.ReturnKey, OnReturn);
 		Messenger.RemoveListener(MessageType.Battle, ToBattle);
 	}
 }
