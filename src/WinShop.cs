@@ -39,15 +39,15 @@ public class WinShop : WinForm
             case 1://道具
                 InitProp();
                 break;
-            case 2://兑换
-                InitExchange();
-                break;
-            case 3://档期
+            case 2://档期
                 InitSpree();
+                break;
+            case 3://兑换
+                InitExchange();
                 break;
         }
 
-        ChangeBtnStates(0);
+        ChangeBtnStates(value == 2 || value == 3 ? value - 1 : 0);
         Enter();
     }
 
@@ -320,6 +320,7 @@ public class WinShop : WinForm
 
         switch (initValue)
         {
+            default:
             case 1://道具
                 Manager.BuyOption.Init(prop_sn, "gold");
                 break;

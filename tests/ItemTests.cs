@@ -130,9 +130,12 @@ public class ItemTests
     {
         Ui.Run((w, p) => p.Score = 100, main =>
         {
-            Game.Click(main.btnShop);
+            // An announcement's button opens the shop at its exchange list (value 3), on that tab.
+            Game.Click(main.btnAnno);
+            Game.RunUntil(() => true);
+            Game.Click(Ui.Rows<MouseEventForward>(Game.Find<WinAnnouncement>()).First(m => m.Param is string[] && ((string[])m.Param)[1] == "13,3").gameObject);
             WinShop shop = Ui.Window<WinShop>(main);
-            Game.Click(shop.btn_exchange);
+            Assert.Equal("btn_normal_selected", shop.exchange_bg.spriteName);
             ItemExchange[] goods = Ui.Rows<ItemExchange>(shop.grid);
             Assert.Equal(new[] { "战功:100", "战功:2000", "战功:5000" }, goods.Select(g => g.condition.text));
             Game.Click(goods[0].btnExchange);
@@ -140,6 +143,9 @@ public class ItemTests
             Game.Wait(() => Ui.Tip("获得:神魔令×1"), "exchanged");
             Assert.Equal(0, Access.user.score);
 
+            Game.Click(shop.btn_prop);
+            Game.Click(shop.btn_exchange);
+            goods = Ui.Rows<ItemExchange>(shop.grid);
             Game.Click(goods[0].btnExchange);
             Game.Click(BuyDialog().btnSure);
             Game.Wait(() => Ui.Box("战功不足"), "merit box");
