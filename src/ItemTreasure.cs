@@ -28,7 +28,7 @@ public class ItemTreasure : MonoBehaviour
             // throw.
             try
             {
-                Array.Copy(serverData, 2, spallNum, 0, data.attribute[1]);
+                Array.Copy(serverData, 2, spallNum, 0, Math.Min(data.attribute[1], serverData.Length - 2));
             }
             catch
             {

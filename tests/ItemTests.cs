@@ -184,10 +184,13 @@ public class ItemTests
     [Fact]
     public void MergeATreasureFromItsPieces()
     {
-        Ui.Run((w, p) => p.Treasures[1] = new[] { 0, 1, 1, 1 }, main =>
+        Ui.Run((w, p) => { p.Treasures[1] = new[] { 0, 1, 1, 1 }; p.Treasures[3] = new[] { 0, 2, 1 }; }, main =>
         {
             WinTreasure win = OpenTreasures(main);
             GameObject button = win.btnLabel.cachedTransform.parent.gameObject;
+            // The server holds counts for the first two of five pieces only: those show, the rest are missing.
+            Game.Click(Treasure(win, "回魂珠").gameObject);
+            Assert.Equal(new[] { 2, 1, 0, 0, 0 }, Treasure(win, "回魂珠").SpallNum);
             // A treasure with missing pieces: they show as places to grab, and the merge is refused.
             Game.Click(Treasure(win, "破军刃").gameObject);
             Assert.Equal("合 成", win.btnLabel.text);
