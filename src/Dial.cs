@@ -82,6 +82,10 @@ public class Dial : MonoBehaviour
             pointer.SetActiveRecursively(true);
             start = true;
         }
+        else
+        {
+            btn_start.GetComponent<BoxCollider>().enabled = true;
+        }
         begin = false;
 
     }

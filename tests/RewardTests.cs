@@ -89,6 +89,12 @@ public class RewardTests
             Dial dial = Game.Find<Dial>();
             Game.RunUntil(() => true);
             Assert.Equal("1", dial.surplusCount.text);
+            // Refused (the day's spin used elsewhere meanwhile): the start button takes a click again.
+            Me.DialLeft = 0;
+            Game.Click(dial.btn_start);
+            Game.Wait(() => BoxSays("今日转盘次数已用完"), "the refusal");
+            Game.Wait(() => dial.btn_start.GetComponent<BoxCollider>().enabled, "the start button again");
+            Me.DialLeft = 1;
             Game.Click(dial.btn_start);
             Game.Wait(() => TipSays("恭喜你抽到了" + Access.playResult.desc), "the spin to stop");
             float off = ((dial.pointer.transform.localEulerAngles.z - (Access.playResult.index * 45 + 25)) % 360 + 540) % 360 - 180;
