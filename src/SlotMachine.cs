@@ -83,7 +83,7 @@ public class SlotMachine : MonoBehaviour
         {
             // Type 1 is the boss wheel and sends "boss"; anything else is the activity wheel and
             // sends "acti".
-            this.type = Mathf.Clamp(type, 0, 1);
+            this.type = type == 1 ? 1 : 0;
             OnPlayOver = onPlayOver;
 
             gameObject.SetActiveRecursively(true);
