@@ -54,11 +54,10 @@ public class WinBabel : WinForm
 		while(Access.optionFlag == 0)
 		{
 			timeout += 0.1f;
-			// Past the timeout an open window keeps waiting; only a window not yet shown is
-			// destroyed.
-			if(timeout >= 30f && !Active)
+			// Past the timeout the wait ends; only a window not yet shown is destroyed.
+			if(timeout >= 30f)
 			{
-                this.DestroySelf();
+                if (!Active) this.DestroySelf();
 				yield break;
 			}
 			yield return new WaitForSeconds(0.1f);

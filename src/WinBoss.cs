@@ -56,9 +56,9 @@ public class WinBoss : WinForm
         while (Access.optionFlag == 0)
         {
             timeout += 0.1f;
-            if (timeout > 30f && !Active)
+            if (timeout > 30f)
             {
-                this.DestroySelf();
+                if (!Active) this.DestroySelf();
                 yield break;
             }
             yield return new WaitForSeconds(0.1f);
