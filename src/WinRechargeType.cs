@@ -146,7 +146,7 @@ public class WinRechargeType : WinForm {
 	
 	public MainHallManager Manager{
 		get {
-			if (manager != null && !(manager is MainHallManager)){
+			if (manager == null || !(manager is MainHallManager)){
 			    manager = FindObjectOfType(typeof(MainHallManager)) as MainHallManager;
 			}
 			return manager as MainHallManager;
