@@ -130,9 +130,12 @@ public class ItemTests
     {
         Ui.Run((w, p) => p.Score = 100, main =>
         {
-            Game.Click(main.btnShop);
+            // An announcement's button opens the shop at its exchange list (value 3), on that tab.
+            Game.Click(main.btnAnno);
+            Game.RunUntil(() => true);
+            Game.Click(Ui.Rows<MouseEventForward>(Game.Find<WinAnnouncement>()).First(m => m.Param is string[] && ((string[])m.Param)[1] == "13,3").gameObject);
             WinShop shop = Ui.Window<WinShop>(main);
-            Game.Click(shop.btn_exchange);
+            Assert.Equal("btn_normal_selected", shop.exchange_bg.spriteName);
             ItemExchange[] goods = Ui.Rows<ItemExchange>(shop.grid);
             Assert.Equal(new[] { "战功:100", "战功:2000", "战功:5000" }, goods.Select(g => g.condition.text));
             Game.Click(goods[0].btnExchange);
@@ -140,6 +143,9 @@ public class ItemTests
             Game.Wait(() => Ui.Tip("获得:神魔令×1"), "exchanged");
             Assert.Equal(0, Access.user.score);
 
+            Game.Click(shop.btn_prop);
+            Game.Click(shop.btn_exchange);
+            goods = Ui.Rows<ItemExchange>(shop.grid);
             Game.Click(goods[0].btnExchange);
             Game.Click(BuyDialog().btnSure);
             Game.Wait(() => Ui.Box("战功不足"), "merit box");
@@ -185,10 +191,13 @@ public class ItemTests
     [Fact]
     public void MergeATreasureFromItsPieces()
     {
-        Ui.Run((w, p) => p.Treasures[1] = new[] { 0, 1, 1, 1 }, main =>
+        Ui.Run((w, p) => { p.Treasures[1] = new[] { 0, 1, 1, 1 }; p.Treasures[3] = new[] { 0, 2, 1 }; }, main =>
         {
             WinTreasure win = OpenTreasures(main);
             GameObject button = win.btnLabel.cachedTransform.parent.gameObject;
+            // The server holds counts for the first two of five pieces only: those show, the rest are missing.
+            Game.Click(Treasure(win, "回魂珠").gameObject);
+            Assert.Equal(new[] { 2, 1, 0, 0, 0 }, Treasure(win, "回魂珠").SpallNum);
             // A treasure with missing pieces: they show as places to grab, and the merge is refused.
             Game.Click(Treasure(win, "破军刃").gameObject);
             Assert.Equal("合 成", win.btnLabel.text);
