@@ -198,11 +198,10 @@ public class WinMaze : WinForm
         while (Access.optionFlag == 0)
         {
             timeout += 0.1f;
-            // Only a screen that is not showing tears itself down on timeout; an active screen
-            // keeps waiting.
-            if (timeout >= 30f && !Active)
+            // The wait ends on timeout; only a screen that is not showing tears itself down.
+            if (timeout >= 30f)
             {
-                DestroySelf();
+                if (!Active) DestroySelf();
                 yield break;
             }
             yield return new WaitForSeconds(0.1f);
