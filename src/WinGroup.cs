@@ -404,7 +404,7 @@ public class WinGroup : WinForm
 	
 	void SaveGroup()
 	{
-		// isSaving blocks a second request until Dispose clears it.
+		// isSaving blocks a second request until the server's answer (SaveSuccess) or Dispose clears it.
 		if( !isSaving && CheckChange )
 		{
 			uint[] newSN = new uint[4];
@@ -422,6 +422,7 @@ public class WinGroup : WinForm
 	/// </summary>
 	public void SaveSuccess()
 	{
+		isSaving = false;
 		for( int i = 0; i < 4; ++i )
 		{
 			Access.group.cardDB[i] = cards[i].DBSN;

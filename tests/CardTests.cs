@@ -205,8 +205,10 @@ public class CardTests : IDisposable
     }
 
     [Fact]
-    public void ReplacingADeckCardWithAnotherDeckCardIsRefused()
+    public void ReplacingADeckCardWithAnotherDeckCardIsRefusedButANewCardTakesItsPlaceAndALaterReorderIsSaved()
     {
+        GameServerStub.Player me = server.World.Players[Access.user.userSN];
+        uint added = server.World.NewCard(me, 5).Sn;   // a card of a kind the deck lacks
         WinGroup deck = Open<WinGroup>(hall.btnCast);
         Game.Click(deck.cards[0].gameObject);
         PopCardOption pop = Game.Find<PopCardOption>();
@@ -215,6 +217,17 @@ public class CardTests : IDisposable
         Game.Click(Shown(win).First(c => c.SN == deck.cards[1].SN).gameObject);
         Game.Wait(() => BoxSays("你的战组中已存在此战灵！"), "the refusal");
         Assert.Equal(Access.group.cardSN, deck.cards.Select(c => c.SN));
+        Answer("确定");
+
+        Game.Click(Shown(win).First(c => c.SN == added).gameObject);   // the new card takes slot 0 and is saved
+        Game.Wait(() => hall.CurWinForm == deck, "back to the deck");
+        Game.Wait(() => me.Deck[0] == added && Access.group.cardSN[0] == added, "the new card saved");
+        uint[] was = deck.cards.Select(c => c.SN).ToArray();
+        uint[] order = { was[1], was[2], was[3], was[0] };
+        Drag(deck.cards[0].gameObject, new Vector2(600, 0));
+        Assert.Equal(order, deck.cards.Select(c => c.SN));
+        Escape();   // leaving saves the new order too
+        Game.Wait(() => me.Deck.SequenceEqual(order), "the reorder saved");
     }
 
     StrengthenPage OpenStrengthen()
