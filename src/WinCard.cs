@@ -93,11 +93,12 @@ public class WinCard : WinForm {
 		float timeout = 0f;
 		Access.optionFlag = 0;
 		Client.GetCards(clan, page, string.Empty);
-		// Polls every 0.1s; after about 300 polls (30s) it gives up, leaving isLoading true.
+		// Polls every 0.1s; after about 300 polls (30s) it gives up and clears isLoading.
 		while (Access.optionFlag == 0) {
 			timeout += 0.1f;
 			if (timeout > 30f) {
 				if (!Active) DestroySelf();
+				isLoading = false;
 				yield break;
 			}
 			yield return new WaitForSeconds(0.1f);
@@ -439,8 +440,8 @@ public class WinCard : WinForm {
 	// 选择分系
 	private void ClickClan(MouseEventForward mef) {
 		byte clan = ByteConvert.ConvertType<byte>(mef.Param);
-		// Re-clicking the current clan does nothing.
-		if (curClan == clan) return;
+		// Re-clicking the current clan, or any clan while a page is loading, does nothing.
+		if (curClan == clan || isLoading) return;
 
 		Messenger.Broadcast<string>(MessageType.AppStatusBarEnter, "努力加载中...");
 		StartCoroutine(OnPage(clan, 1));
@@ -506,9 +507,9 @@ public class WinCard : WinForm {
 		cardPanel.RestrictWithinBounds(false);
 		// 面板未填满则继续翻页
 		if (!cardPanel.IsFillPanel) {
-			// With data complete it pages forward with existing data, otherwise it triggers a
-			// server load of more.
-			OnDragPage(dataEnd ? -1f : 1f);
+			// It pages forward: with existing data while there is a next page, otherwise it
+			// triggers a server load of more unless the data is complete.
+			OnDragPage(-1f);
 		}
 	}
 

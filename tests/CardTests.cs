@@ -90,7 +90,9 @@ public class CardTests : IDisposable
         Assert.All(owned, c => Assert.NotEqual(0u, c.SN));
 
         Game.Click(win.clanTran.Find("clan_2").gameObject);
+        Game.Click(win.clanTran.Find("clan_2").gameObject);   // a second tap while the page loads: it is not loaded twice
         Game.Wait(() => Shown(win).Any() && Shown(win).All(c => c.Clan == 2), "clan 2");
+        Game.RunUntil(() => false, 0.5f);
         Assert.Equal(GameData.GetCards(2).Select(c => c.dbsn).OrderBy(db => db), Shown(win).Select(c => c.DBSN).OrderBy(db => db));
         Card unowned = Shown(win).First(c => c.SN == 0);
         Assert.DoesNotContain(unowned.DBSN, owned.Select(c => c.DBSN));
