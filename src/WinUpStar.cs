@@ -116,7 +116,9 @@ public class WinUpStar : WinForm {
 		//
 		if (initValue == 127 && Access.selectData.sn != 0) {
 			upCards[1].Init(Access.selectData);
-			upCards[1].role.mainTexture = GameData.LoadRole(Access.selectData.dbsn);
+			// The shared material is built for this card, so a matching card dropped on slot 0 reuses it.
+			SetMaterial(Access.selectData.dbsn);
+			upCards[1].role.material = cardMat;
 			upCards[1].gameObject.SetActiveRecursively(true);
 
 			//更新
@@ -167,7 +169,7 @@ public class WinUpStar : WinForm {
 	IEnumerator OnPage(int page){
 		isLoading = true;
 		// Polls every 0.1 s. The counter adds 0.1 per pass, so it gives up after about 300 polls.
-		// On timeout, serverPage and isLoading are left as they were.
+		// On timeout, serverPage is left as it was and isLoading is cleared.
 		float timeout = 0;
 		// Cleared before the request. The client sets it nonzero when the reply arrives, positive
 		// meaning success.
@@ -183,6 +185,7 @@ public class WinUpStar : WinForm {
 					DestroySelf();
 					Manager.ChangeCurWinForm(Manager.CurWinForm);
 				}
+				isLoading = false;
 				yield break;
 			}
 			yield return new WaitForSeconds (0.1f);

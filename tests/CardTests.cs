@@ -355,6 +355,19 @@ public class CardTests : IDisposable
         Assert.Equal(inDeck, win.upCards[1].SN);
         Assert.Equal(copper - cost, Access.user.copper);
         Assert.False(win.upCards[0].gameObject.active);
+
+        // Two copies of another card: the popup puts one in slot 1, and the other dropped on slot 0 shows its picture.
+        GameServerStub.Player me = server.World.Players[Access.user.userSN];
+        uint kept = server.World.NewCard(me, 5).Sn, offered = server.World.NewCard(me, 5).Sn;
+        Escape();   // back to the collection, read again
+        Game.Wait(() => hall.CurWinForm is WinCard && Shown((WinCard)hall.CurWinForm).Any(c => c.SN == kept), "the collection");
+        Game.Click(Shown((WinCard)hall.CurWinForm).First(c => c.SN == kept).gameObject);
+        win = Open<WinUpStar>(Game.Find<PopCardOption>().btnStar);
+        Assert.Equal(kept, win.upCards[1].SN);
+        Assert.Equal(offered, listed().SN);
+        DragItem(listed(), new Vector3(-309, 36, 0));
+        Assert.Equal(offered, win.upCards[0].SN);
+        Assert.True(win.upCards[0].role.material != null && win.upCards[0].role.material.mainTexture != null, "the offered card's picture");
     }
 
     [Fact]
