@@ -32,8 +32,8 @@ public class RefreshSkillPage : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits for the backpack reply in 0.1 s steps for about 30 s. On timeout it leaves via yield
-    /// break, so the status bar stays up and the refresh button stays disabled.
+    /// Waits for the backpack reply in 0.1 s steps for about 30 s. On timeout it enables the refresh
+    /// button again and leaves via yield break; the status bar closes at its own timeout.
     /// </summary>
     IEnumerator GetUserProps()
     {
@@ -46,6 +46,7 @@ public class RefreshSkillPage : MonoBehaviour
             timeout += 0.1f;
             if (timeout > 30)
             {
+                btnRfresh.GetComponent<BoxCollider>().enabled = true;
                 yield break;
             }
             yield return new WaitForSeconds(0.1f);
@@ -144,14 +145,14 @@ public class RefreshSkillPage : MonoBehaviour
             Access.mBackpack.count[oldCard.Rare]--;
             propsNum.text = "×" + Access.mBackpack.count[oldCard.Rare];
         }
-        if (Access.effect)
+        if (Access.effect && cardData.reserve_1 > 0)
         {
             isAnim = true;
             this.cardData = cardData;
             particle_props.startColor = GameData.GetRareColor(oldCard.Rare);
             particle_props.Emit(120);
-            // reserve_1 sets how many light trails fly; if it is zero, LightOver never runs, so
-            // ApplyCard is never called and isAnim stays true.
+            // reserve_1 (above zero here) sets how many light trails fly; the last to land applies
+            // the card. With none, the card is applied at once below, as LightOver would never run.
             num = cardData.reserve_1;
             for (int i = 0; i < num; i++)
             {
