@@ -164,7 +164,7 @@ public class WinSocial : WinForm
             case 3: Client.GetTypePlayerList(GetOptStr(view), page); break;
         }
         // Polls every 0.1 s and gives up after about 30 s (300 polls). On timeout a window that
-        // never became active is destroyed rather than left hidden.
+        // never became active is destroyed rather than left hidden, and isLoading is cleared.
         while (Access.optionFlag == 0)
         {
             timeout += 0.1f;
@@ -174,6 +174,7 @@ public class WinSocial : WinForm
                 {
                     DestroySelf();
                 }
+                isLoading = false;
                 yield break;
             }
             yield return new WaitForSeconds(0.1f);
@@ -703,9 +704,9 @@ public class WinSocial : WinForm
     void ClickChangeView(MouseEventForward mef) 
     {
         var id = (int)mef.Param;
-        // Reselecting the current view does nothing. Otherwise both lists are emptied so OnPage
-        // starts from the first page or cursor.
-        if (view == id) return;
+        // Reselecting the current view, or any view while a page is loading, does nothing.
+        // Otherwise both lists are emptied so OnPage starts from the first page or cursor.
+        if (view == id || isLoading) return;
 		Messenger.Broadcast<string>(MessageType.AppStatusBarEnter, "请稍候...");
         if (messageData != null) messageData.Clear();
         if (playerData != null) playerData.Clear();

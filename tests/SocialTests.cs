@@ -109,8 +109,10 @@ public class SocialTests
             Assert.Empty(Friends(win));
 
             Game.Click(win.btnGrudge.gameObject);
-            Game.Wait(() => win.tableBg.mainTexture == win.tableBgs[3] && Friends(win).Length == 1, "foe view");
-            Assert.Equal("守卫丙", Friends(win)[0].player_name.text);
+            Game.Click(win.btnGrudge.gameObject);   // a second tap while the list loads: it is not loaded twice
+            Game.Wait(() => win.tableBg.mainTexture == win.tableBgs[3] && Friends(win).Length > 0, "foe view");
+            Game.RunUntil(() => false, 0.5f);
+            Assert.Equal("守卫丙", Friends(win).Single().player_name.text);
         });
     }
 
