@@ -139,6 +139,7 @@ public class WinStrengthen : WinForm
 					DestroySelf();
 					Manager.ChangeCurWinForm(Manager.CurWinForm);
 				}
+				isLoading = false;
 				yield break;
 			}
 			yield return new WaitForSeconds(0.1f);
