@@ -536,9 +536,9 @@ public class WinStrengthen : WinForm
 			curData.reserve_0 = 0;
 			SetData(curData);
 			refreshSkill.ApplyCard(curData);
+			Messenger.Broadcast<string>(MessageType.TipTool, "[00FF00]替换成功！[-]");
 		}
 		Messenger.Broadcast(MessageType.AppStatusBarExit);
-		Messenger.Broadcast<string>(MessageType.TipTool, "[00FF00]替换成功！[-]");
 	}
 	
 	private void ClickCard(ItemCard card)

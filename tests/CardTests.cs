@@ -298,6 +298,16 @@ public class CardTests : IDisposable
         int rolled = page.newCard.SkillValue;
         Assert.Equal(Math.Abs(Access.reSkillResult.skillValue), Math.Abs(rolled));
 
+        GameServerStub.PCard onServer = server.World.Players[Access.user.userSN].Card(page.oldCard.SN);
+        int pending = onServer.PendSkill;
+        onServer.PendSkill = 0;   // the value was taken meanwhile: the save is refused and no success is shown
+        ItemTip[] before = Tips();
+        Game.Click(page.btnRplace);
+        Game.Wait(() => BoxSays("没有可保存的技能") && !AppStatusBar.IsShow, "the refusal");
+        Assert.DoesNotContain(Tips().Except(before), t => t.content.text.Contains("替换成功"));
+        Answer("确定");
+        onServer.PendSkill = pending;
+
         Assert.Contains("替换成功", NextTip(() => Game.Click(page.btnRplace)));
         Assert.Equal(rolled, page.oldCard.SkillValue);
         Assert.False(page.btnRplace.active);
