@@ -90,7 +90,9 @@ public class CardTests : IDisposable
         Assert.All(owned, c => Assert.NotEqual(0u, c.SN));
 
         Game.Click(win.clanTran.Find("clan_2").gameObject);
+        Game.Click(win.clanTran.Find("clan_2").gameObject);   // a second tap while the page loads: it is not loaded twice
         Game.Wait(() => Shown(win).Any() && Shown(win).All(c => c.Clan == 2), "clan 2");
+        Game.RunUntil(() => false, 0.5f);
         Assert.Equal(GameData.GetCards(2).Select(c => c.dbsn).OrderBy(db => db), Shown(win).Select(c => c.DBSN).OrderBy(db => db));
         Card unowned = Shown(win).First(c => c.SN == 0);
         Assert.DoesNotContain(unowned.DBSN, owned.Select(c => c.DBSN));
@@ -205,8 +207,10 @@ public class CardTests : IDisposable
     }
 
     [Fact]
-    public void ReplacingADeckCardWithAnotherDeckCardIsRefused()
+    public void ReplacingADeckCardWithAnotherDeckCardIsRefusedButANewCardTakesItsPlaceAndALaterReorderIsSaved()
     {
+        GameServerStub.Player me = server.World.Players[Access.user.userSN];
+        uint added = server.World.NewCard(me, 5).Sn;   // a card of a kind the deck lacks
         WinGroup deck = Open<WinGroup>(hall.btnCast);
         Game.Click(deck.cards[0].gameObject);
         PopCardOption pop = Game.Find<PopCardOption>();
@@ -215,6 +219,17 @@ public class CardTests : IDisposable
         Game.Click(Shown(win).First(c => c.SN == deck.cards[1].SN).gameObject);
         Game.Wait(() => BoxSays("你的战组中已存在此战灵！"), "the refusal");
         Assert.Equal(Access.group.cardSN, deck.cards.Select(c => c.SN));
+        Answer("确定");
+
+        Game.Click(Shown(win).First(c => c.SN == added).gameObject);   // the new card takes slot 0 and is saved
+        Game.Wait(() => hall.CurWinForm == deck, "back to the deck");
+        Game.Wait(() => me.Deck[0] == added && Access.group.cardSN[0] == added, "the new card saved");
+        uint[] was = deck.cards.Select(c => c.SN).ToArray();
+        uint[] order = { was[1], was[2], was[3], was[0] };
+        Drag(deck.cards[0].gameObject, new Vector2(600, 0));
+        Assert.Equal(order, deck.cards.Select(c => c.SN));
+        Escape();   // leaving saves the new order too
+        Game.Wait(() => me.Deck.SequenceEqual(order), "the reorder saved");
     }
 
     StrengthenPage OpenStrengthen()
@@ -283,6 +298,16 @@ public class CardTests : IDisposable
         int rolled = page.newCard.SkillValue;
         Assert.Equal(Math.Abs(Access.reSkillResult.skillValue), Math.Abs(rolled));
 
+        GameServerStub.PCard onServer = server.World.Players[Access.user.userSN].Card(page.oldCard.SN);
+        int pending = onServer.PendSkill;
+        onServer.PendSkill = 0;   // the value was taken meanwhile: the save is refused and no success is shown
+        ItemTip[] before = Tips();
+        Game.Click(page.btnRplace);
+        Game.Wait(() => BoxSays("没有可保存的技能") && !AppStatusBar.IsShow, "the refusal");
+        Assert.DoesNotContain(Tips().Except(before), t => t.content.text.Contains("替换成功"));
+        Answer("确定");
+        onServer.PendSkill = pending;
+
         Assert.Contains("替换成功", NextTip(() => Game.Click(page.btnRplace)));
         Assert.Equal(rolled, page.oldCard.SkillValue);
         Assert.False(page.btnRplace.active);
@@ -340,6 +365,19 @@ public class CardTests : IDisposable
         Assert.Equal(inDeck, win.upCards[1].SN);
         Assert.Equal(copper - cost, Access.user.copper);
         Assert.False(win.upCards[0].gameObject.active);
+
+        // Two copies of another card: the popup puts one in slot 1, and the other dropped on slot 0 shows its picture.
+        GameServerStub.Player me = server.World.Players[Access.user.userSN];
+        uint kept = server.World.NewCard(me, 5).Sn, offered = server.World.NewCard(me, 5).Sn;
+        Escape();   // back to the collection, read again
+        Game.Wait(() => hall.CurWinForm is WinCard && Shown((WinCard)hall.CurWinForm).Any(c => c.SN == kept), "the collection");
+        Game.Click(Shown((WinCard)hall.CurWinForm).First(c => c.SN == kept).gameObject);
+        win = Open<WinUpStar>(Game.Find<PopCardOption>().btnStar);
+        Assert.Equal(kept, win.upCards[1].SN);
+        Assert.Equal(offered, listed().SN);
+        DragItem(listed(), new Vector3(-309, 36, 0));
+        Assert.Equal(offered, win.upCards[0].SN);
+        Assert.True(win.upCards[0].role.material != null && win.upCards[0].role.material.mainTexture != null, "the offered card's picture");
     }
 
     [Fact]
