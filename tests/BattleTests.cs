@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 43-54: battles from the main hall against the server stand-in.</summary>
+/// <summary>Battles from the main hall against the server stand-in.</summary>
 public class BattleTests
 {
     static MainHallManager hall;
@@ -56,7 +56,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job43_TheMapListsTheStagesAndTheFirstOneStartsAFight()
+    public void TheMapListsTheStagesAndTheFirstOneStartsAFight()
     {
         GameServer server = Game.Server();
         try
@@ -90,7 +90,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job44_TheBattlePlaysTheServersRoundsOneByOneToTheResult()
+    public void TheBattlePlaysTheServersRoundsOneByOneToTheResult()
     {
         GameServer server = Game.Server();
         try
@@ -142,7 +142,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job46_WithNoTokensLeftTheFightIsRefusedAndATokenBoughtWithGoldLetsItGoOn()
+    public void WithNoTokensLeftTheFightIsRefusedAndATokenBoughtWithGoldLetsItGoOn()
     {
         GameServer server = Game.Server();
         try
@@ -200,7 +200,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job48_TheArenaListsTheRanksAndAChallengeIsFought()
+    public void TheArenaListsTheRanksAndAChallengeIsFought()
     {
         GameServer server = Game.Server();
         try
@@ -238,7 +238,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job47_ACoolDownIsClearedWithGoldFromTheRefusalBox()
+    public void ACoolDownIsClearedWithGoldFromTheRefusalBox()
     {
         GameServer server = Game.Server();
         try
@@ -275,7 +275,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job51_TheTowerIsClimbedFloorByFloor()
+    public void TheTowerIsClimbedFloorByFloor()
     {
         GameServer server = Game.Server();
         try
@@ -318,7 +318,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job52_TheWorldBossIsFoughtAndTheFallenPlayerRevivedWithGold()
+    public void TheWorldBossIsFoughtAndTheFallenPlayerRevivedWithGold()
     {
         GameServer server = Game.Server();
         try
@@ -367,7 +367,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job53_TheMazeIsWalkedWithTheDieUntilAGuardIsFought()
+    public void TheMazeIsWalkedWithTheDieUntilAGuardIsFought()
     {
         GameServer server = Game.Server();
         try
@@ -413,7 +413,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job54_AFriendIsFoughtFromTheSocialList()
+    public void AFriendIsFoughtFromTheSocialList()
     {
         GameServer server = Game.Server();
         try
@@ -454,7 +454,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job50_ATreasureFragmentIsGrabbedFromAnotherPlayer()
+    public void ATreasureFragmentIsGrabbedFromAnotherPlayer()
     {
         GameServer server = Game.Server();
         try
@@ -491,7 +491,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job49_ThePvpArenaAsksTheServerNothingAndRemovesItselfUnseen()
+    public void ThePvpArenaAsksTheServerNothingAndRemovesItselfUnseen()
     {
         GameServer server = Game.Server();
         try
@@ -517,7 +517,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job45_AgainNextAndLeaveFromTheResultAndTheStarsAreRecorded()
+    public void AgainNextAndLeaveFromTheResultAndTheStarsAreRecorded()
     {
         GameServer server = Game.Server();
         try
@@ -556,7 +556,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job45_ALostFirstTryOfAChaptersLastStageLeavesTheNextChapterLocked()
+    public void ALostFirstTryOfAChaptersLastStageLeavesTheNextChapterLocked()
     {
         GameServer server = Game.Server();
         try

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Cards (jobs 34-40, 42): from the main hall of a new player with the starter deck.</summary>
+/// <summary>Cards: from the main hall of a new player with the starter deck.</summary>
 public class CardTests : IDisposable
 {
     readonly GameServer server = Game.Server();

@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-/// <summary>The shared rules the jobs rest on: the message table, delayed tasks and the packet writer.</summary>
+/// <summary>The shared rules the game rests on: the message table, delayed tasks and the packet writer.</summary>
 public class CoreTests
 {
     static int calls;
