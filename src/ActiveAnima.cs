@@ -1,4 +1,4 @@
-// The project's own ActiveAnima, rebuilt from its callers: a looping move or rotation that draws the eye to a button until removed.
+// A looping move or rotation that draws the eye to a button until removed.
 using UnityEngine;
 
 public class ActiveAnima : MonoBehaviour

@@ -1,4 +1,4 @@
-// The project's own Camera.DoClear() extension, rebuilt from its caller (Cleaner): drops what the previous scene left under the camera.
+// Camera.DoClear(): drops what the previous scene left under the camera.
 using UnityEngine;
 
 public static class CameraExtension

@@ -1,4 +1,4 @@
-// The project's own ForceMove, rebuilt from its callers: flies its object under a pull towards destination and reports the arrival.
+// Flies its object under a pull towards destination and reports the arrival.
 using UnityEngine;
 
 public class ForceMove : MonoBehaviour

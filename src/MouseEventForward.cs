@@ -1,4 +1,4 @@
-// The project's own MouseEventForward, rebuilt from its callers: forwards the NGUI click on its object to the callback set last.
+// Forwards the NGUI click on its object to the callback set last.
 using UnityEngine;
 
 public class MouseEventForward : MonoBehaviour

@@ -1,4 +1,4 @@
-// The project's own SystemBoxStyle, rebuilt from its callers: the kind of SystemMessage box.
+// The kind of SystemMessage box.
 public enum SystemBoxStyle
 {
     Confirm,

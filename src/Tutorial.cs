@@ -1,4 +1,4 @@
-// The project's own Tutorial, rebuilt from its callers: plays new-player tutorial steps, one per target, advancing GameData.User.tutorial.
+// Plays new-player tutorial steps, one per target, advancing GameData.User.tutorial.
 using System.Collections;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// The project's own UIRepeat, rebuilt from its callers: a row of TotalCount sprites (star strips), the first Count of them lit.
+// A row of TotalCount sprites (star strips), the first Count of them lit.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// The project's own UserTutorial, rebuilt from its callers: tutorial steps (GameData.User.tutorial) at which the backpack page points at its first item.
+// Tutorial steps (GameData.User.tutorial) at which the backpack page points at its first item.
 // Each target handed to Tutorial.PlayTutorial is one step. WinMap shows the bag button at steps 5, 25 and 37,
 // so the backpack opens at the step after each of them.
 public static class UserTutorial

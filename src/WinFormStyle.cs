@@ -1,4 +1,4 @@
-// The project's own WinFormStyle, rebuilt from its callers: the windows MainHallManager opens, each loaded from "Prefab/<name>".
+// The windows MainHallManager opens, each loaded from "Prefab/<name>".
 // Null must be 0: a WinForm that was never loaded keeps the default style and removes itself (WinForm.Start).
 // The numbers are what announcement buttons ("win", "form[,index]") cast to this type (WinAnnouncement).
 public enum WinFormStyle

@@ -1,4 +1,4 @@
-// The project's own WordEffect, rebuilt from its callers: shows a text on the UILabel of its object, at once or fading in.
+// Shows a text on the UILabel of its object, at once or fading in.
 using UnityEngine;
 
 public class WordEffect : MonoBehaviour
