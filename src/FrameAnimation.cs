@@ -75,23 +75,23 @@ public class FrameAnimation : MonoBehaviour
 				return;
 			}
 
-			int num = isMulti ? multiSprites.Count : sprites.Count;
+			int frameCount = isMulti ? multiSprites.Count : sprites.Count;
 			// Fewer than two frames, a non-positive FPS or a spent time limit ends playback and
 			// fires the finish handling. Loop and Random end only through the time limit.
-			if (num > 1 && Application.isPlaying && FPS > 0f && (time <= 0f || mTime < time))
+			if (frameCount > 1 && Application.isPlaying && FPS > 0f && (time <= 0f || mTime < time))
 			{
 				mDelta += Time.deltaTime;
 				if (time > 0f) mTime += Time.deltaTime;
 
-				float num1 = 1f / FPS;
-				if (num1 < mDelta)
+				float frameTime = 1f / FPS;
+				if (frameTime < mDelta)
 				{
 					// Subtracting one frame's time instead of zeroing keeps the leftover, so the
 					// average rate stays at FPS despite uneven frame times.
-					mDelta = (num1 > 0f) ? (mDelta - num1) : 0f;
+					mDelta = (frameTime > 0f) ? (mDelta - frameTime) : 0f;
 					// mIndex is the next frame to show, so it is brought back into range before
 					// use.
-					if (mIndex >= num)
+					if (mIndex >= frameCount)
 					{
 						if (style == Style.Loop)
 						{
@@ -100,7 +100,7 @@ public class FrameAnimation : MonoBehaviour
 						else if (style == Style.PingPong || style == Style.PingPongOnce)
 						{
 							mDirection = -1;
-							mIndex = num - 1;
+							mIndex = frameCount - 1;
 						}
 						else if (style == Style.Once)
 						{
@@ -134,21 +134,21 @@ public class FrameAnimation : MonoBehaviour
 
 					if (style == Style.Random)
 					{
-						int num2 = Random.Range(0, num);
-						// Never shows the same frame twice in a row. num is at least 2 here, so
+						int randomIndex = Random.Range(0, frameCount);
+						// Never shows the same frame twice in a row. frameCount is at least 2 here, so
 						// stepping down from the last index stays in range.
-						if (mIndex == num2)
+						if (mIndex == randomIndex)
 						{
-							if (num2 < num - 1)
+							if (randomIndex < frameCount - 1)
 							{
-								num2++;
+								randomIndex++;
 							}
 							else
 							{
-								num2--;
+								randomIndex--;
 							}
 						}
-						mIndex = num2;
+						mIndex = randomIndex;
 					}
 					else
 						mIndex += mDirection;
