@@ -32,14 +32,14 @@ public class HelpDialog : MonoBehaviour
 		btnShut.SetClick( Exit );
 		title.text = "你想要了解的东西，在这里统统都在这里";
 		desc.text = string.Empty;
-		GameData.HelpOutline[] tempData = GameData.GetHelpOutlines();
-		mItem = new ItemHelp[ tempData.Length ];
-		for( int i = 0; i < tempData.Length; ++i )
+		GameData.HelpOutline[] outlines = GameData.GetHelpOutlines();
+		mItem = new ItemHelp[ outlines.Length ];
+		for( int i = 0; i < outlines.Length; ++i )
 		{
 			GameObject go = NGUITools.AddChild( itemPanel.gameObject, item_perfab, "outline_" + i.ToString("d3") );
 			go.GetComponent<UIDragPanelContents>().draggablePanel = itemDragPanel;
 			mItem[i] = go.GetComponent<ItemHelp>();
-			mItem[i].Init( tempData[i], itemDragPanel, title, desc );
+			mItem[i].Init( outlines[i], itemDragPanel, title, desc );
 		}
 		itemPanel.GetComponent<UITable>().RepositionNow();
 	}
@@ -72,21 +72,21 @@ public class HelpDialog : MonoBehaviour
 		desc.text = string.Empty;
 		if( !string.IsNullOrEmpty( index ) )
 		{
-			string[] ret = index.Split("|".ToCharArray());
-			int len = ret.Length;
+			string[] parts = index.Split("|".ToCharArray());
+			int len = parts.Length;
 			int i = 0;
-			int.TryParse( ret[0], out i );
+			int.TryParse( parts[0], out i );
 			// Negative values are not rejected here.
 			if( i < mItem.Length )
 			{
-				ItemHelp work = mItem[i];
+				ItemHelp outline = mItem[i];
 				// Scrolls so the chosen outline's top lines up with the top of the clip area.
-				itemDragPanel.MoveRelative( new Vector3( 0, itemPanel.clipRange.w*0.5F+itemPanel.clipRange.y - itemDragPanel.bounds.max.y - work.transform.localPosition.y, 0 ) );
+				itemDragPanel.MoveRelative( new Vector3( 0, itemPanel.clipRange.w*0.5F+itemPanel.clipRange.y - itemDragPanel.bounds.max.y - outline.transform.localPosition.y, 0 ) );
 				if( len > 1 )
 				{
 					i = 0;
-					int.TryParse( ret[ 1 ], out i );
-					work.ShowSpy( i );
+					int.TryParse( parts[ 1 ], out i );
+					outline.ShowSpy( i );
 				}
 			}
 		}
