@@ -86,7 +86,7 @@ public class HelpDialog : MonoBehaviour
 				{
 					i = 0;
 					int.TryParse( parts[ 1 ], out i );
-					outline.ShowSpy( i );
+					outline.ShowTopic( i );
 				}
 			}
 		}

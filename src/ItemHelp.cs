@@ -52,7 +52,7 @@ public class ItemHelp : MonoBehaviour
 		node.transform.localScale = new Vector3( 1, 0, 1 );
 	}
 	
-	public void ShowSpy( int index )
+	public void ShowTopic( int index )
 	{
 		// Child names come from the "title_" + i naming in Init.
 		Transform tf = node.transform.FindChild( "title_" + index );
