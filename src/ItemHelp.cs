@@ -17,8 +17,8 @@ public class ItemHelp : MonoBehaviour
 		outline.text = data.name;
 		desc = _desc;
 		title = _title;
-		GameData.HelpNode[] desces = GameData.GetHelpNodes( data.sn );
-		for( int i = 0; i < desces.Length; ++i )
+		GameData.HelpNode[] topics = GameData.GetHelpNodes( data.sn );
+		for( int i = 0; i < topics.Length; ++i )
 		{
 			GameObject tgo = new GameObject("title_" + i);
 			Transform ttf = tgo.transform;
@@ -28,7 +28,7 @@ public class ItemHelp : MonoBehaviour
 			ttf.localPosition = new Vector3( 0, -(( i + 1) * 10 + i * 32), 0 );
 			UILabel tul = tgo.AddComponent<UILabel>();
 			tul.font = desc.font;
-			tul.text = desces[i].title;
+			tul.text = topics[i].title;
 			tul.lineWidth = 170;
 			tul.maxLineCount = 1;
 			tul.pivot = UIWidget.Pivot.TopLeft;
@@ -36,13 +36,13 @@ public class ItemHelp : MonoBehaviour
 			tbc.center = new Vector3( 2.43F, -0.5F, -2.0F );
 			tbc.size = new Vector3( 4.86F, 1.3125F, 0.0F );
 			MouseEventForward mef = tgo.AddComponent<MouseEventForward>();
-			mef.SetClick( ChangeDesc, desces[i] );
+			mef.SetClick( ChangeDesc, topics[i] );
 			UIDragPanelContents draggablePanelContents = tgo.AddComponent<UIDragPanelContents>();
 			draggablePanelContents.draggablePanel = panel;
-			UIButtonScale bech = tgo.AddComponent<UIButtonScale>();
-			bech.hover = Vector3.one;
-			bech.pressed = new Vector3(0.95F,0.95F,0.95F);
-			bech.duration = 0.05F;
+			UIButtonScale buttonScale = tgo.AddComponent<UIButtonScale>();
+			buttonScale.hover = Vector3.one;
+			buttonScale.pressed = new Vector3(0.95F,0.95F,0.95F);
+			buttonScale.duration = 0.05F;
 			UIButtonColor uibc = tgo.AddComponent<UIButtonColor>();
 			uibc.hover = new Color( 255, 255, 255 );
 			uibc.duration = 0.05F;
