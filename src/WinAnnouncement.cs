@@ -235,10 +235,10 @@ public class WinAnnouncement : MonoBehaviour
         // range.
         if (idx < 0 || annos == null || idx >= annos.Length) return;
         Transform tf = annos[idx].transform;
-        int num = tf.childCount;
+        int childCount = tf.childCount;
         float posY = 0;
         List<Transform> btnChild = new List<Transform>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < childCount; i++)
         {
             Transform child = tf.GetChild(i);
             if (child == null) continue;
@@ -249,18 +249,18 @@ public class WinAnnouncement : MonoBehaviour
             }
             if (btnChild.Count > 0)
             {
-                int rl = btnChild.Count;
+                int btnCount = btnChild.Count;
                 // Row count, e.g. 5 buttons give ceil(5/3) = 2 rows holding 3 and 2.
-                int cc = Mathf.CeilToInt(rl / 3f);
-                for (int cn = 0; cn < cc; cn++)
+                int rows = Mathf.CeilToInt(btnCount / 3f);
+                for (int row = 0; row < rows; row++)
                 {
-                    int crn = rl - cn * 3;
-                    crn = Mathf.Clamp(crn, 0, 3);
-                    // Centres crn buttons across the 600-wide area: with 2 buttons x = -150 and
+                    int inRow = btnCount - row * 3;
+                    inRow = Mathf.Clamp(inRow, 0, 3);
+                    // Centres inRow buttons across the 600-wide area: with 2 buttons x = -150 and
                     // 150, with 3 buttons x = -200, 0 and 200; each row is 64 high.
-                    for (int col = 0; col < crn; col++) btnChild[cn * 3 + col].localPosition = new Vector3(-300 + (300 + 600 * col) / crn, posY - 64 * cn - 32, 0);
+                    for (int col = 0; col < inRow; col++) btnChild[row * 3 + col].localPosition = new Vector3(-300 + (300 + 600 * col) / inRow, posY - 64 * row - 32, 0);
                 }
-                posY -= 64 * cc;
+                posY -= 64 * rows;
                 btnChild.Clear();
             }
             // The background is pinned to the top of the entry and takes no vertical space.
@@ -277,13 +277,13 @@ public class WinAnnouncement : MonoBehaviour
         }
         if (btnChild.Count > 0)
         {
-            int rl = btnChild.Count;
-            int cc = Mathf.CeilToInt(rl / 3f);
-            for (int cn = 0; cn < cc; cn++)
+            int btnCount = btnChild.Count;
+            int rows = Mathf.CeilToInt(btnCount / 3f);
+            for (int row = 0; row < rows; row++)
             {
-                int crn = rl - cn * 3;
-                crn = Mathf.Clamp(crn, 0, 3);
-                for (int col = 0; col < crn; col++) btnChild[cn * 3 + col].localPosition = new Vector3(-300 + (300 + 600 * col) / crn, posY - 64 * cn - 32, 0);
+                int inRow = btnCount - row * 3;
+                inRow = Mathf.Clamp(inRow, 0, 3);
+                for (int col = 0; col < inRow; col++) btnChild[row * 3 + col].localPosition = new Vector3(-300 + (300 + 600 * col) / inRow, posY - 64 * row - 32, 0);
             }
             btnChild.Clear();
         }
