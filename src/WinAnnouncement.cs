@@ -379,17 +379,17 @@ public class WinAnnouncement : MonoBehaviour
             case "win":
                 // Value is "form[,index]"; a form number that does not parse, or is negative, does
                 // nothing.
-                string[] pms = param[1].Split(',');
-                int winf = -1;
+                string[] parts = param[1].Split(',');
+                int form = -1;
                 int idx = 0;
-                int.TryParse(pms[0], out winf);
-                if (winf >= 0)
+                int.TryParse(parts[0], out form);
+                if (form >= 0)
                 {
-                    if (pms.Length > 1) int.TryParse(pms[1], out idx);
+                    if (parts.Length > 1) int.TryParse(parts[1], out idx);
                     MainHallManager Manager = FindObjectOfType(typeof(MainHallManager)) as MainHallManager;
                     if (Manager != null)
                     {
-                        Manager.ShowWinForm((WinFormStyle)winf, idx);
+                        Manager.ShowWinForm((WinFormStyle)form, idx);
                         Exit();
                     }
                 }
