@@ -636,8 +636,8 @@ public class MainHallManager : MonoBehaviour {
 				userInfo.gold.text = "0";
 				userInfo.copper.text = "0";
 				userInfo.merit.text = "0";
-				GameObject obj = NGUITools.AddChild(gameObject, Resources.Load("Prefab/NoviceChest") as GameObject, "NoviceChest");
-				obj.transform.localPosition = new Vector3(0,0,-2);
+				GameObject chest = NGUITools.AddChild(gameObject, Resources.Load("Prefab/NoviceChest") as GameObject, "NoviceChest");
+				chest.transform.localPosition = new Vector3(0,0,-2);
 			}
 		}
 		
@@ -739,16 +739,16 @@ public class MainHallManager : MonoBehaviour {
 		// Opening the window that is already current re-enters it instead of loading it again. In
 		// that case the init parameter is not applied.
 		if (curWin==null || curWin.FormStyle!=win) {
-			WinForm tmp = WinForm.GetWinForm(win);
-			if (tmp==null) {
+			WinForm form = WinForm.GetWinForm(win);
+			if (form==null) {
 				// A window is loaded only when no existing instance is found. If loading also
 				// fails, nothing is initialised.
-				tmp = WinForm.LoadWinForm(this, win);
+				form = WinForm.LoadWinForm(this, win);
 			}
 			//设置窗口参数
-			if (tmp != null) {
-				tmp.Initialization(initParam);
-				tmp.Depth = -10;
+			if (form != null) {
+				form.Initialization(initParam);
+				form.Depth = -10;
 			}
 		}else{
 			curWin.Enter();
