@@ -921,8 +921,7 @@ public class MainHallManager : MonoBehaviour {
 	public AccountManage AccManage{
 		get{
 			if (accManage==null) {
-				Object prefab = Resources.Load("Prefab/AccountManage");
-				accManage = NGUITools.AddChild(gameObject, prefab  as GameObject, "AccountManage").GetComponent<AccountManage>();
+				accManage = NGUITools.AddChild(gameObject, Resources.Load("Prefab/AccountManage") as GameObject, "AccountManage").GetComponent<AccountManage>();
 			}
 			if (battle.gameObject.active) {
 				accManage.transform.localPosition = new Vector3(0,0,battle.transform.localPosition.z-50);
@@ -939,8 +938,7 @@ public class MainHallManager : MonoBehaviour {
 	public SlotMachine SlotMachineWidget{
 		get{
 			if (slot==null) {
-				Object obj = Resources.Load("Prefab/SlotMachine");
-				slot = NGUITools.AddChild(gameObject, obj as GameObject, "SlotMachine").GetComponent<SlotMachine>();
+				slot = NGUITools.AddChild(gameObject, Resources.Load("Prefab/SlotMachine") as GameObject, "SlotMachine").GetComponent<SlotMachine>();
 			}
 			slot.transform.localPosition = new Vector3(0,0,-20);
 			return slot;
@@ -953,8 +951,7 @@ public class MainHallManager : MonoBehaviour {
 	public Gamble GambleWidget{
 		get{
 			if (gamble==null) {
-				Object obj = Resources.Load("Prefab/Gamble");
-				gamble = NGUITools.AddChild(gameObject, obj as GameObject, "Gamble").GetComponent<Gamble>();
+				gamble = NGUITools.AddChild(gameObject, Resources.Load("Prefab/Gamble") as GameObject, "Gamble").GetComponent<Gamble>();
 			}
 			gamble.transform.localPosition = new Vector3(0,0,-20);
 			return gamble;
@@ -967,8 +964,7 @@ public class MainHallManager : MonoBehaviour {
 	public FirstRecharge FirstRecharge{
 		get{
 			if (firstRecharge==null) {
-				Object obj = Resources.Load("Prefab/FirstRecharge");
-				firstRecharge = NGUITools.AddChild(gameObject, obj as GameObject, "FirstRecharge").GetComponent<FirstRecharge>();
+				firstRecharge = NGUITools.AddChild(gameObject, Resources.Load("Prefab/FirstRecharge") as GameObject, "FirstRecharge").GetComponent<FirstRecharge>();
 			}
 			return firstRecharge;
 		}
@@ -980,9 +976,7 @@ public class MainHallManager : MonoBehaviour {
 	public WinAnnouncement Anno{
 		get{
 			if (anno == null) {
-				Object obj = Resources.Load ("Prefab/WinAnno");
-				GameObject prefab = obj as GameObject;
-				anno = NGUITools.AddChild(gameObject, prefab, "WinAnno").GetComponent<WinAnnouncement>();
+				anno = NGUITools.AddChild(gameObject, Resources.Load ("Prefab/WinAnno") as GameObject, "WinAnno").GetComponent<WinAnnouncement>();
 				// The announcement is created at x -960, and that start position is set only when
 				// it is first created.
 				anno.transform.localPosition = new Vector3(-960,0,-20);
@@ -997,9 +991,7 @@ public class MainHallManager : MonoBehaviour {
 	public Sign SignWidget{
 		get{
 			if (mSign == null) {
-				Object obj = Resources.Load ("Prefab/Sign");
-				GameObject prefab = obj as GameObject;
-				mSign = NGUITools.AddChild(gameObject, prefab, "Sign").GetComponent<Sign>();
+				mSign = NGUITools.AddChild(gameObject, Resources.Load ("Prefab/Sign") as GameObject, "Sign").GetComponent<Sign>();
 			}
 			return mSign;
 		}	
@@ -1011,10 +1003,9 @@ public class MainHallManager : MonoBehaviour {
 	public VipDialog VipDialog{
 		get {
 			if (vipDialog == null) {
-				Object obj = Resources.Load ("Prefab/VipDialog");
 				// The VIP dialog is a child of the main panel, so it is hidden whenever the main
 				// panel is hidden.
-				vipDialog = NGUITools.AddChild(mainPanel, obj as GameObject, "VipDialog").GetComponent<VipDialog>();
+				vipDialog = NGUITools.AddChild(mainPanel, Resources.Load ("Prefab/VipDialog") as GameObject, "VipDialog").GetComponent<VipDialog>();
 			}
 			vipDialog.transform.localPosition = new Vector3(0,0,-5);;
 			return vipDialog;
@@ -1027,10 +1018,9 @@ public class MainHallManager : MonoBehaviour {
 	public Subtitle Subtitle{
 		get{
 			if (subtitle==null) {
-				Object obj = Resources.Load ("Prefab/Subtitle");
-				GameObject prefab = Instantiate(obj) as GameObject;
-				prefab.name = "Subtitle";
-				Transform trans = prefab.transform;
+				GameObject go = Instantiate(Resources.Load ("Prefab/Subtitle")) as GameObject;
+				go.name = "Subtitle";
+				Transform trans = go.transform;
 				// The subtitle is parented to this object's parent, not to this object. It is
 				// scaled by 0.01 and put on the main panel's layer so that it renders with the UI.
 				trans.parent = transform.parent.transform;
@@ -1038,8 +1028,8 @@ public class MainHallManager : MonoBehaviour {
 				trans.localRotation = Quaternion.identity;
 				trans.localScale = new Vector3(0.01f, 0.01f, 1);
 				
-				prefab.layer = mainPanel.layer;
-				subtitle = prefab.GetComponent<Subtitle>();
+				go.layer = mainPanel.layer;
+				subtitle = go.GetComponent<Subtitle>();
 			}
 			return subtitle;
 		}
