@@ -22,7 +22,7 @@ public class AppStatusBar : MonoBehaviour
 
     private float timeout;
 
-    public static WordEffect.EffectStyle DefaultEffect = 0;
+    public static WordEffect.EffectStyle DefaultEffect = WordEffect.EffectStyle.None;
     
     void Start()
     {
