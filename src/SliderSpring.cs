@@ -34,13 +34,13 @@ public class SliderSpring : MonoBehaviour
             SpringOver(this);
     }
 
-    private void OnSliderChange(float va)
+    private void OnSliderChange(float value)
     {
         // Does nothing if the slider already holds that value; any other value starts a 0.5 s
         // spring.
-        if (slider.sliderValue == va)
+        if (slider.sliderValue == value)
             return;
-        Begin(slider, va, 0.5F);
+        Begin(slider, value, 0.5F);
     }
 
     /// <summary>
