@@ -50,9 +50,9 @@ public class ToolTip : MonoBehaviour
         propsBg.GetComponent<MouseEventForward>().SetClick(ClickPropsTip);
     }
 
-    public void ShowGameTip(bool flag)
+    public void ShowGameTip(bool show)
     {
-        if (flag)
+        if (show)
         {
             liteTip.SetActiveRecursively(true);
             gameTip.text = GameData.GetGameTip();
