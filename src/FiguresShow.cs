@@ -130,8 +130,7 @@ public class FiguresShow : MonoBehaviour
         {
             // Figures destroyed elsewhere can still sit here as null entries, so each value is
             // checked.
-            Dictionary<int, FiguresShow>.ValueCollection list = figures.Values;
-            foreach (FiguresShow figure in list)
+            foreach (FiguresShow figure in figures.Values)
             {
                 if (figure != null)
                     Destroy(figure.gameObject);
