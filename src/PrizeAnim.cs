@@ -31,12 +31,12 @@ public class PrizeAnim : MonoBehaviour
         card.Init(dbsn, attack, damage);
         // Scale target is the ratio of the requested size to the card's measured bounds, e.g. size
         // 50 over width 200 gives 0.25.
-        Vector3 from = NGUIMath.CalculateRelativeWidgetBounds(prize.transform).size;
-        this.size = new Vector3(size.x / from.x, size.y / from.y, 1);
+        Vector3 cardSize = NGUIMath.CalculateRelativeWidgetBounds(prize.transform).size;
+        this.size = new Vector3(size.x / cardSize.x, size.y / cardSize.y, 1);
 
         if (Access.effect)
         {
-            NGUITools.AddChild(gameObject, frameParticlePrefab).GetComponent<FrameParticle>().Play(Vector3.zero, from, 
+            NGUITools.AddChild(gameObject, frameParticlePrefab).GetComponent<FrameParticle>().Play(Vector3.zero, cardSize, 
                                 GameData.GetRareColor(card.Rare), 1, true);
         }
 
