@@ -382,7 +382,7 @@ public class SystemMessage : MonoBehaviour
 
        #region Events
 
-       void OnClickButtton(MouseEventForward mef)
+       void OnClickButton(MouseEventForward mef)
        {
               // The button's label was stored as the click parameter in BuildButton. Spacing
               // inserted into a short label is only display text and never reaches this parameter.
@@ -493,7 +493,7 @@ public class SystemMessage : MonoBehaviour
               spir.color = new Color(1, 1, 1, 0);
 
               NGUITools.AddWidgetCollider(go);
-              go.AddComponent<MouseEventForward>().SetClick(OnClickButtton, label);
+              go.AddComponent<MouseEventForward>().SetClick(OnClickButton, label);
               UIImageButton imb = go.AddComponent<UIImageButton>();
               imb.target = spir;
               imb.hoverSprite = imb.normalSprite = "btn_system_normal";
