@@ -506,21 +506,21 @@ public class SystemMessage : MonoBehaviour
        {
               GameObject go = NGUITools.AddChild(win, "CheckBox_" + index);
 
-              UISlicedSprite use = NGUITools.AddWidget<UISlicedSprite>(go);
-              use.atlas = msgBg.atlas;
-              use.spriteName = "check_false";
-              use.cachedTransform.localScale = new Vector3(32, 32, 0);
-              use.cachedTransform.localPosition = new Vector3(17.5f, 0, 0);
-              use.depth = 11;
-              use.color = new Color(1, 1, 1, 0);
+              UISlicedSprite box = NGUITools.AddWidget<UISlicedSprite>(go);
+              box.atlas = msgBg.atlas;
+              box.spriteName = "check_false";
+              box.cachedTransform.localScale = new Vector3(32, 32, 0);
+              box.cachedTransform.localPosition = new Vector3(17.5f, 0, 0);
+              box.depth = 11;
+              box.color = new Color(1, 1, 1, 0);
 
-              UISprite sure = NGUITools.AddWidget<UISprite>(go);
-              sure.atlas = msgBg.atlas;
-              sure.spriteName = "check_true";
-              sure.MakePixelPerfect();
-              sure.cachedTransform.localPosition = new Vector3(17.5f, 0, 0);
-              sure.depth = 12;
-              sure.color = use.color;
+              UISprite check = NGUITools.AddWidget<UISprite>(go);
+              check.atlas = msgBg.atlas;
+              check.spriteName = "check_true";
+              check.MakePixelPerfect();
+              check.cachedTransform.localPosition = new Vector3(17.5f, 0, 0);
+              check.depth = 12;
+              check.color = box.color;
 
               if (!string.IsNullOrEmpty(label))
               {
@@ -531,7 +531,7 @@ public class SystemMessage : MonoBehaviour
                      lb.text = label;
                      lb.depth = 12;
                      lb.pivot = UIWidget.Pivot.Left;
-                     lb.color = use.color;
+                     lb.color = box.color;
               }
 
               NGUITools.AddWidgetCollider(go);
@@ -539,10 +539,10 @@ public class SystemMessage : MonoBehaviour
               ibs.hover = Vector3.one;
               ibs.pressed = new Vector3(0.95f, 0.95f, 1);
               ibs.duration = 0.05f;
-              ibs.tweenTarget = use.cachedTransform;
+              ibs.tweenTarget = box.cachedTransform;
 
               UICheckbox chk = go.AddComponent<UICheckbox>();
-              chk.checkSprite = sure;
+              chk.checkSprite = check;
               // Every checkbox starts checked.
               chk.startsChecked = true;
 
