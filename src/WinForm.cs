@@ -132,20 +132,20 @@ public abstract class WinForm : MonoBehaviour
 		if (style == WinFormStyle.Null || manager == null) 
 			return null;
 
-		WinForm template = null;
-		forms.TryGetValue(style, out template);
+		WinForm form = null;
+		forms.TryGetValue(style, out form);
 		// A cached form is reused and re-parented. Otherwise the prefab is loaded, and it is
 		// rejected if it has no WinForm component.
-		if (template == null)
+		if (form == null)
 		{
 			Object res = Resources.Load("Prefab/" + style.ToString());
 			if (res == null)
 				return null;
 
 			GameObject go = Instantiate(res) as GameObject;
-			template = go.GetComponent<WinForm>();
+			form = go.GetComponent<WinForm>();
 
-			if (template == null)
+			if (form == null)
 			{
 				Destroy(go);
 				return null;
@@ -156,22 +156,22 @@ public abstract class WinForm : MonoBehaviour
 		}
 
 		if (forms.ContainsKey(style))
-			forms[style] = template;
+			forms[style] = form;
 		else
-			forms.Add(style, template);
+			forms.Add(style, form);
 
-		template.CacheTransform.parent = manager.transform;
+		form.CacheTransform.parent = manager.transform;
 		// Each UIPanel form on the same layer moves 2 closer in z. With two panels already
 		// registered, the next gets -4, and a reused form also counts itself.
-		template.CacheTransform.localPosition = new Vector3(0, 0, template.GetComponent<UIPanel>() == null ? 0 : getLayerDepth(template.gameObject.layer));
-		template.CacheTransform.localRotation = Quaternion.identity;
-		template.CacheTransform.localScale = Vector3.one;
-		template.style = style;
-		template.manager = manager;
+		form.CacheTransform.localPosition = new Vector3(0, 0, form.GetComponent<UIPanel>() == null ? 0 : getLayerDepth(form.gameObject.layer));
+		form.CacheTransform.localRotation = Quaternion.identity;
+		form.CacheTransform.localScale = Vector3.one;
+		form.style = style;
+		form.manager = manager;
 		// Loaded forms stay hidden until Enter is called.
-		template.Active = false;
+		form.Active = false;
 
-		return template;
+		return form;
 	}
 
 	public static WinForm LoadWinForm(MonoBehaviour manager, WinFormStyle style, int initParam)
