@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 /// <summary>
 /// 大厅界面管理控制器
