@@ -1,4 +1,4 @@
-// The project's own callback delegates (Messenger-style), rebuilt from their callers.
+// Callback delegates with up to three arguments, for Messenger listeners and Task.
 public delegate void Callback();
 public delegate void Callback<T>(T arg1);
 public delegate void Callback<T, U>(T arg1, U arg2);

@@ -1,4 +1,4 @@
-// The project's own ColdTime, rebuilt from its callers: JSON reply of up_get_player_cd: cooldowns in seconds, counted down by Client's timer thread.
+// JSON reply of up_get_player_cd: cooldowns in seconds, counted down by Client's timer thread.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct ColdTime
 {

@@ -1,4 +1,4 @@
-// The project's own ErrorCode, rebuilt from its callers: error numbers compared with Access.error.errCode and Access.jsonResult.
+// Error numbers compared with Access.error.errCode and Access.jsonResult.
 public static class ErrorCode
 {
     /// <summary>Not enough gold: Client.ThrowError(data, 12); GameManager.OnError offers to recharge.</summary>

@@ -1,4 +1,4 @@
-// The project's own FileHelper, rebuilt from its callers: whole-file reads and writes under persistentDataPath.
+// Whole-file reads and writes under persistentDataPath.
 using System;
 using System.IO;
 

@@ -1,4 +1,4 @@
-// The project's own GameState, rebuilt from its callers: what the network threads queue for GameManager.
+// What the network threads queue for GameManager.
 public enum GameState
 {
     Error,

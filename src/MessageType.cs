@@ -1,4 +1,4 @@
-// The project's own MessageType, rebuilt from its callers: the Messenger event keys, one bit each so they can be OR-ed into the fixed mask.
+// The Messenger event keys, one bit each so they can be OR-ed into the fixed mask.
 [System.Flags]
 public enum MessageType
 {

@@ -1,4 +1,4 @@
-// The project's own MusicType, rebuilt from its callers: which background track MusicPlayer plays.
+// Which background track MusicPlayer plays.
 public enum MusicType
 {
     None,

@@ -1,4 +1,4 @@
-// The project's own PacketCommand, rebuilt from its callers: the command half of the TCP packet header (bytes 4-7).
+// The command half of the TCP packet header (bytes 4-7).
 public struct PacketCommand
 {
     public ushort main;

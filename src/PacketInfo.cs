@@ -1,4 +1,4 @@
-// The project's own PacketInfo, rebuilt from its callers: the first 4 bytes of every TCP packet header.
+// The first 4 bytes of every TCP packet header.
 public struct PacketInfo
 {
     /// <summary>Total packet size in bytes, header included (StructToBytes with hasPackLength writes it).</summary>

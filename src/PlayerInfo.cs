@@ -1,4 +1,4 @@
-// The project's own PlayerInfo, rebuilt from its callers: JSON reply part, an element of GetPlayerList.players.
+// JSON reply part, an element of GetPlayerList.players.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct PlayerInfo
 {

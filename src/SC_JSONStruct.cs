@@ -1,4 +1,4 @@
-// The project's own SC_JSONStruct, rebuilt from ByteConvert.JsonToBytes: a stored-procedure request (header, 0, name length, parameter length, name + parameters).
+// A stored-procedure request as ByteConvert.JsonToBytes sends it (header, 0, name length, parameter length, name + parameters).
 public struct SC_JSONStruct
 {
     public PacketHead head;

@@ -1,4 +1,4 @@
-// The project's own S_Error, rebuilt from its callers: an error packet (sub 110) outside the JSON mains, and the client's current error; 649 bytes.
+// An error packet (sub 110) outside the JSON mains, and the client's current error; 649 bytes.
 public struct S_Error
 {
     public PacketHead head;

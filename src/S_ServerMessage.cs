@@ -1,4 +1,4 @@
-// The project's own S_ServerMessage, rebuilt from its callers: a server broadcast for the marquee (main 211, sub 0); 520 bytes.
+// A server broadcast for the marquee (main 211, sub 0); 520 bytes.
 public struct S_ServerMessage
 {
     public PacketHead head;

@@ -1,4 +1,4 @@
-// The project's own TiroCard, rebuilt from its callers: JSON reply of up_char_tyro_select: the starter cards.
+// JSON reply of up_char_tyro_select: the starter cards.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct TiroCard
 {

@@ -1,4 +1,4 @@
-// The project's own UserInfo, rebuilt from its callers: JSON reply of up_player_logon / up_player_relogon: the logged-in player (Access.user).
+// JSON reply of up_player_logon / up_player_relogon: the logged-in player (Access.user).
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct UserInfo
 {

@@ -1,4 +1,4 @@
-// The project's own UserInfoUpdate, rebuilt from its callers: JSON reply of up_get_player_info: the hall's extra player info (Access.userUpdate).
+// JSON reply of up_get_player_info: the hall's extra player info (Access.userUpdate).
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct UserInfoUpdate
 {
