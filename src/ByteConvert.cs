@@ -220,8 +220,7 @@ public class ByteConvert
     /// </summary>
     public static byte[] StrToBytesGB2312(string s)
     {
-        byte[] bt = Encoding.GetEncoding("GB2312", enrf, derf).GetBytes(s);
-        return bt;
+        return Encoding.GetEncoding("GB2312", enrf, derf).GetBytes(s);
     }
 
     /// <summary>
@@ -249,8 +248,7 @@ public class ByteConvert
             }
             break;
         }
-        string s = Encoding.GetEncoding("GB2312", enrf, derf).GetString(bt, index, size);
-        return s;
+        return Encoding.GetEncoding("GB2312", enrf, derf).GetString(bt, index, size);
     }
 
     /// <summary>
@@ -258,8 +256,7 @@ public class ByteConvert
     /// </summary>
     public static byte[] StrToBytesUTF8(string s)
     {
-        byte[] bt = Encoding.UTF8.GetBytes(s);
-        return bt;
+        return Encoding.UTF8.GetBytes(s);
     }
 
     /// <summary>
@@ -267,8 +264,7 @@ public class ByteConvert
     /// </summary>
     public static string BytesToStrUTF8(byte[] bt, int index, int count)
     {
-        string s = Encoding.UTF8.GetString(bt, index, count);
-        return s;
+        return Encoding.UTF8.GetString(bt, index, count);
     }
     #endregion
 
@@ -784,8 +780,7 @@ public class ByteConvert
 
     public static object JsonToStruct(Type type, string json)
     {
-        JSONObject jos = ModifyJsonObject(json);
-        return JsonToStruct(type, jos);
+        return JsonToStruct(type, ModifyJsonObject(json));
     }
 
     /// <summary>
