@@ -337,10 +337,10 @@ public class ByteConvert
                         {
                             for (int j = 0; j < arr_len; j++)
                             {
-                                object tmp = Activator.CreateInstance(sub_type); ;
+                                object element = Activator.CreateInstance(sub_type);
                                 // The nested call resets mIndex to the value passed, which is the
                                 // current cursor, so elements are read one after another.
-                                arr.SetValue(BytesToStruct(tmp, bytes, ByteConvert.mIndex), j);
+                                arr.SetValue(BytesToStruct(element, bytes, ByteConvert.mIndex), j);
                             }
                         }
                         else
@@ -734,7 +734,7 @@ public class ByteConvert
     private static JSONObject ModifyJsonObject(string json)
     {
         char[] chars = json.ToCharArray();
-        int count = 0;
+        int key_start = 0;
         int add_num = 0;
         bool string_flag = false;
 
@@ -744,7 +744,7 @@ public class ByteConvert
 
             if (ch == '{' || ch == ',')
             {
-                count = i + add_num + 1;
+                key_start = i + add_num + 1;
             }
             else if (ch == ':')
             {
@@ -752,7 +752,7 @@ public class ByteConvert
                 // so \" flips the state.
                 if (string_flag)
                     continue;
-                json = json.Insert(count, "\"");
+                json = json.Insert(key_start, "\"");
                 add_num++;
                 json = json.Insert((i + add_num), "\"");
                 add_num++;
