@@ -1044,7 +1044,7 @@ public class GameData
         return 0;
     }
 
-    public static void GetSoulData(int type, out int curLevel, out int nxtLevel, out int curExp, out int nxtExp, out int curValue, out int nxtalue)
+    public static void GetSoulData(int type, out int curLevel, out int nxtLevel, out int curExp, out int nxtExp, out int curValue, out int nxtValue)
     {
         switch (type)
         {
@@ -1075,7 +1075,7 @@ public class GameData
         {
             curLevel = nxtLevel = max - 1;
             nxtExp = curExp = 0;
-            curValue = nxtalue = soul_table[curLevel, type];
+            curValue = nxtValue = soul_table[curLevel, type];
         }
         else
         {
@@ -1083,7 +1083,7 @@ public class GameData
             curExp = curExp - soul_table[curLevel, 0];
             nxtExp = soul_table[nxtLevel, 0] - soul_table[curLevel, 0];
             curValue = soul_table[curLevel, type];
-            nxtalue = soul_table[nxtLevel, type];
+            nxtValue = soul_table[nxtLevel, type];
         }
     }
 
