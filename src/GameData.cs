@@ -1812,9 +1812,9 @@ public class GameData
         {
             return fg;
         }
-        Color[] bgBuf = fg.GetPixels();
+        Color[] fgBuf = fg.GetPixels();
         GameObject.Destroy(fg);
-        Color[] fgBuf = bg.GetPixels();
+        Color[] bgBuf = bg.GetPixels();
         Resources.UnloadAsset(bg);
         
         //贴图大小
@@ -1825,9 +1825,9 @@ public class GameData
                 if (!(j < 2 || j > 65 || i < 2 || i > 65))
                 {
                     int index = j * 68 + i;
-                    Color f = bgBuf[(j - 2) * 64 + i - 2];
-                    Color b = fgBuf[index];
-                    fgBuf[index] = new Color((b.r - f.r) * b.a + f.r, (b.g - f.g) * b.a + f.g, (b.b - f.b) * b.a + f.b, (b.a - f.a) * b.a + f.a);
+                    Color f = fgBuf[(j - 2) * 64 + i - 2];
+                    Color b = bgBuf[index];
+                    bgBuf[index] = new Color((b.r - f.r) * b.a + f.r, (b.g - f.g) * b.a + f.g, (b.b - f.b) * b.a + f.b, (b.a - f.a) * b.a + f.a);
                 }
             }
         }
@@ -1835,7 +1835,7 @@ public class GameData
         texture.wrapMode = TextureWrapMode.Clamp;
         texture.filterMode = FilterMode.Trilinear;
         texture.anisoLevel = 4;
-        texture.SetPixels(fgBuf);
+        texture.SetPixels(bgBuf);
         if (apply)
             texture.Apply();
         return texture;
