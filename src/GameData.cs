@@ -2409,8 +2409,7 @@ public class GameData
 	/// <param name="name">名称.</param>
 	public static Transform GetTutorialNpc(string name = "npc")
 	{
-		GameObject obj = new GameObject(name);
-		return obj.transform;
+		return new GameObject(name).transform;
 	}
 	#endregion
 }
