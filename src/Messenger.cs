@@ -60,9 +60,9 @@ public static class Messenger
     {
         // Keys are copied first because RemoveListener(mt) edits the dictionary while it is being
         // walked.
-        MessageType[] list = new MessageType[eventTable.Keys.Count];
-        eventTable.Keys.CopyTo(list, 0);
-        foreach (MessageType mt in list)
+        MessageType[] types = new MessageType[eventTable.Keys.Count];
+        eventTable.Keys.CopyTo(types, 0);
+        foreach (MessageType mt in types)
         {
             RemoveListener(mt);
         }
@@ -145,10 +145,10 @@ public static class Messenger
             return false;
         }
         int alength = parm == null ? 0 : parm.Length;
-        bool b = false;
+        bool called = false;
         // Iterates a copy so handlers may add or remove listeners during the broadcast.
-        Delegate[] ar = eventTable[MessageType].ToArray();
-        foreach (Delegate d in ar)
+        Delegate[] handlers = eventTable[MessageType].ToArray();
+        foreach (Delegate d in handlers)
         {
             ParameterInfo[] pArray = d.Method.GetParameters();
             if (pArray.Length == alength)
@@ -177,9 +177,9 @@ public static class Messenger
                         {
                             // With a null argument, once some handler has already succeeded the
                             // broadcast stops early and later handlers are skipped.
-                            if (b)
+                            if (called)
                             {
-                                return b;
+                                return called;
                             }
                         }
                     }
@@ -192,7 +192,7 @@ public static class Messenger
                 try
                 {
                     d.DynamicInvoke(parm);
-                    b = true;
+                    called = true;
                 }
                 catch (Exception e)
                 {
@@ -201,11 +201,11 @@ public static class Messenger
                 }
             }
         }
-        if (!b)
+        if (!called)
         {
             Debug.LogWarning(string.Format("Broadcasting message {0} but no match method with {1} params found.", MessageType, alength));
         }
-        return b;
+        return called;
     }
 
     public static void AddFixedMessage(MessageType MessageType)
