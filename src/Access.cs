@@ -163,9 +163,9 @@ public class Access
         }
         // Linear scan that returns on the first match, so duplicate serials in the group make no
         // difference.
-        foreach (var b in group.cardSN)
+        foreach (var sn in group.cardSN)
         {
-            if (b == cardSN)
+            if (sn == cardSN)
             {
                 return true;
             }
