@@ -48,8 +48,7 @@ public class ServerMessage : MonoBehaviour
         {
             if (serverMsg.Count > 0)
             {
-                S_ServerMessage sm = serverMsg.Dequeue();
-                messge.text = sm.content;
+                messge.text = serverMsg.Dequeue().content;
                 TweenPosition tp = messge.GetComponent<TweenPosition>();
                 tp.Reset();
                 // Scrolls from x = 480 until the text's right edge has passed -480, e.g. 200 wide
