@@ -220,8 +220,7 @@ public class ByteConvert
     /// </summary>
     public static byte[] StrToBytesGB2312(string s)
     {
-        byte[] bt = Encoding.GetEncoding("GB2312", enrf, derf).GetBytes(s);
-        return bt;
+        return Encoding.GetEncoding("GB2312", enrf, derf).GetBytes(s);
     }
 
     /// <summary>
@@ -249,8 +248,7 @@ public class ByteConvert
             }
             break;
         }
-        string s = Encoding.GetEncoding("GB2312", enrf, derf).GetString(bt, index, size);
-        return s;
+        return Encoding.GetEncoding("GB2312", enrf, derf).GetString(bt, index, size);
     }
 
     /// <summary>
@@ -258,8 +256,7 @@ public class ByteConvert
     /// </summary>
     public static byte[] StrToBytesUTF8(string s)
     {
-        byte[] bt = Encoding.UTF8.GetBytes(s);
-        return bt;
+        return Encoding.UTF8.GetBytes(s);
     }
 
     /// <summary>
@@ -267,8 +264,7 @@ public class ByteConvert
     /// </summary>
     public static string BytesToStrUTF8(byte[] bt, int index, int count)
     {
-        string s = Encoding.UTF8.GetString(bt, index, count);
-        return s;
+        return Encoding.UTF8.GetString(bt, index, count);
     }
     #endregion
 
@@ -341,10 +337,10 @@ public class ByteConvert
                         {
                             for (int j = 0; j < arr_len; j++)
                             {
-                                object tmp = Activator.CreateInstance(sub_type); ;
+                                object element = Activator.CreateInstance(sub_type);
                                 // The nested call resets mIndex to the value passed, which is the
                                 // current cursor, so elements are read one after another.
-                                arr.SetValue(BytesToStruct(tmp, bytes, ByteConvert.mIndex), j);
+                                arr.SetValue(BytesToStruct(element, bytes, ByteConvert.mIndex), j);
                             }
                         }
                         else
@@ -738,7 +734,7 @@ public class ByteConvert
     private static JSONObject ModifyJsonObject(string json)
     {
         char[] chars = json.ToCharArray();
-        int count = 0;
+        int key_start = 0;
         int add_num = 0;
         bool string_flag = false;
 
@@ -748,7 +744,7 @@ public class ByteConvert
 
             if (ch == '{' || ch == ',')
             {
-                count = i + add_num + 1;
+                key_start = i + add_num + 1;
             }
             else if (ch == ':')
             {
@@ -756,7 +752,7 @@ public class ByteConvert
                 // so \" flips the state.
                 if (string_flag)
                     continue;
-                json = json.Insert(count, "\"");
+                json = json.Insert(key_start, "\"");
                 add_num++;
                 json = json.Insert((i + add_num), "\"");
                 add_num++;
@@ -784,8 +780,7 @@ public class ByteConvert
 
     public static object JsonToStruct(Type type, string json)
     {
-        JSONObject jos = ModifyJsonObject(json);
-        return JsonToStruct(type, jos);
+        return JsonToStruct(type, ModifyJsonObject(json));
     }
 
     /// <summary>

@@ -1044,7 +1044,7 @@ public class GameData
         return 0;
     }
 
-    public static void GetSoulData(int type, out int curLevel, out int nxtLevel, out int curExp, out int nxtExp, out int curValue, out int nxtalue)
+    public static void GetSoulData(int type, out int curLevel, out int nxtLevel, out int curExp, out int nxtExp, out int curValue, out int nxtValue)
     {
         switch (type)
         {
@@ -1075,7 +1075,7 @@ public class GameData
         {
             curLevel = nxtLevel = max - 1;
             nxtExp = curExp = 0;
-            curValue = nxtalue = soul_table[curLevel, type];
+            curValue = nxtValue = soul_table[curLevel, type];
         }
         else
         {
@@ -1083,7 +1083,7 @@ public class GameData
             curExp = curExp - soul_table[curLevel, 0];
             nxtExp = soul_table[nxtLevel, 0] - soul_table[curLevel, 0];
             curValue = soul_table[curLevel, type];
-            nxtalue = soul_table[nxtLevel, type];
+            nxtValue = soul_table[nxtLevel, type];
         }
     }
 
@@ -1812,9 +1812,9 @@ public class GameData
         {
             return fg;
         }
-        Color[] bgBuf = fg.GetPixels();
+        Color[] fgBuf = fg.GetPixels();
         GameObject.Destroy(fg);
-        Color[] fgBuf = bg.GetPixels();
+        Color[] bgBuf = bg.GetPixels();
         Resources.UnloadAsset(bg);
         
         //贴图大小
@@ -1825,9 +1825,9 @@ public class GameData
                 if (!(j < 2 || j > 65 || i < 2 || i > 65))
                 {
                     int index = j * 68 + i;
-                    Color f = bgBuf[(j - 2) * 64 + i - 2];
-                    Color b = fgBuf[index];
-                    fgBuf[index] = new Color((b.r - f.r) * b.a + f.r, (b.g - f.g) * b.a + f.g, (b.b - f.b) * b.a + f.b, (b.a - f.a) * b.a + f.a);
+                    Color f = fgBuf[(j - 2) * 64 + i - 2];
+                    Color b = bgBuf[index];
+                    bgBuf[index] = new Color((b.r - f.r) * b.a + f.r, (b.g - f.g) * b.a + f.g, (b.b - f.b) * b.a + f.b, (b.a - f.a) * b.a + f.a);
                 }
             }
         }
@@ -1835,7 +1835,7 @@ public class GameData
         texture.wrapMode = TextureWrapMode.Clamp;
         texture.filterMode = FilterMode.Trilinear;
         texture.anisoLevel = 4;
-        texture.SetPixels(fgBuf);
+        texture.SetPixels(bgBuf);
         if (apply)
             texture.Apply();
         return texture;
@@ -2409,8 +2409,7 @@ public class GameData
 	/// <param name="name">名称.</param>
 	public static Transform GetTutorialNpc(string name = "npc")
 	{
-		GameObject obj = new GameObject(name);
-		return obj.transform;
+		return new GameObject(name).transform;
 	}
 	#endregion
 }
