@@ -1,4 +1,4 @@
-// The project's own Backpack, rebuilt from its callers: JSON reply of up_get_player_props: prop counts in props.xml order.
+// JSON reply of up_get_player_props: prop counts in props.xml order.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct Backpack
 {

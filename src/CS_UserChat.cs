@@ -1,4 +1,4 @@
-// The project's own CS_UserChat, rebuilt from its callers: a chat packet (main 212), the same layout both ways; 308 bytes.
+// A chat packet (main 212), the same layout both ways; 308 bytes.
 public struct CS_UserChat
 {
     public PacketHead head;

@@ -1,4 +1,4 @@
-// The project's own CardSacrificeResult, rebuilt from its callers: JSON reply of up_char_sacrifice: nothing of the reply is read.
+// JSON reply of up_char_sacrifice: nothing of the reply is read.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct CardSacrificeResult
 {

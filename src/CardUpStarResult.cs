@@ -1,4 +1,4 @@
-// The project's own CardUpStarResult, rebuilt from its callers: JSON reply of up_char_raise: a star raise.
+// JSON reply of up_char_raise: a star raise.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct CardUpStarResult
 {

@@ -1,4 +1,4 @@
-// The project's own ReSkillCard, rebuilt from its callers: JSON reply of up_char_skill_refine: the refined skill waiting to be saved.
+// JSON reply of up_char_skill_refine: the refined skill waiting to be saved.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct ReSkillCard
 {

@@ -1,4 +1,4 @@
-// The project's own ReclaimCardResult, rebuilt from its callers: JSON reply of up_char_reclaim: the card's sell price.
+// JSON reply of up_char_reclaim: the card's sell price.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct ReclaimCardResult
 {

@@ -1,4 +1,4 @@
-// The project's own UpgradeCard, rebuilt from its callers: JSON reply of up_char_up: a strengthening attempt.
+// JSON reply of up_char_up: a strengthening attempt.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct UpgradeCard
 {

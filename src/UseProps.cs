@@ -1,4 +1,4 @@
-// The project's own UseProps, rebuilt from its callers: JSON reply of up_player_props_use2: using a prop.
+// JSON reply of up_player_props_use2: using a prop.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct UseProps
 {

@@ -1,4 +1,4 @@
-// The project's own UserMessage, rebuilt from its callers: JSON reply part, an element of UserMessagePage.messages.
+// Part of a JSON reply, an element of UserMessagePage.messages.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct UserMessage
 {
