@@ -179,13 +179,13 @@ public class ItemSocial : MonoBehaviour
     private void ShowCardInfo(int idx)
     {
         GameData.Card card = GameData.GetCard(data[idx].dbsn);
-        string t = GameData.GetRareColorString(card.rare) + card.name;
-        string c = string.Empty;
+        string title = GameData.GetRareColorString(card.rare) + card.name;
+        string content = string.Empty;
         // An sn other than 0 means full card details are present. Otherwise the stats are masked
         // and the VIP hint is shown.
         if (data[idx].sn != 0)
         {
-            c = "等级:" + data[idx].level + "\n"
+            content = "等级:" + data[idx].level + "\n"
                 + "星级:" + data[idx].starLv + "\n"
                 + "攻击:" + data[idx].attack + "\n"
                 + "伤害:" + data[idx].damage + "\n"
@@ -193,14 +193,14 @@ public class ItemSocial : MonoBehaviour
         }
         else
         {
-            c = "等级:??\n"
+            content = "等级:??\n"
                 + "攻击:???\n"
                 + "伤害:???\n"
                 + "技能:????\n"
                 + "[00FF00](升级VIP可查看玩家卡牌信息)[-]";
         }
 
-        Messenger.Broadcast<string, string>(MessageType.TipTool, t, c);
+        Messenger.Broadcast<string, string>(MessageType.TipTool, title, content);
     }
 
     public uint PlayerSN { get { return mPlayerSN; } }
