@@ -254,9 +254,9 @@ public class PopCardOption : MonoBehaviour
 		Messenger.Broadcast(MessageType.AppStatusBarExit);
 	}
 	
-	void SellCard(bool flag)
+	void SellCard(bool confirmed)
 	{
-		if(flag == false)
+		if(confirmed == false)
 		{
 			return;
 		}
