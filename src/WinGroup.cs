@@ -44,7 +44,7 @@ public class WinGroup : WinForm
 		initValue = value;
 		// With complete cached group data and value 126 or 127 the screen opens without a server
 		// request.
-		if( NeedGetGroupData && ( value == 126 || value == 127 ) )
+		if( NeedGetGroupData && ( value == (int)OprationMode.ShowOn || value == (int)OprationMode.AddMember ) )
 		{
 			Enter ();
 		}
@@ -180,7 +180,7 @@ public class WinGroup : WinForm
 	{
 		// Value 127 means returning from the card picker opened by ReplaceCard; the picked card
 		// goes into the remembered slot.
-		if( initValue == 127 && selectIdx >= 0 && Access.selectData.sn > 0 && cards[selectIdx].SN != Access.selectData.sn )
+		if( initValue == (int)OprationMode.AddMember && selectIdx >= 0 && Access.selectData.sn > 0 && cards[selectIdx].SN != Access.selectData.sn )
 		{
 			ApplyCard( selectIdx, Access.selectData );
 			selectIdx = -1;
@@ -399,7 +399,7 @@ public class WinGroup : WinForm
 			return;
 		}
 		isReplace = true;
-		Manager.ShowWinForm( WinFormStyle.WinCard, 127 );
+		Manager.ShowWinForm( WinFormStyle.WinCard, (int)OprationMode.AddMember );
 	}
 	
 	void SaveGroup()
