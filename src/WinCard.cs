@@ -71,8 +71,7 @@ public class WinCard : WinForm {
 		} else if (f < 0f) {
 			// Two pages are visible, so the next page exists only if curPage + 2 is below
 			// TotalPage; e.g. 24 cards gives 3 pages, so from curPage 0 one more shift is allowed.
-			int tmp = curPage + 2;
-			if (tmp < TotalPage) {
+			if (curPage + 2 < TotalPage) {
 				pageDirection = 1;
 				ApplyCards();
 			} else if (!dataEnd) {
@@ -363,9 +362,7 @@ public class WinCard : WinForm {
 		yield return new WaitForSeconds(0.2f);
 		Manager.ChangeCurWinForm(this);
 
-		GameData.UserData ud = GameData.User;
-		byte tut = ud.tutorial;
-		switch (tut) {
+		switch (GameData.User.tutorial) {
 		case 17:
 			// Expects a card at row 0, slot 4, so the first page must hold at least 5 cards when
 			// this tutorial step runs.
@@ -527,7 +524,7 @@ public class WinCard : WinForm {
 			if (c != null) {
 				// Fills row-major: with 8 columns, the 10th kept card (index 9) goes to row 1,
 				// column 1.
-				tmp[Mathf.FloorToInt ((float)(index / column)), index % column] = c;
+				tmp[Mathf.FloorToInt (index / column), index % column] = c;
 				index++;
 			}
 		}
