@@ -123,9 +123,8 @@ public class RefreshSkillPage : MonoBehaviour
 
         btnRplace.SetActiveRecursively(cardData.reserve_0 == 0 ? false : true);
 
-        var userData = GameData.User;
         //新手引导 
-        switch (userData.tutorial)
+        switch (GameData.User.tutorial)
         {
             case 33://33	提升技能-刷新技能引导
                 if (Access.user.level == 5u)
