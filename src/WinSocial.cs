@@ -777,8 +777,8 @@ public class WinSocial : WinForm
 	}
     void ClickReMessage(MouseEventForward mef) 
     {
-        var id = (string)mef.Param;
-        MessageWin.GetComponent<DialogMsg>().Come(id);
+        var senderName = (string)mef.Param;
+        MessageWin.GetComponent<DialogMsg>().Come(senderName);
     }
     void ClickDelMessage(MouseEventForward mef) { StartCoroutine(DeleteMessage((int)mef.Param)); }
     IEnumerator DeleteMessage(int sn) 
@@ -834,15 +834,15 @@ public class WinSocial : WinForm
     private void TrimItemList()
     {
         if (itemList == null) return;
-        var n1 = itemList.GetLength(0);
-        var n2 = itemList.GetLength(1);
-        GameObject[,] newItemList = new GameObject[n1, n2];
+        var rows = itemList.GetLength(0);
+        var columns = itemList.GetLength(1);
+        GameObject[,] newItemList = new GameObject[rows, columns];
         int posnum = 0;
         foreach (var v in itemList)
         {
             if (v != null)
             {
-                newItemList[Mathf.FloorToInt(posnum / n2), posnum % n2] = v;
+                newItemList[Mathf.FloorToInt(posnum / columns), posnum % columns] = v;
                 posnum++;
             }
         }
