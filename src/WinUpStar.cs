@@ -445,9 +445,9 @@ public class WinUpStar : WinForm {
 	/// </summary>
 	public override void Dispose() {
 		//----重置主战灵和祭献战灵
-		upCards[0].Init((ushort)0, 0, 0, 0, 0, 0, 0);
+		upCards[0].Init(0, 0, 0, 0, 0, 0, 0);
 		upCards[0].gameObject.SetActiveRecursively(false);
-		upCards[1].Init((ushort)0, 0, 0, 0, 0, 0, 0);
+		upCards[1].Init(0, 0, 0, 0, 0, 0, 0);
 		upCards[1].gameObject.SetActiveRecursively(false);
 		// A drag in progress turns this panel off, so it is turned back on here.
 		cardPanel.enabled = true;
@@ -628,7 +628,7 @@ public class WinUpStar : WinForm {
 				//恢复选择
 				GetBackItemCard(card.SN, true);
 				//
-				card.Init((ushort)0, 0, 0, 0, 0, 0, 0);
+				card.Init(0, 0, 0, 0, 0, 0, 0);
 				if(dragIdx==1){
 					UpdateLabel();
 				}
@@ -787,7 +787,7 @@ public class WinUpStar : WinForm {
 					if(!flag){
 						upCards[0].gameObject.SetActiveRecursively(false);
 						GetBackItemCard(upCards[0].SN, true);
-						upCards[0].Init((ushort)0, 0, 0, 0, 0, 0, 0);
+						upCards[0].Init(0, 0, 0, 0, 0, 0, 0);
 						curFlag=false;
 						flag=true;
 					}
@@ -976,7 +976,7 @@ public class WinUpStar : WinForm {
 				OnDragPage(dataEnd?-1:1);
 			}
 			//
-			upCards[0].Init((ushort)0, 0, 0, 0, 0, 0, 0);
+			upCards[0].Init(0, 0, 0, 0, 0, 0, 0);
 			upCards[0].gameObject.SetActiveRecursively(false);
 			//
 
