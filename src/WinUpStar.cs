@@ -1192,17 +1192,17 @@ public class WinUpStar : WinForm {
 		}
 		int row=cards.GetLength(0);
 		int col=cards.GetLength(1);
-		ItemCard[,] files=new ItemCard[row,col];
+		ItemCard[,] trimmed=new ItemCard[row,col];
 		int cur=0;
 		foreach (ItemCard card in cards) {
 			if(card!=null){
 				// Packs the remaining cards in row-major order. With col 8, the tenth card (cur 9)
 				// goes to [1,1].
-				files[Mathf.FloorToInt(cur/col),cur%col]=card;
+				trimmed[Mathf.FloorToInt(cur/col),cur%col]=card;
 				cur++;
 			}
 		}
-		cards=files;
+		cards=trimmed;
 	}
 
 	private int HasPage{
