@@ -716,7 +716,7 @@ public class WinUpStar : WinForm {
 			break;
 		case 2:{
 			//是否成功
-			bool flag=false;
+			bool accepted=false;
 			ItemCard itemCard=itemDrag.target.GetComponent<ItemCard>();
 			if(bounds[0].Contains (itemDrag.target.localPosition+itemRolePos)){
 				// To place a card in slot 0 while slot 1 holds one, it must have the same DBSN and
@@ -734,12 +734,12 @@ public class WinUpStar : WinForm {
 					}else if(itemCard.Level<subLevel){
 						Messenger.Broadcast<string>(MessageType.TipTool, "[FFA600]此次合成需求祭献战灵的强化等级达到" + subLevel + "级！[-]");
 					}else{
-						flag=true;
+						accepted=true;
 					}
 				}else{
-					flag=true;
+					accepted=true;
 				}
-				if(flag){
+				if(accepted){
 					//
 					RemovePanel(itemDrag.target.gameObject);
 					itemDrag.target.gameObject.SetActiveRecursively(false);
@@ -780,21 +780,21 @@ public class WinUpStar : WinForm {
 					}else if(upCards[0].Level< subLevel){
 						Messenger.Broadcast<string>(MessageType.TipTool, "[FFA600]此次合成需求祭献战灵的强化等级达到" + subLevel + "级！[-]");
 					}else{
-						flag=true;
+						accepted=true;
 					}
 					// A card dropped on slot 1 that does not match slot 0 is still accepted. Slot
 					// 0 is emptied and its card goes back to the list.
-					if(!flag){
+					if(!accepted){
 						upCards[0].gameObject.SetActiveRecursively(false);
 						GetBackItemCard(upCards[0].SN, true);
 						upCards[0].Init(0, 0, 0, 0, 0, 0, 0);
 						curFlag=false;
-						flag=true;
+						accepted=true;
 					}
 				}else {
-					flag=true;
+					accepted=true;
 				}
-				if(flag){
+				if(accepted){
 					//
 					RemovePanel(itemDrag.target.gameObject);
 					itemDrag.target.gameObject.SetActiveRecursively(false);
