@@ -17,7 +17,7 @@ public class RefreshSkillPage : MonoBehaviour
 
     private int propsSN = 1;
     private bool isAnim;
-    private int num;
+    private int lightsLeft;
     private CardData cardData;
 
     void OnEnable()
@@ -152,8 +152,8 @@ public class RefreshSkillPage : MonoBehaviour
             particle_props.Emit(120);
             // reserve_1 (above zero here) sets how many light trails fly; the last to land applies
             // the card. With none, the card is applied at once below, as LightOver would never run.
-            num = cardData.reserve_1;
-            for (int i = 0; i < num; i++)
+            lightsLeft = cardData.reserve_1;
+            for (int i = 0; i < lightsLeft; i++)
             {
                 ForceMove fm = NGUITools.AddChild(gameObject, lightEffect, string.Empty).GetComponent<ForceMove>();
                 fm.name = "light_" + i;
@@ -179,15 +179,15 @@ public class RefreshSkillPage : MonoBehaviour
     }
 
     /// <summary>
-    /// The page is applied only once the last trail lands; num counts the trails still in flight.
+    /// The page is applied only once the last trail lands; lightsLeft counts the trails still in flight.
     /// </summary>
     void LightOver(ForceMove fm)
     {
-        num--;
+        lightsLeft--;
         fm.GetComponent<ParticleSystem>().Emit(200);
         fm.GetComponent<ParticleSystem>().Stop();
         Destroy(fm.gameObject, 1);
-        if (num > 0)
+        if (lightsLeft > 0)
         {
             return;
         }

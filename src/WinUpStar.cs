@@ -71,7 +71,7 @@ public class WinUpStar : WinForm {
 
 	private bool isAnim;//特效是否播放循序变量
 	//特效数量
-	int num = 0;
+	int lightsLeft = 0;
 
 	public WinUpStar()
 	{
@@ -988,12 +988,12 @@ public class WinUpStar : WinForm {
 				Color cor=GameData.GetRareColor(upCards[1].Rare);
 				effects[0].startColor =cor;
 				effects[0].Emit(500);
-				// 8 to 11 light particles. num counts down in LightOver, and the last one to
+				// 8 to 11 light particles. lightsLeft counts down in LightOver, and the last one to
 				// arrive finishes the upgrade.
-				num = Random.Range(8, 12);
+				lightsLeft = Random.Range(8, 12);
 
 				//飘向祭献的光粒效果
-				for (int i=0; i<num; i++) {
+				for (int i=0; i<lightsLeft; i++) {
 					ForceMove fm = (NGUITools.AddChild(base.gameObject, lightEffect)).GetComponent<ForceMove>();
 					fm.name = "light_"+i;
 					fm.transform.localScale = new Vector3(100,100,100);
@@ -1043,11 +1043,11 @@ public class WinUpStar : WinForm {
 	void LightOver(ForceMove fm){
 		// Each particle bursts and is destroyed 1 s later. Only the last to arrive runs the rest
 		// of this method.
-		num -= 1;
+		lightsLeft -= 1;
 		fm.GetComponent<ParticleSystem>().Emit(200);
 		fm.GetComponent<ParticleSystem>().Stop();
 		Object.Destroy(fm.gameObject, 1.0f);
-		if (num > 0) {
+		if (lightsLeft > 0) {
 			return;
 		}
 		//
