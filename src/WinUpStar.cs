@@ -71,7 +71,7 @@ public class WinUpStar : WinForm {
 
 	private bool isAnim;//特效是否播放循序变量
 	//特效数量
-	int num = 0;
+	int lightsLeft = 0;
 
 	public WinUpStar()
 	{
@@ -445,9 +445,9 @@ public class WinUpStar : WinForm {
 	/// </summary>
 	public override void Dispose() {
 		//----重置主战灵和祭献战灵
-		upCards[0].Init((ushort)0, 0, 0, 0, 0, 0, 0);
+		upCards[0].Init(0, 0, 0, 0, 0, 0, 0);
 		upCards[0].gameObject.SetActiveRecursively(false);
-		upCards[1].Init((ushort)0, 0, 0, 0, 0, 0, 0);
+		upCards[1].Init(0, 0, 0, 0, 0, 0, 0);
 		upCards[1].gameObject.SetActiveRecursively(false);
 		// A drag in progress turns this panel off, so it is turned back on here.
 		cardPanel.enabled = true;
@@ -628,7 +628,7 @@ public class WinUpStar : WinForm {
 				//恢复选择
 				GetBackItemCard(card.SN, true);
 				//
-				card.Init((ushort)0, 0, 0, 0, 0, 0, 0);
+				card.Init(0, 0, 0, 0, 0, 0, 0);
 				if(dragIdx==1){
 					UpdateLabel();
 				}
@@ -716,7 +716,7 @@ public class WinUpStar : WinForm {
 			break;
 		case 2:{
 			//是否成功
-			bool flag=false;
+			bool accepted=false;
 			ItemCard itemCard=itemDrag.target.GetComponent<ItemCard>();
 			if(bounds[0].Contains (itemDrag.target.localPosition+itemRolePos)){
 				// To place a card in slot 0 while slot 1 holds one, it must have the same DBSN and
@@ -734,12 +734,12 @@ public class WinUpStar : WinForm {
 					}else if(itemCard.Level<subLevel){
 						Messenger.Broadcast<string>(MessageType.TipTool, "[FFA600]此次合成需求祭献战灵的强化等级达到" + subLevel + "级！[-]");
 					}else{
-						flag=true;
+						accepted=true;
 					}
 				}else{
-					flag=true;
+					accepted=true;
 				}
-				if(flag){
+				if(accepted){
 					//
 					RemovePanel(itemDrag.target.gameObject);
 					itemDrag.target.gameObject.SetActiveRecursively(false);
@@ -780,21 +780,21 @@ public class WinUpStar : WinForm {
 					}else if(upCards[0].Level< subLevel){
 						Messenger.Broadcast<string>(MessageType.TipTool, "[FFA600]此次合成需求祭献战灵的强化等级达到" + subLevel + "级！[-]");
 					}else{
-						flag=true;
+						accepted=true;
 					}
 					// A card dropped on slot 1 that does not match slot 0 is still accepted. Slot
 					// 0 is emptied and its card goes back to the list.
-					if(!flag){
+					if(!accepted){
 						upCards[0].gameObject.SetActiveRecursively(false);
 						GetBackItemCard(upCards[0].SN, true);
-						upCards[0].Init((ushort)0, 0, 0, 0, 0, 0, 0);
+						upCards[0].Init(0, 0, 0, 0, 0, 0, 0);
 						curFlag=false;
-						flag=true;
+						accepted=true;
 					}
 				}else {
-					flag=true;
+					accepted=true;
 				}
-				if(flag){
+				if(accepted){
 					//
 					RemovePanel(itemDrag.target.gameObject);
 					itemDrag.target.gameObject.SetActiveRecursively(false);
@@ -976,7 +976,7 @@ public class WinUpStar : WinForm {
 				OnDragPage(dataEnd?-1:1);
 			}
 			//
-			upCards[0].Init((ushort)0, 0, 0, 0, 0, 0, 0);
+			upCards[0].Init(0, 0, 0, 0, 0, 0, 0);
 			upCards[0].gameObject.SetActiveRecursively(false);
 			//
 
@@ -988,12 +988,12 @@ public class WinUpStar : WinForm {
 				Color cor=GameData.GetRareColor(upCards[1].Rare);
 				effects[0].startColor =cor;
 				effects[0].Emit(500);
-				// 8 to 11 light particles. num counts down in LightOver, and the last one to
+				// 8 to 11 light particles. lightsLeft counts down in LightOver, and the last one to
 				// arrive finishes the upgrade.
-				num = Random.Range(8, 12);
+				lightsLeft = Random.Range(8, 12);
 
 				//飘向祭献的光粒效果
-				for (int i=0; i<num; i++) {
+				for (int i=0; i<lightsLeft; i++) {
 					ForceMove fm = (NGUITools.AddChild(base.gameObject, lightEffect)).GetComponent<ForceMove>();
 					fm.name = "light_"+i;
 					fm.transform.localScale = new Vector3(100,100,100);
@@ -1043,11 +1043,11 @@ public class WinUpStar : WinForm {
 	void LightOver(ForceMove fm){
 		// Each particle bursts and is destroyed 1 s later. Only the last to arrive runs the rest
 		// of this method.
-		num -= 1;
+		lightsLeft -= 1;
 		fm.GetComponent<ParticleSystem>().Emit(200);
 		fm.GetComponent<ParticleSystem>().Stop();
 		Object.Destroy(fm.gameObject, 1.0f);
-		if (num > 0) {
+		if (lightsLeft > 0) {
 			return;
 		}
 		//
@@ -1192,17 +1192,17 @@ public class WinUpStar : WinForm {
 		}
 		int row=cards.GetLength(0);
 		int col=cards.GetLength(1);
-		ItemCard[,] files=new ItemCard[row,col];
+		ItemCard[,] trimmed=new ItemCard[row,col];
 		int cur=0;
 		foreach (ItemCard card in cards) {
 			if(card!=null){
 				// Packs the remaining cards in row-major order. With col 8, the tenth card (cur 9)
 				// goes to [1,1].
-				files[Mathf.FloorToInt(cur/col),cur%col]=card;
+				trimmed[Mathf.FloorToInt(cur/col),cur%col]=card;
 				cur++;
 			}
 		}
-		cards=files;
+		cards=trimmed;
 	}
 
 	private int HasPage{
