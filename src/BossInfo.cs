@@ -1,4 +1,4 @@
-// The project's own BossInfo, rebuilt from its callers: JSON reply part, FightBossInfo.bossInfo.
+// JSON reply part, FightBossInfo.bossInfo.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct BossInfo
 {

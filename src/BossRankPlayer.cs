@@ -1,4 +1,4 @@
-// The project's own BossRankPlayer, rebuilt from its callers: JSON reply part, an element of FightBossInfo.playerInfo.
+// JSON reply part, an element of FightBossInfo.playerInfo.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct BossRankPlayer
 {

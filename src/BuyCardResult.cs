@@ -1,4 +1,4 @@
-// The project's own BuyCardResult, rebuilt from its callers: JSON reply of up_shop_char_buy: a card purchase.
+// JSON reply of up_shop_char_buy: a card purchase.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct BuyCardResult
 {

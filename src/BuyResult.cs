@@ -1,4 +1,4 @@
-// The project's own BuyResult, rebuilt from its callers: JSON reply of up_shop_prop_buy: a prop purchase.
+// JSON reply of up_shop_prop_buy: a prop purchase.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct BuyResult
 {

@@ -1,4 +1,4 @@
-// The project's own BuySpreeResult, rebuilt from its callers: JSON reply of up_shop_bag_buy: a gift pack purchase.
+// JSON reply of up_shop_bag_buy: a gift pack purchase.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct BuySpreeResult
 {

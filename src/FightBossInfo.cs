@@ -1,4 +1,4 @@
-// The project's own FightBossInfo, rebuilt from its callers: JSON reply of up_get_boss_info: the world boss and its ranking.
+// JSON reply of up_get_boss_info: the world boss and its ranking.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct FightBossInfo
 {

@@ -1,4 +1,4 @@
-// The project's own GambleResult, rebuilt from its callers: JSON reply of up_slot_go: the gamble cell and what it holds.
+// JSON reply of up_slot_go: the gamble cell and what it holds.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct GambleResult
 {

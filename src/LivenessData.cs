@@ -1,4 +1,4 @@
-// The project's own LivenessData, rebuilt from its callers: JSON reply of up_get_player_live: activity points and their rewards.
+// JSON reply of up_get_player_live: activity points and their rewards.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct LivenessData
 {

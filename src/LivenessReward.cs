@@ -1,4 +1,4 @@
-// The project's own LivenessReward, rebuilt from its callers: JSON reply of up_give_live_rw: an activity reward.
+// JSON reply of up_give_live_rw: an activity reward.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct LivenessReward
 {

@@ -1,4 +1,4 @@
-// The project's own MazeGo, rebuilt from its callers: JSON reply of up_secret_go: one maze move.
+// JSON reply of up_secret_go: one maze move.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct MazeGo
 {

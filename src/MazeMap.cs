@@ -1,4 +1,4 @@
-// The project's own MazeMap, rebuilt from its callers: JSON reply of up_secret_enter: the maze the player is in.
+// JSON reply of up_secret_enter: the maze the player is in.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct MazeMap
 {

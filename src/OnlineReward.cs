@@ -1,4 +1,4 @@
-// The project's own OnlineReward, rebuilt from its callers: JSON reply of up_give_online_rw: the online-time reward.
+// JSON reply of up_give_online_rw: the online-time reward.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct OnlineReward
 {

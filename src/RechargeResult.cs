@@ -1,4 +1,4 @@
-// The project's own RechargeResult, rebuilt from its callers: JSON reply of up_charge_proc2: a recharge (names spelled as the callers spell them).
+// JSON reply of up_charge_proc2: a recharge.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct RechargeResult
 {

@@ -1,4 +1,4 @@
-// The project's own ScoreBuyResult, rebuilt from its callers: JSON reply of up_score_shop_buy: a card bought with merit.
+// JSON reply of up_score_shop_buy: a card bought with merit.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct ScoreBuyResult
 {

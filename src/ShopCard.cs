@@ -1,4 +1,4 @@
-// The project's own ShopCard, rebuilt from its callers: JSON reply part, an element of ShopCardList.cards (dbsn 0 = empty slot).
+// JSON reply part, an element of ShopCardList.cards (dbsn 0 = empty slot).
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct ShopCard
 {

@@ -1,4 +1,4 @@
-// The project's own ShopCardList, rebuilt from its callers: JSON reply of up_shop_char_get / up_shop_char_renew: the card shop.
+// JSON reply of up_shop_char_get / up_shop_char_renew: the card shop.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct ShopCardList
 {

@@ -1,4 +1,4 @@
-// The project's own SignReward, rebuilt from its callers: JSON reply part, an element of SignResult.signReward.
+// JSON reply part, an element of SignResult.signReward.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct SignReward
 {

@@ -1,4 +1,4 @@
-// The project's own TreasureOption, rebuilt from its callers: JSON reply of up_player_trea: a merge/equip/unequip result.
+// JSON reply of up_player_trea: a merge/equip/unequip result.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct TreasureOption
 {
