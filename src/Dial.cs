@@ -21,15 +21,15 @@ public class Dial : MonoBehaviour
     private float initAngle = 25f;
 
     private Transform pointTrans;
-    private bool start;
-    private bool begin = false;
+    private bool spinning;
+    private bool waiting = false;
 
     private float totalAngle;
     private float angle;
 
 
-    private float v0;
-    private float vt;
+    private float speed;
+    private float topSpeed;
 
     void Start()
     {
@@ -42,9 +42,9 @@ public class Dial : MonoBehaviour
 
     void StartLottery()
     {
-        // begin is true while the server reply is awaited, and start is true while the pointer
+        // waiting is true while the server reply is awaited, and spinning is true while the pointer
         // spins.
-        if (begin && start) return;
+        if (waiting && spinning) return;
         if (Access.coldTime.surplusDialCount > 0)
         {
             btn_start.GetComponent<BoxCollider>().enabled = false;
@@ -54,7 +54,7 @@ public class Dial : MonoBehaviour
 
     IEnumerator OnPlay()
     {
-        begin = true;
+        waiting = true;
         float timeout = 0f;
         // The flag is cleared before the request. The loop polls every 0.1 s and gives up after
         // 300 polls, about 30 s. A positive flag starts the spin.
@@ -65,7 +65,7 @@ public class Dial : MonoBehaviour
             timeout += 0.1f;
             if (timeout > 30f)
             {
-                begin = false;
+                waiting = false;
                 btn_start.GetComponent<BoxCollider>().enabled = true;
                 yield break;
             }
@@ -75,18 +75,18 @@ public class Dial : MonoBehaviour
         {
             totalAngle = 0;
             angle = 0;
-            v0 = 0;
-            vt = 0;
+            speed = 0;
+            topSpeed = 0;
             surplusCount.text = Access.coldTime.surplusDialCount + "";
             btn_start.SetActiveRecursively(false);
             pointer.SetActiveRecursively(true);
-            start = true;
+            spinning = true;
         }
         else
         {
             btn_start.GetComponent<BoxCollider>().enabled = true;
         }
-        begin = false;
+        waiting = false;
 
     }
 
@@ -94,7 +94,7 @@ public class Dial : MonoBehaviour
     {
         // Closing is refused while waiting or spinning. The 0.3 s delay lets the slide-out tween
         // play.
-        if (!begin && !start)
+        if (!waiting && !spinning)
         {
             gameObject.GetComponent<TweenPosition>().Play(false);
             Destroy(gameObject, 0.3f);
@@ -111,15 +111,15 @@ public class Dial : MonoBehaviour
 
     void Update()
     {
-        if (!start) return;
+        if (!spinning) return;
         // Capping the frame time at 0.04 s keeps a long frame from jumping the pointer.
         float deltaTime = Mathf.Clamp(Time.deltaTime, 0, 0.04f);
         if (totalAngle <= 0)
         {
-            if (v0 < 1000)
+            if (speed < 1000)
             {
                 // Speeds up at 250 deg/s² until 1000 deg/s, roughly 4 s.
-                v0 += 250 * deltaTime;
+                speed += 250 * deltaTime;
             }
             else
             {
@@ -127,7 +127,7 @@ public class Dial : MonoBehaviour
                 // degrees of jitter, minus the current rotation. For example, index 2 gives 1915
                 // before those corrections.
                 totalAngle = angle = Access.playResult.index * spacing + initAngle + 1800 + UnityEngine.Random.Range(-10, 10) - PointTrans.localEulerAngles.z;
-                vt = v0;
+                topSpeed = speed;
                 return;
             }
         }
@@ -137,16 +137,16 @@ public class Dial : MonoBehaviour
             {
                 // Speed scales with the remaining fraction to the power 0.8, so it eases towards
                 // zero. Spinning stops once under 1 degree remains.
-                v0 = vt * Mathf.Pow(angle / totalAngle, 0.8f);
-                angle -= v0 * deltaTime;
+                speed = topSpeed * Mathf.Pow(angle / totalAngle, 0.8f);
+                angle -= speed * deltaTime;
             }
             else
             {
-                start = false;
+                spinning = false;
                 Invoke("RotateOver", 0.1f);
             }
         }
-        PointTrans.localEulerAngles = PointTrans.localEulerAngles + new Vector3(0, 0, v0 * deltaTime);
+        PointTrans.localEulerAngles = PointTrans.localEulerAngles + new Vector3(0, 0, speed * deltaTime);
     }
 
 
