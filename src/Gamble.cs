@@ -28,13 +28,13 @@ public class Gamble : MonoBehaviour
 	/// </summary>
 	private static int money = 28;
 	
-	private float iAcc;
-	private float v0;
-	private float s;
+	private float acceleration;
+	private float speed;
+	private float extraSlots;
 	private float index;
 	private bool mStart;
 	private bool isPlay;
-	private int mAddEnd;
+	private int prizeSlot;
 	private bool bCheckBox;
 	private int type;//0:玩家的充值但没还领的奖励 1：高级转盘抽奖(超级转盘)
 	public Callback OnPlayOver;
@@ -177,11 +177,11 @@ public class Gamble : MonoBehaviour
 		
 		// touch_tip is still active when this move completes, so OnShowReward takes its "put back"
 		// branch and clears IsStart.
-		iTween.MoveTo(gambleObject[mAddEnd], iTween.Hash("position", ScrollPos[mAddEnd], "islocal", true,
+		iTween.MoveTo(gambleObject[prizeSlot], iTween.Hash("position", ScrollPos[prizeSlot], "islocal", true,
 			"time", .5f, "easetype", iTween.EaseType.linear, "oncomplete", "OnShowReward", "oncompletetarget", gameObject));
-		iTween.ScaleTo(gambleObject[mAddEnd], iTween.Hash("scale", new Vector3(1, 1, 1), "time", .5f));
+		iTween.ScaleTo(gambleObject[prizeSlot], iTween.Hash("scale", new Vector3(1, 1, 1), "time", .5f));
 		iTween.ColorTo(gameObject, iTween.Hash("color", Color.white, "time", .5f));
-		iTween.ColorTo(gambleObject[mAddEnd], iTween.Hash("a", 1, "time", .1f));
+		iTween.ColorTo(gambleObject[prizeSlot], iTween.Hash("a", 1, "time", .1f));
 		
 		onSelect(.5f);
 	}
@@ -296,13 +296,13 @@ public class Gamble : MonoBehaviour
 		if (Access.optionFlag > 0)
 		{
 			// 转动转盘
-			mAddEnd = Access.gambleResult.sn - 1;
+			prizeSlot = Access.gambleResult.sn - 1;
 			// sn is the 1-based slot number. tan(0.61..0.95) is about 0.70..1.40, so the spin-up
 			// rate is about 5.6..11.2 slots/s², reaching vt=40 in about 3.6..7.1 s.
-			iAcc = 8 * Mathf.Tan(Random.Range(0.61f, 0.95f));
-			// The integer Random.Range excludes 7, so s is 96, 120 or 144: 4 to 6 extra laps of
+			acceleration = 8 * Mathf.Tan(Random.Range(0.61f, 0.95f));
+			// The integer Random.Range excludes 7, so extraSlots is 96, 120 or 144: 4 to 6 extra laps of
 			// braking distance.
-			s = 24 * Random.Range(4,7);
+			extraSlots = 24 * Random.Range(4,7);
 			
 			treasure.gameObject.SetActiveRecursively(false);
 			card.gameObject.SetActiveRecursively(false);
@@ -320,15 +320,15 @@ public class Gamble : MonoBehaviour
 	{
 		// touch_tip is inactive here, so OnShowReward, called when this move completes, runs the
 		// reveal branch.
-		iTween.MoveTo(gambleObject[mAddEnd], iTween.Hash("position", Vector3.zero, "islocal", true,
+		iTween.MoveTo(gambleObject[prizeSlot], iTween.Hash("position", Vector3.zero, "islocal", true,
 			"time", 2f, "easetype", iTween.EaseType.easeOutElastic, "oncomplete", "OnShowReward", "oncompletetarget", gameObject));
-		iTween.ScaleTo(gambleObject[mAddEnd], iTween.Hash("scale", new Vector3(2, 2, 1), "time", 2));
+		iTween.ScaleTo(gambleObject[prizeSlot], iTween.Hash("scale", new Vector3(2, 2, 1), "time", 2));
 		iTween.ColorTo(gameObject, iTween.Hash("color", Color.gray, "time", 1f));
-		iTween.ColorTo(gambleObject[mAddEnd], iTween.Hash("color", Color.white, "time", 1f));
+		iTween.ColorTo(gambleObject[prizeSlot], iTween.Hash("color", Color.white, "time", 1f));
 		iTween.ColorTo(touch_tip, iTween.Hash("color", Color.white, "time", 1f));
 		
 		// 抽到碎片
-		if (gambleData[mAddEnd].name.StartsWith("trrr"))
+		if (gambleData[prizeSlot].name.StartsWith("trrr"))
 		{
 			// 服务器回复抽到的碎片是（illustration, totalNumber,nowNumber）
 			if (Access.gambleResult.matter[3] != 0 && Access.gambleResult.matter[4] != 0)
@@ -351,7 +351,7 @@ public class Gamble : MonoBehaviour
 			}
 		}
 		// 角色
-		else if(gambleData[mAddEnd].name.StartsWith("rare") || gambleData[mAddEnd].name == "char")
+		else if(gambleData[prizeSlot].name.StartsWith("rare") || gambleData[prizeSlot].name == "char")
 		{
 			// 服务器回复抽到的角色是（illustration, power, harm）
 			if (Access.gambleResult.matter[0] != 0 && Access.gambleResult.matter[1] != 0 && Access.gambleResult.matter[2] != 0)
@@ -360,8 +360,7 @@ public class Gamble : MonoBehaviour
 				card.Init((ushort)Access.gambleResult.matter[0], Access.gambleResult.matter[1],Access.gambleResult.matter[2],0,0,0,0);
 				// matter[0..2] are card id, attack and harm. All must be nonzero for the card to
 				// show.
-				Texture2D t = GameData.LoadRole((ushort)Access.gambleResult.matter[0]);
-				card.role.mainTexture = t;
+				card.role.mainTexture = GameData.LoadRole((ushort)Access.gambleResult.matter[0]);
 				GameData.Card r = GameData.GetCard((ushort)Access.gambleResult.matter[0]);
 				string message = GameData.GetRareColorString(r.rare) + r.name + "|等级:0\n阵营:" + GameData.GetClan(r.clan).name + "\n攻击:"
 					+ Access.gambleResult.matter[1] + "\n伤害:" + Access.gambleResult.matter[2] + "\n技能:战灵" + 5 + "级激活";
@@ -373,7 +372,7 @@ public class Gamble : MonoBehaviour
 		}
 		else
 		{
-			mPrizeDesc = gambleData[mAddEnd].desc;
+			mPrizeDesc = gambleData[prizeSlot].desc;
 		}
 		
 		// Runs as soon as the prize is known, before the reveal animation ends.
@@ -393,20 +392,20 @@ public class Gamble : MonoBehaviour
 		{
 			Messenger.Broadcast(MessageType.TipTool, "[00FF00]恭喜你抽到了" + mPrizeDesc + "[-]");
 			
-			if (gambleData[mAddEnd].name.StartsWith("trrr"))
+			if (gambleData[prizeSlot].name.StartsWith("trrr"))
 			{
 				if (Access.gambleResult.matter[3] != 0 && Access.gambleResult.matter[4] != 0)
 				{
-					iTween.ColorTo(gambleObject[mAddEnd], iTween.Hash("a", 0, "time", .2f));
+					iTween.ColorTo(gambleObject[prizeSlot], iTween.Hash("a", 0, "time", .2f));
 					iTween.ColorTo(treasure.gameObject, iTween.Hash("color", new Color(255,255,255,1f), "time", .2f));
 					treasure.gameObject.SetActiveRecursively(true);
 				}
 			}
-			else if(gambleData[mAddEnd].name.StartsWith("rare") || gambleData[mAddEnd].name == "char")
+			else if(gambleData[prizeSlot].name.StartsWith("rare") || gambleData[prizeSlot].name == "char")
 			{
 				if (Access.gambleResult.matter[0] != 0 && Access.gambleResult.matter[1] != 0 && Access.gambleResult.matter[2] != 0)
 				{
-					iTween.ColorTo(gambleObject[mAddEnd], iTween.Hash("a", 0, "time", .2f));
+					iTween.ColorTo(gambleObject[prizeSlot], iTween.Hash("a", 0, "time", .2f));
 					iTween.ColorTo(card.gameObject, iTween.Hash("color", new Color(255,255,255,1f), "time", .2f));
 					card.gameObject.SetActiveRecursively(true);
 				}
@@ -428,11 +427,11 @@ public class Gamble : MonoBehaviour
 		
 		if (bCheckBox)
 		{
-			GameData.UserData ud = GameData.User;
-			ud.soltMachine = 1;
+			GameData.UserData user = GameData.User;
+			user.soltMachine = 1;
 			// Suppresses the tip for 48 hours from now.
-			ud.soltMachineTipTime = GameData.NowHour + 48;
-			GameData.User = ud;
+			user.soltMachineTipTime = GameData.NowHour + 48;
+			GameData.User = user;
 		}
 	}
 	
@@ -442,7 +441,7 @@ public class Gamble : MonoBehaviour
 		if (!isPlay) return;
 		
 		// 如果当前转盘的滚动速度大于 vt
-		if (v0 >= vt)
+		if (speed >= vt)
 		{
 			// Cruise phase: holds vt until time runs out.
 			if (time > 0)
@@ -453,36 +452,36 @@ public class Gamble : MonoBehaviour
 			else
 			{
 				// From v² = 2ad: with vt=40 and about 120 slots left, a ≈ -1600/240 ≈ -6.7
-				// slots/s², stopping in about 6 s. After the first braking frame v0 drops below
+				// slots/s², stopping in about 6 s. After the first braking frame speed drops below
 				// vt, so the else branch keeps applying this last value.
-				iAcc = -vt*vt/(mAddEnd - (index - (int)index + index % 24) + s) * .5f;
-				v0 += Time.deltaTime * iAcc;
+				acceleration = -vt*vt/(prizeSlot - (index - (int)index + index % 24) + extraSlots) * .5f;
+				speed += Time.deltaTime * acceleration;
 			}
 		}
 		else
 		{
-			v0 += Time.deltaTime * iAcc;
+			speed += Time.deltaTime * acceleration;
 		}
 		
 		// Snaps to the won slot so the highlight stops exactly on it despite frame-step overshoot.
-		if (v0 < 0)
+		if (speed < 0)
 		{
 			isPlay = false;
-			index = mAddEnd;
-			v0 = 0;
+			index = prizeSlot;
+			speed = 0;
 		}
 		else
 		{
-			if (v0 >= vt) v0 = vt;
-			index += UnityEngine.Time.deltaTime * v0;
+			if (speed >= vt) speed = vt;
+			index += UnityEngine.Time.deltaTime * speed;
 		}
 		
 		// 3D滚动转盘
-		tranScroll.localPosition = new Vector3(ScrollPos[(int)(Mathf.RoundToInt(index) % 24)].x, ScrollPos[(int)(Mathf.RoundToInt(index) % 24)].y, -7);
+		tranScroll.localPosition = new Vector3(ScrollPos[Mathf.RoundToInt(index) % 24].x, ScrollPos[Mathf.RoundToInt(index) % 24].y, -7);
 		
 		// Update returns early while isPlay is false, so this fires once, on the frame the spin
 		// stops.
-		if (!isPlay && index == mAddEnd && v0 == 0)
+		if (!isPlay && index == prizeSlot && speed == 0)
 		{
 			Invoke("WriteTexture", 0.5f);
 		}

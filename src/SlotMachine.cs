@@ -27,16 +27,16 @@ public class SlotMachine : MonoBehaviour
 	    /// Speeds are in slots per second and accelerations in slots per second squared; index is
 	    /// the cumulative slot count travelled.
 	    /// </summary>
-	    private float iAcc = 0.0f;
-	    private float v0 = 0.0f;
+	    private float acceleration = 0.0f;
+	    private float speed = 0.0f;
         private float vt = 40.0f;
-	    private float s = 0.0f;
+	    private float extraSlots = 0.0f;
         private float time = 3.0f;
         private float index = 0.0f;
         private const float z = -0.25f;
         private bool mStart = false;
         private bool isPlay = false;
-        private int mAddEnd = 0;
+        private int prizeSlot = 0;
         private bool bCheckBox = false;
         /// <summary>
         /// One entry per particle effect, taken in effects order, so effects must not hold more
@@ -191,13 +191,13 @@ public class SlotMachine : MonoBehaviour
 
 	        if (Access.optionFlag > 0)
 	        {
-                mAddEnd = Access.playResult.index;
+                prizeSlot = Access.playResult.index;
                 // tan of 0.61–0.95 is about 0.70–1.40, so the acceleration is about 5.6–11.2.
                 // Reaching vt = 40 then takes about 3.6–7.1 s.
-                iAcc = 8.0f * Mathf.Tan(Random.Range(0.61f, 0.95f));
+                acceleration = 8.0f * Mathf.Tan(Random.Range(0.61f, 0.95f));
                 // Integer range 4..6 gives 96, 120 or 144 extra slots (4–6 laps) added to the
                 // braking distance.
-                s = 24 * Random.Range(4, 7);
+                extraSlots = 24 * Random.Range(4, 7);
             award.SetActiveRecursively(false);
             card.gameObject.SetActiveRecursively(false);
             if (treasure.active)
@@ -228,25 +228,24 @@ public class SlotMachine : MonoBehaviour
 
         void WriteTexture()
         {
-            float height = backGround.cachedTransform.localScale.x;
-            float width = backGround.cachedTransform.localScale.y;
+            float width = backGround.cachedTransform.localScale.x;
+            float height = backGround.cachedTransform.localScale.y;
             // Crops a 74-unit square centred on the won slot out of the wheel texture. For a
             // 720-unit-wide background and slot x = -1: u = (360 - 1 - 37) / 720 ≈ 0.447.
-            float startRess = (height / 2.0f + ScrollPos[mAddEnd].x - 37.0f) / height;
-            float startVee = (width / 2.0f + ScrollPos[mAddEnd].y - 37.0f) / width;
-            texture.uvRect = new Rect(startRess, startVee, 74.0f / height, 74.0f / width);
+            float u = (width / 2.0f + ScrollPos[prizeSlot].x - 37.0f) / width;
+            float v = (height / 2.0f + ScrollPos[prizeSlot].y - 37.0f) / height;
+            texture.uvRect = new Rect(u, v, 74.0f / width, 74.0f / height);
             info.text = "恭喜你抽到了" + Access.playResult.desc;
             surplusCount.text = Access.coldTime.surplusSlotMachineCount + string.Empty;
             award.SetActiveRecursively(true);
 
             // Slots 2, 10, 14 and 22 hold cards. They use the card view and the card effect paths
             // instead of the plain award background.
-            if (mAddEnd == 2 || mAddEnd == 10 || mAddEnd == 14 || mAddEnd == 22)
+            if (prizeSlot == 2 || prizeSlot == 10 || prizeSlot == 14 || prizeSlot == 22)
             {
                 card.Init((ushort)Access.playResult.card[0], Access.playResult.card[1], Access.playResult.card[2], 
                     0, 0, 0, 0);
-                Texture2D texArm = GameData.LoadRole((ushort)Access.playResult.card[0]);
-                card.role.mainTexture = texArm;
+                card.role.mainTexture = GameData.LoadRole((ushort)Access.playResult.card[0]);
                 card.gameObject.SetActiveRecursively(true);
                 award.transform.Find("bg").gameObject.SetActiveRecursively(false);
             }
@@ -258,7 +257,7 @@ public class SlotMachine : MonoBehaviour
                 {
                     eft.gameObject.active = true;
 
-                    if (mAddEnd == 2 || mAddEnd == 10 || mAddEnd == 14 || mAddEnd == 22)
+                    if (prizeSlot == 2 || prizeSlot == 10 || prizeSlot == 14 || prizeSlot == 22)
                     {
                         // Effect i takes path i from the card or award tables.
                         eft.GetComponent<TweenPosition>().from = pCardFrom[i];
@@ -325,10 +324,10 @@ public class SlotMachine : MonoBehaviour
 
             if (bCheckBox)
             {
-                GameData.UserData dt = GameData.User;
-                dt.soltMachine = 1;
-                dt.soltMachineTipTime = GameData.NowHour + 48;
-                GameData.User = dt;
+                GameData.UserData user = GameData.User;
+                user.soltMachine = 1;
+                user.soltMachineTipTime = GameData.NowHour + 48;
+                GameData.User = user;
             }
         }
 
@@ -355,7 +354,7 @@ public class SlotMachine : MonoBehaviour
             }
 	        
 	        // Accelerate until vt, hold at vt while time counts down, then brake.
-	        if (v0 >= vt)
+	        if (speed >= vt)
             {
                 if (time > 0.0f)
                 {
@@ -365,32 +364,32 @@ public class SlotMachine : MonoBehaviour
                 {
                     // Uses v² = 2·a·d with d as the slots left to the target plus the extra laps.
                     // It is recomputed every frame so speed reaches zero near the target.
-                    iAcc = -1.0f * vt * vt / (mAddEnd - (index - (int)index + index % 24.0f) + s) * 0.5f;
-                    v0 += Time.deltaTime * iAcc;
+                    acceleration = -1.0f * vt * vt / (prizeSlot - (index - (int)index + index % 24.0f) + extraSlots) * 0.5f;
+                    speed += Time.deltaTime * acceleration;
                 }
             }
 	        else
 	        {
-                v0 += Time.deltaTime * iAcc;
+                speed += Time.deltaTime * acceleration;
 	        }
 	        
 	        // Once speed drops below zero the spin ends. index is snapped to the server's slot so
 	        // the highlight lands exactly there, and the next spin starts from it.
-	        if (v0 < 0.0f)
+	        if (speed < 0.0f)
 	        {
 	            isPlay = false;
                 IsStart = false;
-                index = mAddEnd;
-                v0 = 0.0f;
+                index = prizeSlot;
+                speed = 0.0f;
 	        }
 	        else
 	        {
-                if (v0 >= vt)
+                if (speed >= vt)
                 {
-                    v0 = vt;
+                    speed = vt;
                 }
                 
-                index += v0 * Time.deltaTime;
+                index += speed * Time.deltaTime;
 	        }
 	        
 	        // Rounds the cumulative count onto the ring. For example, index 49.6 rounds to 50,
@@ -399,7 +398,7 @@ public class SlotMachine : MonoBehaviour
 
 	        // Holds only on the stopping frame; after it isPlay is false and Update returns early,
 	        // so the award is shown once.
-	        if (!IsStart && index == mAddEnd && v0 == 0.0f)
+	        if (!IsStart && index == prizeSlot && speed == 0.0f)
 	        {
                 Invoke("WriteTexture", 0.1f);
             }
