@@ -8,7 +8,7 @@ public class Sign : MonoBehaviour {
     public UIAtlas uiAtlas = null;
 	public UIFont uiFont = null;
 	
-	bool flag = false;
+	bool entered = false;
 	Material mSignMat = null;
 	
 	/// <summary>
@@ -19,7 +19,7 @@ public class Sign : MonoBehaviour {
 								   new Vector3(-261f,-114,0),new Vector3(-175,-114,0),new Vector3(-87,-114,0),new Vector3(0,-114,0),new Vector3(86,-114,0),new Vector3(173.5f,-114,0),new Vector3(260,-114,0)};
 
 	void Awake(){
-		flag = false;
+		entered = false;
 	}
 	void Start () {
 		btn_shut.GetComponent<MouseEventForward>().SetClick(new Callback(BtnShut));
@@ -28,9 +28,9 @@ public class Sign : MonoBehaviour {
 	}
 	
 	public void Enter(){
-		// flag makes Enter run only once for each instance.
-		if(flag) return;
-		flag = true;
+		// entered makes Enter run only once for each instance.
+		if(entered) return;
+		entered = true;
 		transform.localPosition = new Vector3(0f,540,-10);
 		// Cached sign-in data is used only if it exists and has a day number of at least 1;
 		// otherwise the server is asked.
@@ -116,28 +116,28 @@ public class Sign : MonoBehaviour {
 				counterTransform.localScale = new Vector3(21,21,0);
 				tmp_counter.layer = gameObject.layer;
 				
-				UILabel uILabel = tmp_counter.GetComponent< UILabel >() ?? tmp_counter.AddComponent< UILabel >() ;
-	            uILabel.font = uiFont;
-	            uILabel.text = Access.signResult.signReward[i].count.ToString();
+				UILabel countLabel = tmp_counter.GetComponent< UILabel >() ?? tmp_counter.AddComponent< UILabel >() ;
+	            countLabel.font = uiFont;
+	            countLabel.text = Access.signResult.signReward[i].count.ToString();
 				}else{
 					// Type 4 rewards show a card portrait instead of a counted icon, placed 10
 					// units lower.
 					signTransform.localPosition -= new Vector3(0,10,0);
-					UITexture tmp_t = NGUITools.AddWidget<UITexture>(signGameObjects[i],string.Empty);
-					tmp_t.material = new Material(Shader.Find("Unlit/Transparent Colored"));
+					UITexture icon = NGUITools.AddWidget<UITexture>(signGameObjects[i],string.Empty);
+					icon.material = new Material(Shader.Find("Unlit/Transparent Colored"));
 					
 					// For type 4, count holds the card id, not an amount.
-					tmp_t.mainTexture = GameData.LoadRoleLite((ushort)Access.signResult.signReward[i].count, true, true);
-					tmp_t.cachedTransform.localScale = new Vector3(70,70,1);
-					tmp_t.cachedTransform.localPosition = new Vector3(0,0,-0.5f);
-					NGUITools.AddWidgetCollider(tmp_t.gameObject);
+					icon.mainTexture = GameData.LoadRoleLite((ushort)Access.signResult.signReward[i].count, true, true);
+					icon.cachedTransform.localScale = new Vector3(70,70,1);
+					icon.cachedTransform.localPosition = new Vector3(0,0,-0.5f);
+					NGUITools.AddWidgetCollider(icon.gameObject);
 					 
 					GameData.Card tmp_card = GameData.GetCard((ushort)Access.signResult.signReward[i].count);
 					string name = GameData.GetRareColorString(tmp_card.rare)+tmp_card.name;
 					string desc = "阵营:"+GameData.GetClan(tmp_card.clan).name+"\n攻击:???\n伤害:???\n技能:????";
 					// The card name and description go in one string, split on '|' in ClickCard,
 					// so neither part may contain '|'.
-					tmp_t.gameObject.AddComponent<MouseEventForward>().SetClick(new Callback<MouseEventForward>(ClickCard),name+"|"+desc);
+					icon.gameObject.AddComponent<MouseEventForward>().SetClick(new Callback<MouseEventForward>(ClickCard),name+"|"+desc);
 					//类型4 头像签到
 				}
 		}
@@ -157,11 +157,11 @@ public class Sign : MonoBehaviour {
 				continue;
 			}
 			if(Access.signResult.signReward[i].type != 4){
-				UITexture tmp_t = NGUITools.AddWidget<UITexture>(signGameObjects[i],string.Empty);
-				tmp_t.material = mSignMat;
-				tmp_t.uvRect = rectReturn[i];
-				tmp_t.MakePixelPerfect();
-				tmp_t.cachedTransform.localPosition = new Vector3(0,0,-0.25f);
+				UITexture icon = NGUITools.AddWidget<UITexture>(signGameObjects[i],string.Empty);
+				icon.material = mSignMat;
+				icon.uvRect = rectReturn[i];
+				icon.MakePixelPerfect();
+				icon.cachedTransform.localPosition = new Vector3(0,0,-0.25f);
 			}
 		}
 		
@@ -175,10 +175,10 @@ public class Sign : MonoBehaviour {
 			signTransform.localScale = Vector3.one ;
 			tmp_go.layer = gameObject.layer;
 			
-			UISprite uISprite = tmp_go.GetComponent< UISprite >() ?? tmp_go.AddComponent< UISprite >() ;
-            uISprite.atlas = uiAtlas;
-            uISprite.spriteName = "sign" ;
-			uISprite.MakePixelPerfect();
+			UISprite signedMark = tmp_go.GetComponent< UISprite >() ?? tmp_go.AddComponent< UISprite >() ;
+            signedMark.atlas = uiAtlas;
+            signedMark.spriteName = "sign" ;
+			signedMark.MakePixelPerfect();
 		}
 	}
 	
