@@ -73,10 +73,10 @@ public class WinTreasure : WinForm
 			// Takes the third comma-separated field of the battle report with quotes removed. Only
 			// a value shaped like "3|sn" selects a treasure; anything else keeps the previous
 			// selectSN.
-			string tem =  Access.reBattleData.Split(',')[2].Replace("'", string.Empty);
-			if (tem.StartsWith("3|"))
+			string target =  Access.reBattleData.Split(',')[2].Replace("'", string.Empty);
+			if (target.StartsWith("3|"))
 			{
-				selectSN = int.Parse(tem.Split('|')[1]);
+				selectSN = int.Parse(target.Split('|')[1]);
 			}
 		}
 		else if (value == 2) // 从碎片合成界面跳转过来
@@ -460,8 +460,8 @@ public class WinTreasure : WinForm
 				temGra.uvRect = uvs[i];
 				temGra.MakePixelPerfect();
 				
-				GameObject num = new GameObject("count");
-				UILabel temLab =  num.AddComponent<UILabel>();
+				GameObject countObject = new GameObject("count");
+				UILabel temLab =  countObject.AddComponent<UILabel>();
 				temLab.cachedTransform.parent = spalls[i].transform;
 				temLab.cachedTransform.localPosition = new Vector3(0, -40, 0);
 				temLab.font = Manager.mainFont;
@@ -544,11 +544,11 @@ public class WinTreasure : WinForm
 		
 		if (spalls != null)
 		{
-			foreach (GameObject spell in spalls)
+			foreach (GameObject spall in spalls)
 			{
-				if (spell != null)
+				if (spall != null)
 				{
-					Destroy(spell);
+					Destroy(spall);
 				}
 			}
 		}
@@ -688,8 +688,8 @@ public class WinTreasure : WinForm
 							fm.forceAmount = 2000;
 							// Each light starts out moving 120 degrees off the direct line to the
 							// centre, so it curves in under the pulling force.
-							Vector3 dre = ToolHelper.RotateZ(fm.destination - fm.transform.localPosition, 120f).normalized;
-							fm.velocity = dre * 800;
+							Vector3 direction = ToolHelper.RotateZ(fm.destination - fm.transform.localPosition, 120f).normalized;
+							fm.velocity = direction * 800;
 							fm.moveOver = LightOver;
 							fm.playOnAwake = true;
 							ParticleSystem ps = fm.GetComponent<ParticleSystem>();
@@ -701,11 +701,11 @@ public class WinTreasure : WinForm
 					yield return new WaitForSeconds(0.3f);
 					if (spalls != null)
 					{
-						foreach (GameObject spell in spalls)
+						foreach (GameObject spall in spalls)
 						{
-							if (spell != null)
+							if (spall != null)
 							{
-								Destroy(spell);
+								Destroy(spall);
 							}
 						}
 					}
@@ -825,9 +825,9 @@ public class WinTreasure : WinForm
 		{
 			// The price is one gold per started 600 seconds; for example, 601 s costs 2.
 			Messenger.Broadcast<string, SystemBoxStyle, Callback<bool>>(MessageType.SystemBoxEnter, "是否花费" + Mathf.CeilToInt(Access.coldTime.coldTime[2] / 600f) + "金币清除挑战冷却时间？", 
-				SystemBoxStyle.Choose, delegate(bool flag)
+				SystemBoxStyle.Choose, delegate(bool confirmed)
 				{
-					if (flag)
+					if (confirmed)
 					{
 						StartCoroutine(ClearCD());
 					}
