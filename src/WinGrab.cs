@@ -35,8 +35,8 @@ public class WinGrab : WinForm
 			// 01:02:05.
 			int sec = Access.coldTime.coldTime[2] % 60;
 			int min = (Access.coldTime.coldTime[2] / 60) % 60;
-			int hor = (Access.coldTime.coldTime[2] / 3600);
-			coldTime.text = hor.ToString("d2") + ":" + min.ToString("d2") + ":" + sec.ToString("d2");
+			int hours = (Access.coldTime.coldTime[2] / 3600);
+			coldTime.text = hours.ToString("d2") + ":" + min.ToString("d2") + ":" + sec.ToString("d2");
 			if (Access.coldTime.coldTime[2] == 0)
 			{
 				coldTime.color = Color.white;
@@ -144,12 +144,12 @@ public class WinGrab : WinForm
 			textures[i*5] = GameData.LoadUserIcon(player.logo, player.vipLevel);
 			for (int j = 0; j < 4; j++)
 			{
-				ushort SN = 0;
+				ushort cardSN = 0;
 				// A card list shorter than four throws here; the slot still gets the texture
-				// loaded for SN 0, so the atlas indices stay aligned.
+				// loaded for card 0, so the atlas indices stay aligned.
 				try
 				{
-					SN = player.cards[j];
+					cardSN = player.cards[j];
 				}
 				catch
 				{
@@ -157,7 +157,7 @@ public class WinGrab : WinForm
 				}
 				finally
 				{
-					textures[i*5+j+1] = GameData.LoadRoleLite(SN);
+					textures[i*5+j+1] = GameData.LoadRoleLite(cardSN);
 				}
 			}
 		}
@@ -231,8 +231,8 @@ public class WinGrab : WinForm
 				{
 					if (mItem[i].player_name.text == "如来弟子")
 					{
-						Transform cancelTrans = mItem[i].btn_fight.transform;
-						StartCoroutine(Tutorial.PlayTutorial(this.gameObject, new Transform[] { cancelTrans }));
+						Transform fightTrans = mItem[i].btn_fight.transform;
+						StartCoroutine(Tutorial.PlayTutorial(this.gameObject, new Transform[] { fightTrans }));
 						break;
 					}
 				}
@@ -277,7 +277,7 @@ public class WinGrab : WinForm
 		{
 			if (manager == null || !(manager is MainHallManager))
 			 {
-				manager = (object)GameObject.FindObjectOfType(typeof(MainHallManager)) as MainHallManager;
+				manager = GameObject.FindObjectOfType(typeof(MainHallManager)) as MainHallManager;
 			}
 			return (manager as MainHallManager);
 		}
@@ -301,8 +301,8 @@ public class WinGrab : WinForm
 		{
 			// One gold per started ten minutes, e.g. 601 seconds costs 2.
 			Messenger.Broadcast<string, SystemBoxStyle, Callback<bool>>(MessageType.SystemBoxEnter, "是否花费" + Mathf.CeilToInt(Access.coldTime.coldTime[2] / 600.0f) + "金币清除挑战冷却时间？", 
-				SystemBoxStyle.Choose, delegate(bool flag){
-					if (flag)
+				SystemBoxStyle.Choose, delegate(bool confirmed){
+					if (confirmed)
 					{
 						Manager.StartCoroutine(ClearCD());
 					}
