@@ -162,8 +162,8 @@ public class WinBoss : WinForm
 			{
 				int sec = (Access.mFightBossInfo.me_fight_cd % 60);
 				// The seconds are split with integer division, so 3725 shows 01:02:05.
-				int min = (Mathf.CeilToInt((float)(Access.mFightBossInfo.me_fight_cd / 60))) % 60;
-				int hour = Mathf.FloorToInt(((float)(Access.mFightBossInfo.me_fight_cd / 3600)));
+				int min = Mathf.CeilToInt(Access.mFightBossInfo.me_fight_cd / 60) % 60;
+				int hour = Mathf.FloorToInt(Access.mFightBossInfo.me_fight_cd / 3600);
 				this.revive_time.text = hour.ToString("d2") + ":" + min.ToString("d2") + ":" + sec.ToString("d2");
 			}
 			else
@@ -176,8 +176,8 @@ public class WinBoss : WinForm
 		if(Access.mFightBossInfo.bossInfo.boss_end_cd > 0)
 		{
 			int sec = (Access.mFightBossInfo.bossInfo.boss_end_cd % 60);
-			int min = (Mathf.CeilToInt((float)(Access.mFightBossInfo.bossInfo.boss_end_cd / 60))) % 60;
-			int hour = Mathf.FloorToInt(((float)(Access.mFightBossInfo.bossInfo.boss_end_cd / 3600)));
+			int min = Mathf.CeilToInt(Access.mFightBossInfo.bossInfo.boss_end_cd / 60) % 60;
+			int hour = Mathf.FloorToInt(Access.mFightBossInfo.bossInfo.boss_end_cd / 3600);
 			this.boss_end_time.text = hour.ToString("d2") + ":" + min.ToString("d2") + ":" + sec.ToString("d2");
 		}
 	}
