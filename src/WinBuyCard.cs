@@ -48,8 +48,8 @@ public class WinBuyCard : WinForm
         {
             // Splits the seconds for display, e.g. 3725 s shows as 01:02:05.
             int seconds = Access.shopCardList.coldTime % 60;
-            int minutes = Mathf.CeilToInt((float)(Access.shopCardList.coldTime / 60)) % 60;
-            int hours = Mathf.FloorToInt((float)(Access.shopCardList.coldTime / 3600));
+            int minutes = Mathf.CeilToInt(Access.shopCardList.coldTime / 60) % 60;
+            int hours = Mathf.FloorToInt(Access.shopCardList.coldTime / 3600);
 
             coldTime.text = hours.ToString("d2") + ":" + minutes.ToString("d2") + ":" + seconds.ToString("d2");
             delta = 0f;
@@ -150,11 +150,11 @@ public class WinBuyCard : WinForm
             textures[i] = GameData.LoadRole(Access.shopCardList.cards[i].dbsn);
         }
 
-        Texture2D mMerge = new Texture2D(512, 512, TextureFormat.RGB24, false);
-        Rect[] rects = mMerge.PackTextures(textures, 1);
-        mMerge.wrapMode = TextureWrapMode.Clamp;
-        mMerge.filterMode = FilterMode.Bilinear;
-        mMerge.anisoLevel = 4;
+        Texture2D atlas = new Texture2D(512, 512, TextureFormat.RGB24, false);
+        Rect[] rects = atlas.PackTextures(textures, 1);
+        atlas.wrapMode = TextureWrapMode.Clamp;
+        atlas.filterMode = FilterMode.Bilinear;
+        atlas.anisoLevel = 4;
 
         // Source textures are freed after packing: loaded assets (positive IDs) are unloaded and
         // runtime ones destroyed.
@@ -179,7 +179,7 @@ public class WinBuyCard : WinForm
         }
 
         mergeMat = new Material(Shader.Find("Unlit/Transparent Colored"));
-        mergeMat.mainTexture = mMerge;
+        mergeMat.mainTexture = atlas;
 
         for (int i = 0; i < 3; i++)
         {
@@ -199,11 +199,11 @@ public class WinBuyCard : WinForm
 
     public override void Dispose()
     {
-        Transform obj = transform.FindChild("pop_buy_card");
+        Transform popup = transform.FindChild("pop_buy_card");
 
-        if (obj != null)
+        if (popup != null)
         {
-            Destroy(obj.gameObject);
+            Destroy(popup.gameObject);
         }
 
         if (mergeMat != null)
@@ -244,9 +244,9 @@ public class WinBuyCard : WinForm
     /// Answer to the full-slot prompt. Force 2 repeats the purchase, which grants an item instead
     /// of the card.
     /// </summary>
-    void BuyCardForce(bool flag)
+    void BuyCardForce(bool confirmed)
     {
-        if (!flag)
+        if (!confirmed)
             return;
 
         StartCoroutine(OnBuy(2));
