@@ -317,19 +317,19 @@ public class WinMaze : WinForm
     /// <summary>
     /// 开启地图或者开启路线
     /// </summary>
-    private void SwitchDetail(bool flag, bool instant)
+    private void SwitchDetail(bool show, bool instant)
     {
         TweenScale scale = detail.GetComponent<TweenScale>();
         TweenAlpha tweenAlpha = detail.GetComponent<TweenAlpha>();
 
         if (instant)
         {
-            tweenAlpha.InstantPlay(flag);
-            scale.InstantPlay(flag);
+            tweenAlpha.InstantPlay(show);
+            scale.InstantPlay(show);
         }
         else
         {
-            if (flag)
+            if (show)
             {
                 // The view being revealed is activated before the tween so the fade is visible;
                 // the other view is hidden in OnDetailTween once the tween ends.
@@ -339,8 +339,8 @@ public class WinMaze : WinForm
             {
                 map.SetActiveRecursively(true);
             }
-            tweenAlpha.Play(flag);
-            scale.Play(flag);
+            tweenAlpha.Play(show);
+            scale.Play(show);
         }
         
     }

@@ -123,14 +123,14 @@ public class WinRank : WinForm
         });
 
         rank_number.text = string.Empty;
-        int num = Access.playerList.players.Length;
+        int playerCount = Access.playerList.players.Length;
         UIDraggablePanel draggablePanel = grid.GetComponent<UIDraggablePanel>();
         #region 逐项生成
-        if (mItem == null) mItem = new ItemPlayer[num];
+        if (mItem == null) mItem = new ItemPlayer[playerCount];
         // Five textures per player: the icon at n*5 and four cards at n*5+1 to n*5+4; the rects
         // indexes from PackTextures follow the same layout.
-        Texture2D[] texs = new Texture2D[num * 5];
-        for (int n = 0; n < num; n++)
+        Texture2D[] texs = new Texture2D[playerCount * 5];
+        for (int n = 0; n < playerCount; n++)
         {
             PlayerInfo info = Access.playerList.players[n];
             GameObject item = NGUITools.AddChild(draggablePanel.gameObject, prefabPlayer, string.Empty);
@@ -162,7 +162,7 @@ public class WinRank : WinForm
             }
         }
         // A player missing from the list is shown one place below the last listed rank.
-        if (string.IsNullOrEmpty(rank_number.text)) rank_number.text = (Access.playerList.players[num - 1].rank + 1).ToString();
+        if (string.IsNullOrEmpty(rank_number.text)) rank_number.text = (Access.playerList.players[playerCount - 1].rank + 1).ToString();
         Texture2D merge = new Texture2D(512, 512, TextureFormat.RGB24, false);
         Rect[] rects = merge.PackTextures(texs, 1);
         merge.wrapMode = TextureWrapMode.Clamp;
@@ -177,7 +177,7 @@ public class WinRank : WinForm
         }
         mergeMat = new Material(Shader.Find("Unlit/Transparent Colored"));
         mergeMat.mainTexture = merge;
-        for (int n = 0; n < num; n++)
+        for (int n = 0; n < playerCount; n++)
         {
             ItemPlayer player = mItem[n];
             player.user_icon.material = mergeMat;
@@ -204,9 +204,9 @@ public class WinRank : WinForm
         // Costs one gold per started minute, e.g. 61 seconds cost 2 gold.
         if (Access.coldTime.coldTime[0] > 0)
         {
-            Messenger.Broadcast<string, SystemBoxStyle, Callback<bool>>(MessageType.SystemBoxEnter, "是否花费" + Mathf.CeilToInt(Access.coldTime.coldTime[0]/60f) + "金币清除挑战冷却时间？", SystemBoxStyle.Choose, (flag) =>
+            Messenger.Broadcast<string, SystemBoxStyle, Callback<bool>>(MessageType.SystemBoxEnter, "是否花费" + Mathf.CeilToInt(Access.coldTime.coldTime[0]/60f) + "金币清除挑战冷却时间？", SystemBoxStyle.Choose, (confirmed) =>
             {
-                if (flag) Manager.StartCoroutine(ClearCD());
+                if (confirmed) Manager.StartCoroutine(ClearCD());
             });
         }
     }

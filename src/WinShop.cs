@@ -358,9 +358,9 @@ public class WinShop : WinForm
         }
     }
 
-    void OptSpree(bool flag)
+    void OptSpree(bool confirmed)
     {
-        if (!flag) return;
+        if (!confirmed) return;
 
         // Stops any earlier purchase coroutine so only one of them waits on Access.optionFlag.
         StopAllCoroutines();
