@@ -119,17 +119,17 @@ public class WinBabel : WinForm
         this.layer.text = level + string.Empty;
 
         // 设置数据
-        GameData.Babel[] v = GameData.GetBabels();
+        GameData.Babel[] babels = GameData.GetBabels();
         if (mItem == null)
         {
             // The array is sized only when null. Dispose resets it to null, so each load sizes it
             // from the current table.
-            mItem = new GameObject[v.Length];
+            mItem = new GameObject[babels.Length];
         }
         for (int i = 0; i < mItem.Length; i++)
         {
             mItem[i] = NGUITools.AddChild(grid.gameObject, prefab, "layer_" + i.ToString("d2"));
-            mItem[i].GetComponent<ItemBabel>().Init(v[i].award);
+            mItem[i].GetComponent<ItemBabel>().Init(babels[i].award);
         }
 
         this.grid.Reposition();

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
-/// One leaderboard row. The rank is shown one-based from the zero-based index i.
+/// One leaderboard row. The rank is shown one-based from the zero-based index.
 /// </summary>
 public class ItemBillboard : MonoBehaviour
 {
@@ -12,11 +12,11 @@ public class ItemBillboard : MonoBehaviour
     public UILabel player_name;
     public UILabel level;
 
-    public void Init(string type, int i, PlayerInfo pi)
+    public void Init(string type, int index, PlayerInfo player)
     {
-        ranking.text = "排名:" + (i+1);
-        player_name.text = pi.nickName;
-        level.text = type + ":" + pi.rank;
+        ranking.text = "排名:" + (index+1);
+        player_name.text = player.nickName;
+        level.text = type + ":" + player.rank;
     }
 }
 

@@ -100,11 +100,11 @@ public class WinLiveness : WinForm
 		
 		if(btn_widgetprize != null)
 		{
-			foreach(GameObject obj in btn_widgetprize)
+			foreach(GameObject widget in btn_widgetprize)
 			{
-				if(obj != null)
+				if(widget != null)
 				{
-					Destroy(obj);
+					Destroy(widget);
 				}
 			}
 			btn_widgetprize = null;
@@ -181,11 +181,11 @@ public class WinLiveness : WinForm
 		
 		for(int i=0; i<length; ++i)
 		{
-			GameObject obj = NGUITools.AddChild(grid.gameObject, item_liveness);
-			obj.name = ("liveness_" + i.ToString("d2"));
-			obj.GetComponent<UIDragPanelContents>().draggablePanel = drag;
+			GameObject row = NGUITools.AddChild(grid.gameObject, item_liveness);
+			row.name = ("liveness_" + i.ToString("d2"));
+			row.GetComponent<UIDragPanelContents>().draggablePanel = drag;
 			
-			ItemLiveness script = obj.GetComponent<ItemLiveness>();
+			ItemLiveness script = row.GetComponent<ItemLiveness>();
 			// itemNum is indexed by sn-1, so task sn values start at 1.
 			script.Init(livenesses[i], Access.livenessData.itemNum[livenesses[i].sn-1]);
 			script.btn_go.GetComponent<MouseEventForward>().SetClick(ClickGo,livenesses[i].sn);
