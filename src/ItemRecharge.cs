@@ -13,9 +13,9 @@ public class ItemRecharge : MonoBehaviour
 
     private GameData.Recharge mData;
 
-    public void Init(GameData.Recharge temp)
+    public void Init(GameData.Recharge data)
     {
-        mData = temp;
+        mData = data;
         // Amount gets a suffix when is91 is set.
         rmb_amount.text = mData.rmb + (is91?"个91豆":string.Empty);
         gold_amount.text = mData.gold.ToString();

@@ -38,9 +38,9 @@ public class ItemRechargeType : MonoBehaviour {
 		for (int i = 0; i < btnStr.Length; i++){
 			if (ContainSelect(btnStr[i])){
 				GameObject go = (GameObject)NGUITools.AddChild(allBtn.gameObject, rc_ty_button, "rc_ty_button_" + i);
-				RcTyButton btnC = go.GetComponent<RcTyButton>();
-				btnC.label.text = btnStr[i];
-				btnC.btn.GetComponent<MouseEventForward>().SetClick(BtnClick, btnStr[i]);
+				RcTyButton button = go.GetComponent<RcTyButton>();
+				button.label.text = btnStr[i];
+				button.btn.GetComponent<MouseEventForward>().SetClick(BtnClick, btnStr[i]);
 			}
 		}
 		len -= 1; // 下标
@@ -82,16 +82,16 @@ public class ItemRechargeType : MonoBehaviour {
 		GameObject go = (GameObject)NGUITools.AddChild(transform.parent.parent.gameObject, rechargeDialog, "rechargeDialog");
 		go.transform.localPosition = new Vector3(-428, 12, -5);
 		go.GetComponent<RechargeDialog>().Init(mRcTypeName, num, type, rmb);
-		string str = null;
+		string dialogTitle = null;
 		if (type == 1){
 			if (mRcTypeName == "移动" || mRcTypeName == "联通" || mRcTypeName == "电信"){
-				str = mRcTypeName + "手机话费充值";
+				dialogTitle = mRcTypeName + "手机话费充值";
 			} else {
-				str = mRcTypeName + "游戏卡充值";
+				dialogTitle = mRcTypeName + "游戏卡充值";
 			}
 		} else if (type == 2){
-			str = "支付宝充值";
+			dialogTitle = "支付宝充值";
 		}
-		callBack(str);
+		callBack(dialogTitle);
 	}
 }

@@ -39,9 +39,9 @@ public class RechargeDialog : MonoBehaviour {
 			for (int i = 0; i < rc_num.Length; i++){
 				if (rc_num[i] == _rmb.ToString()){
 					GameObject go = (GameObject)NGUITools.AddChild(w_1, rc_ty_button, "rc_ty_button_" + i);
-					RcTyButton btnC = go.GetComponent<RcTyButton>();
-					btnC.label.text = rc_num[i];
-					btnC.btn.enabled = false;
+					RcTyButton button = go.GetComponent<RcTyButton>();
+					button.label.text = rc_num[i];
+					button.btn.enabled = false;
 					mItem[i] = go;
 				}
 			}

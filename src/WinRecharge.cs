@@ -148,7 +148,7 @@ public class WinRecharge : WinForm {
 				go.transform.localPosition = new Vector3(450, 0, 0);
 				go.GetComponent<UIDragPanelContents>().draggablePanel = panel;
 				go.GetComponent<ItemRecharge>().Init(data[i]);
-				mItem[i] = go as GameObject;
+				mItem[i] = go;
 			}
 		} else if (view == 2) {
 			GameData.VipData[] data = GameData.GetVipData();
@@ -159,7 +159,7 @@ public class WinRecharge : WinForm {
 				go.transform.localPosition = new Vector3(450, 0, 0);
 				go.GetComponent<UIDragPanelContents>().draggablePanel = panel;
 				go.GetComponent<ItemVIP>().Init(data[i]);
-				mItem[i] = go as GameObject;
+				mItem[i] = go;
 			}
 		}
 		scroll_weight.GetComponent<UITable>().Reposition();

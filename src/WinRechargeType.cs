@@ -179,7 +179,7 @@ public class WinRechargeType : WinForm {
 	}
 	
 	void ApplyLayout () {
-		bool t = true;
+		bool first = true;
 		mItem = new GameObject[rc_type.Length];
 		for (int i = 0; i < rc_type.Length; i++){
 			if (rcType.ContainsKey(rc_type[i])){
@@ -191,12 +191,12 @@ public class WinRechargeType : WinForm {
 					irtC.title.text = rc_type[i];
 					irtC.icon.spriteName = rc_type_icon[i];
 					irtC.Init(ChangeTitle, rcType[rc_type[i]], rmb);
-					if (!t || rc_type[i] == "支付宝充值"){
+					if (!first || rc_type[i] == "支付宝充值"){
 						irtC.bg.parent.transform.localScale = new Vector3(1, 0, 1);
 						irtC.bg.parent.gameObject.SetActiveRecursively(false);
 					}
-					t = false;
-					mItem[i] = go as GameObject;
+					first = false;
+					mItem[i] = go;
 				}
 			}
 		}
