@@ -24,10 +24,10 @@ public class FirstRecharge : MonoBehaviour
         if (Access.userUpdate.firstRecharge == 1) btnGet.GetComponent<MouseEventForward>().SetClick(ClickGet);
         btnGet.GetComponent<UIImageButton>().enabled = Access.userUpdate.firstRecharge == 1;
         GetComponent<TweenPosition>().onFinished = OnExit;
-        GameData.Card c = GameData.GetCard(cardDB);
-        string tip_title = GameData.GetRareColorString(c.rare) + c.name;
+        GameData.Card card = GameData.GetCard(cardDB);
+        string tip_title = GameData.GetRareColorString(card.rare) + card.name;
         // The preview card hides its stats with question marks.
-        string tip_content = "阵营:" + GameData.GetClan(c.clan).name + "\n攻击:" + "???" + "\n伤害:" + "???" + "\n技能:" + "????";
+        string tip_content = "阵营:" + GameData.GetClan(card.clan).name + "\n攻击:" + "???" + "\n伤害:" + "???" + "\n技能:" + "????";
         btnCardTip.SetClick(ClickCardTip, tip_title + "|" + tip_content);
     }
 
@@ -79,7 +79,7 @@ public class FirstRecharge : MonoBehaviour
     void ClickCardTip(MouseEventForward mef) 
     {
         // The tip is "title|content", as built in Start.
-        string[] tip_temp = ((string)mef.Param).Split('|');
-        Messenger.Broadcast<string, string>(MessageType.TipTool, tip_temp[0], tip_temp[1]);
+        string[] tip_parts = ((string)mef.Param).Split('|');
+        Messenger.Broadcast<string, string>(MessageType.TipTool, tip_parts[0], tip_parts[1]);
     }
 }

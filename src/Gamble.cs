@@ -155,8 +155,8 @@ public class Gamble : MonoBehaviour
 	void ClickPrize(MouseEventForward mef)
 	{
 		// Param must hold at least one '|': the tooltip title, then its body.
-		string[] pms = ((string)mef.Param).Split('|');
-		Messenger.Broadcast(MessageType.TipTool, pms[0], pms[1]);
+		string[] parts = ((string)mef.Param).Split('|');
+		Messenger.Broadcast(MessageType.TipTool, parts[0], parts[1]);
 	}
 	
 	// 关闭转盘界面
