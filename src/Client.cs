@@ -363,7 +363,7 @@ public class Client
 		Messenger.Broadcast(MessageType.AppStatusBarEnter, "正在注册...", AppStatusBar.Method.Normal);
 	}
 	
-	public static void FastResgister(string password)
+	public static void FastRegister(string password)
 	{	
 		string sqlParam = string.Format("0,'','{0}','',0,0,'','','','','taste',1,@out", Escape(password));			
 		Send(ByteConvert.JsonToBytes("up_player_reg", sqlParam, 220));		

@@ -157,7 +157,7 @@ public class WinLogin : WinForm
 		}
 		pwd = MD5Provider.GetMD5(pwd, true);
 		fastReg = true;
-		Client.FastResgister(pwd);
+		Client.FastRegister(pwd);
 	}
 
 	private void OnLoginSubmit()
