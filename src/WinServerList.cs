@@ -17,7 +17,7 @@ public class WinServerList : WinForm
 
 	public override void Initialization(int value)
 	{
-		lastServer.GetComponent<MouseEventForward>().SetClick(LatServer);
+		lastServer.GetComponent<MouseEventForward>().SetClick(SelectLastServer);
 		lastSerName.text = GameData.GetServerName(Access.user.serverSN);
 		if (Access.servers == null)
 		{
@@ -103,7 +103,7 @@ public class WinServerList : WinForm
 		Exit();
 	}
 
-	private void LatServer()
+	private void SelectLastServer()
 	{
 		Manager.ChangeServer(Access.user.serverSN);
 		Exit();
