@@ -1159,11 +1159,11 @@ public class Client
 					Access.user.token = Access.battle.tokenNum;
 					Access.user.life = Access.battle.userInfo[0].life;
 					
-					string ste = Access.reBattleData.Split(',')[2].Replace("'", string.Empty);
+					string battleData = Access.reBattleData.Split(',')[2].Replace("'", string.Empty);
 					
 					UnityEngine.Debug.Log(Access.reBattleData);
 					
-					if (ste == "0" || ste == "2"|| ste.StartsWith("3|"))
+					if (battleData == "0" || battleData == "2"|| battleData.StartsWith("3|"))
 					{
 						Client.GetColdTime();
 					}	
