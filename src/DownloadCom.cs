@@ -11,7 +11,7 @@ public class DownloadCom:MonoBehaviour
 	private string url=string.Empty;
 	private string path=string.Empty;
 	private int percent=0;
-	private long totleBytes=0;
+	private long totalBytes=0;
 	private bool done=false;
 	private bool err=false;
 	private bool isDownload=false;
@@ -19,9 +19,9 @@ public class DownloadCom:MonoBehaviour
 
 	private void Update ()
 	{
-		if(isDownload&&(totleBytes>0||done))
+		if(isDownload&&(totalBytes>0||done))
 		{
-			text.text=percent+"% ("+(totleBytes/1048576.00f).ToString("f2")+"MB)";
+			text.text=percent+"% ("+(totalBytes/1048576.00f).ToString("f2")+"MB)";
 			
 			curPer=front.uvRect;
 			curPer.width=percent/100f;
@@ -59,7 +59,7 @@ public class DownloadCom:MonoBehaviour
 		this.url=url;
 		this.path=path;
 		percent=0;
-		totleBytes=0;
+		totalBytes=0;
 		done=false;
 		err=false;
 
@@ -74,7 +74,7 @@ public class DownloadCom:MonoBehaviour
 
 		httpClient.DownloadProgressChanged+= delegate(object sender, DownloadProgressChangedEventArgs arg) 
 		{
-			totleBytes=arg.TotalBytesToReceive;
+			totalBytes=arg.TotalBytesToReceive;
 			percent=arg.ProgressPercentage;
 			Debug.Log(percent);
 		};
