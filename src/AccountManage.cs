@@ -68,7 +68,7 @@ public class AccountManage : MonoBehaviour
 			if (obj.name.StartsWith("avatar_") && obj.name!="avatar_0" && obj.name!="avatar_bg")
 			{
 				Texture2D tex = obj as Texture2D;
-				Color[] decorPixles = tex.GetPixels();
+				Color[] decorPixels = tex.GetPixels();
 				Color[] mergePixels = bgPixels.Clone() as Color[];
 
 				for (int y=0; y<76; ++y)
@@ -77,7 +77,7 @@ public class AccountManage : MonoBehaviour
 					{
 						if (x<2||x>73||y<2||y>73) continue;
 						int mergeIdx = y*76+x;
-						Color color = decorPixles[(y-2)*72+(x-2)];
+						Color color = decorPixels[(y-2)*72+(x-2)];
 						Color mergeColor = mergePixels[mergeIdx];
 						mergePixels[mergeIdx] = new Color((mergeColor.r-color.r)*mergeColor.a+color.r,(mergeColor.g-color.g)*mergeColor.a+color.g,
 							(mergeColor.b-color.b)*mergeColor.a+color.b,(mergeColor.a-color.a)*mergeColor.a+color.a);
@@ -120,7 +120,7 @@ public class AccountManage : MonoBehaviour
 			bts.pressed = new Vector3(0.95f, 0.95f, 1f);
 			bts.duration = 0.05f;
 			NGUITools.AddWidgetCollider(icon);
-			icon.AddComponent<MouseEventForward>().SetClick(ClickAvater, id);
+			icon.AddComponent<MouseEventForward>().SetClick(ClickAvatar, id);
 			icon.AddComponent<UIDragPanelContents>().draggablePanel = avatarPanel;
 			bg.color = Color.white;
 		}
@@ -133,7 +133,7 @@ public class AccountManage : MonoBehaviour
 		avatarPanel.ConstraintLeft(true);
 	}
 
-	void ClickAvater(MouseEventForward mef)
+	void ClickAvatar(MouseEventForward mef)
 	{
 		int id = (int)mef.Param;
 		if (id==Access.user.userAvatar) return;
