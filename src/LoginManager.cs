@@ -32,7 +32,7 @@ public class LoginManager : MonoBehaviour
         {
             if (SDKComponent.HasFLSDK)
             {
-                GameObject loginUI = (GameObject)NGUITools.AddChild(gameObject, Resources.Load("Prefab/FL_Login") as GameObject, "FL_Login");
+                GameObject loginUI = NGUITools.AddChild(gameObject, Resources.Load("Prefab/FL_Login") as GameObject, "FL_Login");
 
                 Transform loginTran = loginUI.transform.FindChild("btn_login");
                 loginTran.GetComponent<MouseEventForward>().SetClick(() => { SDKComponent.Login(0,false); });
