@@ -201,7 +201,7 @@ public class GameManager : MonoBehaviour {
 
     IEnumerator CheckClient() {
         yield return new WaitForSeconds(0.1f);
-        string serverDNS = "http://" + GameData.ServerAddress + "/" + GameData.ResName + "/";
+        string serverUrl = "http://" + GameData.ServerAddress + "/" + GameData.ResName + "/";
         // 通过SDK获取版本号
         if (!SDKComponent.HasVersion) {
             // 正在检查游戏版本
@@ -209,9 +209,9 @@ public class GameManager : MonoBehaviour {
         }
         // 文档加载
         XmlDocument newVer = new XmlDocument();
-        print(serverDNS);
+        print(serverUrl);
         try {
-            newVer.Load(serverDNS + "UpdateFile.xml");
+            newVer.Load(serverUrl + "UpdateFile.xml");
         }
         catch {
             sysMsg.Show("亲，请检查网络环境，保持网络畅通，试试重新检查？", SystemBoxStyle.Choose, DownloadError);
@@ -230,7 +230,7 @@ public class GameManager : MonoBehaviour {
             // 通过SDK获取版本
             XmlAttributeCollection xac = xn.Attributes;
             string ver = xac["v"].Value;
-            string url = serverDNS + "dl/" + xac["n"].Value;
+            string url = serverUrl + "dl/" + xac["n"].Value;
             string must = xac["m"].Value;
             // 比较版本号
             if (NeedUpdate(ver, "3.5.6.1")) {
@@ -323,7 +323,7 @@ public class GameManager : MonoBehaviour {
         string anno_ver = anno.Attributes["v"].Value;
         XmlNode oAnno = oldDataNode.SelectSingleNode("anno");
         if (!File.Exists(GameData.XmlPath + "anno.xml") || oAnno == null || oAnno.Attributes["v"].Value != anno_ver) {
-            WWW www = new WWW(serverDNS + "NewRes/xml/" + anno_name);
+            WWW www = new WWW(serverUrl + "NewRes/xml/" + anno_name);
             yield return www;
             if (!string.IsNullOrEmpty(www.error)) {
                 sysMsg.Show("下载资源发生错误！是否重新下载？若此错误发生多次，请检查您的网络环境。", SystemBoxStyle.Choose, DownloadError);
@@ -358,7 +358,7 @@ public class GameManager : MonoBehaviour {
             XmlNode oNode = oldDataNode.SelectSingleNode(string.Format("xml[@n='{0}']", node.Attributes["n"].Value));
 
             if (!File.Exists(path) || oNode == null || oNode.Attributes["v"].Value != ver) {
-                WWW www = new WWW(serverDNS + "NewRes/xml/" + name);
+                WWW www = new WWW(serverUrl + "NewRes/xml/" + name);
                 yield return www;
                 oldVer.Save(GameData.XmlPath + "ver.xml");
                 if (!string.IsNullOrEmpty(www.error)) {
@@ -475,7 +475,7 @@ public class GameManager : MonoBehaviour {
                     }
                     float size = float.Parse(xac["s"].Value);
                     if (!File.Exists(GameData.PicPath + name)) {
-                        WWW www = new WWW(serverDNS + "NewRes/pic/" + name);
+                        WWW www = new WWW(serverUrl + "NewRes/pic/" + name);
                         yield return www;
                         if (!string.IsNullOrEmpty(www.error)) {
                             sysMsg.Show("下载资源发生错误，请重新连接！若此错误发生多次，请检查您的网络环境。", SystemBoxStyle.Choose, DownloadError);
