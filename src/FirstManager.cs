@@ -181,7 +181,7 @@ public class FirstManager : MonoBehaviour
 			}
 		}
 		
-		Object obj = Resources.Load("Prefab/card");
+		Object cardPrefab = Resources.Load("Prefab/card");
 		
 		// 挂接3张牌
 		
@@ -191,7 +191,7 @@ public class FirstManager : MonoBehaviour
 		
 		for( int a = 0; a < 3; ++a )
 		{
-			GameObject go = (GameObject)Instantiate(obj);
+			GameObject go = (GameObject)Instantiate(cardPrefab);
 			go.name = "card" + a;
 			Card card = go.GetComponent<Card>();
             card.CacheTransform.parent = role[0].transform.parent;
