@@ -143,8 +143,8 @@ public class WinLogin : WinForm
 
 	private void FastRegister()
 	{
-		string s = "01234567890abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
-		int len = s.Length;
+		string chars = "01234567890abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
+		int len = chars.Length;
 		pwd = string.Empty;
 		byte[] buf = new byte[4];
 		using (System.Security.Cryptography.RNGCryptoServiceProvider rng = new System.Security.Cryptography.RNGCryptoServiceProvider())
@@ -152,7 +152,7 @@ public class WinLogin : WinForm
 			for (int a = 0; a < 16; ++a)
 			{
 				rng.GetBytes(buf);
-				pwd += s[(int)(System.BitConverter.ToUInt32(buf, 0) % (uint)len)];
+				pwd += chars[(int)(System.BitConverter.ToUInt32(buf, 0) % (uint)len)];
 			}
 		}
 		pwd = MD5Provider.GetMD5(pwd, true);
