@@ -1,4 +1,4 @@
-// The project's own BattleData, rebuilt from its callers: JSON reply of up_player_fight: a whole battle and its rewards.
+// JSON reply of up_player_fight: a whole battle and its rewards.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct BattleData
 {

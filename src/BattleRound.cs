@@ -1,4 +1,4 @@
-// The project's own BattleRound, rebuilt from its callers: JSON reply part, an element of BattleData.round.
+// JSON reply part, an element of BattleData.round.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct BattleRound
 {

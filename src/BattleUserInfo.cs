@@ -1,4 +1,4 @@
-// The project's own BattleUserInfo, rebuilt from its callers: JSON reply part, an element of BattleData.userInfo ([0] self, [1] rival).
+// JSON reply part, an element of BattleData.userInfo ([0] self, [1] rival).
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct BattleUserInfo
 {

@@ -1,4 +1,4 @@
-// The project's own CardData, rebuilt from its callers: JSON reply of up_get_char_info: one card (also built locally).
+// JSON reply of up_get_char_info: one card (also built locally).
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct CardData
 {

@@ -1,4 +1,4 @@
-// The project's own CardGroup, rebuilt from its callers: JSON reply of up_player_deck_get: the 4-card deck as parallel arrays.
+// JSON reply of up_player_deck_get: the 4-card deck as parallel arrays.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct CardGroup
 {

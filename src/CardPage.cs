@@ -1,4 +1,4 @@
-// The project's own CardPage, rebuilt from its callers: JSON reply of up_get_player_char: a page of up to 16 cards as parallel arrays.
+// JSON reply of up_get_player_char: a page of up to 16 cards as parallel arrays.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct CardPage
 {

@@ -1,4 +1,4 @@
-// The project's own GetPlayerList, rebuilt from its callers: JSON reply of up_get_player_rank / up_get_player_lst: a page of players.
+// JSON reply of up_get_player_rank / up_get_player_lst: a page of players.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct GetPlayerList
 {

@@ -1,4 +1,4 @@
-// The project's own MapRecord, rebuilt from its callers: JSON reply of up_get_player_glv_star: stars per stage of a chapter.
+// JSON reply of up_get_player_glv_star: stars per stage of a chapter.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct MapRecord
 {

@@ -1,4 +1,4 @@
-// The project's own PlayResult, rebuilt from its callers: JSON reply of up_give_turn1_rw / up_give_turn2_rw: a dial or slot-machine play.
+// JSON reply of up_give_turn1_rw / up_give_turn2_rw: a dial or slot-machine play.
 // ByteConvert.JsonToStruct fills the fields by position, so their order is the order of the reply's members.
 public struct PlayResult
 {
