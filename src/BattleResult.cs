@@ -255,10 +255,10 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localPosition = Vector3.zero;
 			prizeTrans.localScale = Vector3.one;
 			UISprite sp = NGUITools.AddSprite(prizeCopper, numFont.atlas, "reward_0");
-			((Component)sp).transform.localScale = new Vector3(70f, 70f, 1f);
+			sp.transform.localScale = new Vector3(70f, 70f, 1f);
 			copper = NGUITools.AddWidget<UILabel>(prizeCopper, string.Empty);
 			copper.font = numFont;
-			((Component)copper).transform.localPosition = new Vector3(28f, -41f, 0f);
+			copper.transform.localPosition = new Vector3(28f, -41f, 0f);
 			copper.pivot = UIWidget.Pivot.TopRight;
 			copper.MakePixelPerfect();
 			prizeGrid.Reposition();
@@ -267,10 +267,10 @@ public class BattleResult : MonoBehaviour
 			// Counts up to copper plus copperEx. OnCopperTween shows the part above copper as a
 			// red bonus. Example: copper 100 and copperEx 20 give "100" and then "+10" in red at
 			// val 110.
-			iTween.ValueTo(((Component)copper).gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.copper + Access.battle.copperEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnCopperTween", "onupdatetarget", base.gameObject));
+			iTween.ValueTo(copper.gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.copper + Access.battle.copperEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnCopperTween", "onupdatetarget", base.gameObject));
 			if (Access.effect)
 			{
-				NGUITools.AddChild(prizeCopper, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, (Vector2)NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
+				NGUITools.AddChild(prizeCopper, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
 				// With effects on, the wait is 1.5 s: the 0.5 s delay and 1 s count, plus the
 				// frame effect. Without effects it is 1 s.
 				yield return new WaitForSeconds(1.5f);
@@ -289,10 +289,10 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localPosition = Vector3.zero;
 			prizeTrans.localScale = Vector3.one;
 			UISprite sp = NGUITools.AddSprite(prizeGold, numFont.atlas, "reward_3");
-			((Component)sp).transform.localScale = new Vector3(70f, 70f, 1f);
+			sp.transform.localScale = new Vector3(70f, 70f, 1f);
 			gold = NGUITools.AddWidget<UILabel>(prizeGold, string.Empty);
 			gold.font = numFont;
-			((Component)gold).transform.localPosition = new Vector3(28f, -41f, 0f);
+			gold.transform.localPosition = new Vector3(28f, -41f, 0f);
 			gold.pivot = UIWidget.Pivot.TopRight;
 			gold.MakePixelPerfect();
 			if (copper != null)
@@ -303,10 +303,10 @@ public class BattleResult : MonoBehaviour
 			prizeGold.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeGold, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
-			iTween.ValueTo(((Component)gold).gameObject, iTween.Hash("from", 0, "to", (float)Access.battle.gold, "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnGoldTween", "onupdatetarget", base.gameObject));
+			iTween.ValueTo(gold.gameObject, iTween.Hash("from", 0, "to", (float)Access.battle.gold, "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnGoldTween", "onupdatetarget", base.gameObject));
 			if (Access.effect)
 			{
-				NGUITools.AddChild(prizeGold, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, (Vector2)NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
+				NGUITools.AddChild(prizeGold, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
 				yield return new WaitForSeconds(1.5f);
 			}
 			else
@@ -323,10 +323,10 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localPosition = Vector3.zero;
 			prizeTrans.localScale = Vector3.one;
 			UISprite sp = NGUITools.AddSprite(prizeExp, numFont.atlas, "reward_1");
-			((Component)sp).transform.localScale = new Vector3(70f, 70f, 1f);
+			sp.transform.localScale = new Vector3(70f, 70f, 1f);
 			exp = NGUITools.AddWidget<UILabel>(prizeExp, string.Empty);
 			exp.font = numFont;
-			((Component)exp).transform.localPosition = new Vector3(28f, -41f, 0f);
+			exp.transform.localPosition = new Vector3(28f, -41f, 0f);
 			exp.pivot = UIWidget.Pivot.TopRight;
 			exp.MakePixelPerfect();
 			if (copper != null || gold != null)
@@ -337,10 +337,10 @@ public class BattleResult : MonoBehaviour
 			prizeExp.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeExp, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
-			iTween.ValueTo(((Component)exp).gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.exp + Access.battle.expEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnExpTween", "onupdatetarget", base.gameObject));
+			iTween.ValueTo(exp.gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.exp + Access.battle.expEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnExpTween", "onupdatetarget", base.gameObject));
 			if (Access.effect)
 			{
-				NGUITools.AddChild(prizeExp, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, (Vector2)NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
+				NGUITools.AddChild(prizeExp, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
 				yield return new WaitForSeconds(1.5f);
 			}
 			else
@@ -357,10 +357,10 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localPosition = Vector3.zero;
 			prizeTrans.localScale = Vector3.one;
 			UISprite sp = NGUITools.AddSprite(prizeScore, numFont.atlas, "reward_2");
-			((Component)sp).transform.localScale = new Vector3(70f, 70f, 1f);
+			sp.transform.localScale = new Vector3(70f, 70f, 1f);
 			score = NGUITools.AddWidget<UILabel>(prizeScore, string.Empty);
 			score.font = numFont;
-			((Component)score).transform.localPosition = new Vector3(28f, -41f, 0f);
+			score.transform.localPosition = new Vector3(28f, -41f, 0f);
 			score.pivot = UIWidget.Pivot.TopRight;
 			score.MakePixelPerfect();
 			if (copper != null || gold != null || exp != null)
@@ -371,10 +371,10 @@ public class BattleResult : MonoBehaviour
 			prizeScore.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeScore, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
-			iTween.ValueTo(((Component)score).gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.score + Access.battle.scoreEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnSocreTween", "onupdatetarget", base.gameObject));
+			iTween.ValueTo(score.gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.score + Access.battle.scoreEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnSocreTween", "onupdatetarget", base.gameObject));
 			if (Access.effect)
 			{
-				NGUITools.AddChild(prizeScore, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, (Vector2)NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
+				NGUITools.AddChild(prizeScore, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
 				yield return new WaitForSeconds(1.5f);
 			}
 			else
@@ -394,19 +394,19 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localScale = Vector3.one;
 			UITexture utx = NGUITools.AddWidget<UITexture>(prizeSpall, string.Empty);
 			utx.material = new Material(Shader.Find("Unlit/Transparent Colored"));
-			utx.mainTexture = (Texture)GameData.LoadTreasureSpallWithFrame(Access.battle.prizeTreasure, Access.battle.prizeSpall, true);
-			((Component)utx).transform.localScale = new Vector3(70f, 70f, 1f);
+			utx.mainTexture = GameData.LoadTreasureSpallWithFrame(Access.battle.prizeTreasure, Access.battle.prizeSpall, true);
+			utx.transform.localScale = new Vector3(70f, 70f, 1f);
 			prizeSpall.SetActiveRecursively(false);
 			prizeGrid.Reposition();
 			PrizeAnim prizeAnim = NGUITools.AddChild(base.gameObject, prizeAnimPrefab, string.Empty).GetComponent<PrizeAnim>();
 			// Set to true before the animation starts. OnPrizeAnimReturn clears it, and the loop
 			// below holds the sequence until then.
 			option = true;
-			prizeAnim.InitSpall(Access.battle.prizeTreasure, ((Component)utx).transform.localScale, prizeTrans.localPosition, (Callback)delegate
+			prizeAnim.InitSpall(Access.battle.prizeTreasure, utx.transform.localScale, prizeTrans.localPosition, delegate
 			{
 				OnPrizeAnimReturn();
 			});
-			((Component)prizeAnim).transform.localPosition = new Vector3(0f, 0f, -5f);
+			prizeAnim.transform.localPosition = new Vector3(0f, 0f, -5f);
 			prizeSpall.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeSpall, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
@@ -438,17 +438,17 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localScale = Vector3.one;
 			UITexture utx = NGUITools.AddWidget<UITexture>(prizeCard, string.Empty);
 			utx.material = new Material(Shader.Find("Unlit/Transparent Colored"));
-			utx.mainTexture = (Texture)GameData.LoadRoleLite((ushort)Access.battle.prizeCard[1], true, true);
-			((Component)utx).transform.localScale = new Vector3(70f, 70f, 1f);
+			utx.mainTexture = GameData.LoadRoleLite((ushort)Access.battle.prizeCard[1], true, true);
+			utx.transform.localScale = new Vector3(70f, 70f, 1f);
 			prizeCard.SetActiveRecursively(false);
 			prizeGrid.Reposition();
 			PrizeAnim prizeAnim = NGUITools.AddChild(base.gameObject, prizeAnimPrefab, string.Empty).GetComponent<PrizeAnim>();
 			option = true;
-			prizeAnim.InitCard((ushort)Access.battle.prizeCard[1], Access.battle.prizeCard[2], Access.battle.prizeCard[3], ((Component)utx).transform.localScale, prizeTrans.localPosition, (Callback)delegate
+			prizeAnim.InitCard((ushort)Access.battle.prizeCard[1], Access.battle.prizeCard[2], Access.battle.prizeCard[3], utx.transform.localScale, prizeTrans.localPosition, delegate
 			{
 				OnPrizeAnimReturn();
 			});
-			((Component)prizeAnim).transform.localPosition = new Vector3(0f, 0f, -5f);
+			prizeAnim.transform.localPosition = new Vector3(0f, 0f, -5f);
 			prizeCard.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeCard, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
@@ -469,11 +469,11 @@ public class BattleResult : MonoBehaviour
 		// This line is shown only in grab mode, and only when nothing at all was awarded.
 		if (prizes.Count == 0 && bmg.IsGrab)
 		{
-			other = NGUITools.AddWidget<UILabel>(((Component)clip).gameObject, string.Empty);
+			other = NGUITools.AddWidget<UILabel>(clip.gameObject, string.Empty);
 			other.font = resultFont;
 			other.text = "对方落荒而逃，什么也没留下......";
-			((Component)other).transform.localPosition = Vector3.zero;
-			((Component)other).transform.localScale = new Vector3(30f, 30f, 1f);
+			other.transform.localPosition = Vector3.zero;
+			other.transform.localScale = new Vector3(30f, 30f, 1f);
 			other.color = Color.black;
 		}
 		isShow = false;
@@ -539,7 +539,7 @@ public class BattleResult : MonoBehaviour
 		lost = new GameObject[3];
 		for (int i = 0; i < 3; i++)
 		{
-			lost[i] = NGUITools.AddChild(((Component)clip).gameObject, btn_lost, string.Empty);
+			lost[i] = NGUITools.AddChild(clip.gameObject, btn_lost, string.Empty);
 			lost[i].GetComponent<MouseEventForward>().SetClick(delegate(MouseEventForward m)
 			{
 				ClickLost(m);
@@ -588,7 +588,7 @@ public class BattleResult : MonoBehaviour
 		// ends with a camera shake.
 		if (Access.battle.result == 5)
 		{
-			five_show = NGUITools.AddChild<UISprite>(((Component)clip).gameObject, "five_show");
+			five_show = NGUITools.AddChild<UISprite>(clip.gameObject, "five_show");
 			five_show.atlas = result.atlas;
 			five_show.spriteName = "five_show";
 			five_show.MakePixelPerfect();
@@ -612,44 +612,44 @@ public class BattleResult : MonoBehaviour
 
 	private void OnCopperTween(float val)
 	{
-		if (val <= (float)Access.battle.copper)
+		if (val <= Access.battle.copper)
 		{
 			// Both branches give an empty prefix, so this shows only the whole number counted so
 			// far.
 			copper.text = ((!(val < 0f)) ? string.Empty : string.Empty) + (int)val;
 			return;
 		}
-		copper.text = Access.battle.copper + "\n[ff0000]+" + (int)(val - (float)Access.battle.copper) + "[-]";
+		copper.text = Access.battle.copper + "\n[ff0000]+" + (int)(val - Access.battle.copper) + "[-]";
 	}
 
 	private void OnGoldTween(float val)
 	{
-		if (val <= (float)Access.battle.gold)
+		if (val <= Access.battle.gold)
 		{
 			gold.text = ((!(val < 0f)) ? string.Empty : string.Empty) + (int)val;
 			return;
 		}
-		gold.text = Access.battle.gold + "\n[ff0000]+" + (int)(val - (float)Access.battle.gold) + "[-]";
+		gold.text = Access.battle.gold + "\n[ff0000]+" + (int)(val - Access.battle.gold) + "[-]";
 	}
 
 	private void OnExpTween(float val)
 	{
-		if (val <= (float)Access.battle.exp)
+		if (val <= Access.battle.exp)
 		{
 			exp.text = ((!(val < 0f)) ? string.Empty : string.Empty) + (int)val;
 			return;
 		}
-		exp.text = Access.battle.exp + "\n[ff0000]+" + (int)(val - (float)Access.battle.exp) + "[-]";
+		exp.text = Access.battle.exp + "\n[ff0000]+" + (int)(val - Access.battle.exp) + "[-]";
 	}
 
 	private void OnSocreTween(float val)
 	{
-		if (val <= (float)Access.battle.score)
+		if (val <= Access.battle.score)
 		{
 			score.text = ((!(val < 0f)) ? string.Empty : string.Empty) + (int)val;
 			return;
 		}
-		score.text = Access.battle.score + "\n[ff0000]+" + (int)(val - (float)Access.battle.score) + "[-]";
+		score.text = Access.battle.score + "\n[ff0000]+" + (int)(val - Access.battle.score) + "[-]";
 	}
 
 	public void Exit()
