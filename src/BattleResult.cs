@@ -129,20 +129,18 @@ public class BattleResult : MonoBehaviour
 			result.spriteName = "lost";
 		}
 		base.gameObject.SetActiveRecursively(true);
-		GameObject[] array = buttons;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject button in buttons)
 		{
-			gameObject.SetActiveRecursively(false);
+			button.SetActiveRecursively(false);
 		}
 		// Removes leftover tweens from an earlier opening or closing so they cannot fight the new
 		// tweens.
-		iTween[] componentsInChildren = GetComponentsInChildren<iTween>();
-		if (componentsInChildren != null)
+		iTween[] tweens = GetComponentsInChildren<iTween>();
+		if (tweens != null)
 		{
-			iTween[] array2 = componentsInChildren;
-			foreach (iTween o in array2)
+			foreach (iTween tween in tweens)
 			{
-				Object.Destroy(o);
+				Object.Destroy(tween);
 			}
 		}
 		iTween.MoveTo(scrollsLeft, iTween.Hash("x", -245, "delay", 0.2f, "time", 0.5f, "islocal", true, "easetype", iTween.EaseType.easeInOutSine));
@@ -152,12 +150,12 @@ public class BattleResult : MonoBehaviour
 		iTween.ValueTo(clip.gameObject, iTween.Hash("from", clip.clipRange.z, "to", 585f, "delay", 0.2f, "time", 0.5f, "onupdate", "OnClipTween", "onupdatetarget", base.gameObject, "easetype", iTween.EaseType.easeInOutSine, "oncomplete", "OnScrollTweenOver", "oncompletetarget", base.gameObject));
 		if (Access.effect && Access.battle.result > 0)
 		{
-			ParticleSystem componentInChildren2 = scrollsLeft.GetComponentInChildren<ParticleSystem>();
-			componentInChildren2.Emit(50);
-			componentInChildren2.Play();
-			componentInChildren2 = scrollsRight.GetComponentInChildren<ParticleSystem>();
-			componentInChildren2.Emit(50);
-			componentInChildren2.Play();
+			ParticleSystem particles = scrollsLeft.GetComponentInChildren<ParticleSystem>();
+			particles.Emit(50);
+			particles.Play();
+			particles = scrollsRight.GetComponentInChildren<ParticleSystem>();
+			particles.Emit(50);
+			particles.Play();
 		}
 		// Boss fights show prizes even when lost. Other losses show the loss shortcuts instead.
 		if (Access.battle.result > 0 || bmg.IsBoss)
@@ -176,10 +174,9 @@ public class BattleResult : MonoBehaviour
 	/// </summary>
 	private void CheckButton()
 	{
-		GameObject[] array = buttons;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject button in buttons)
 		{
-			gameObject.SetActiveRecursively(true);
+			button.SetActiveRecursively(true);
 		}
 		if (Access.battle.result > 0)
 		{
@@ -527,12 +524,11 @@ public class BattleResult : MonoBehaviour
 	{
 		if (lost != null)
 		{
-			GameObject[] array = lost;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject button in lost)
 			{
-				if (gameObject != null)
+				if (button != null)
 				{
-					Object.Destroy(gameObject);
+					Object.Destroy(button);
 				}
 			}
 		}
@@ -665,13 +661,12 @@ public class BattleResult : MonoBehaviour
 
 	private void OnExit()
 	{
-		iTween[] componentsInChildren = GetComponentsInChildren<iTween>();
-		if (componentsInChildren != null)
+		iTween[] tweens = GetComponentsInChildren<iTween>();
+		if (tweens != null)
 		{
-			iTween[] array = componentsInChildren;
-			foreach (iTween o in array)
+			foreach (iTween tween in tweens)
 			{
-				Object.Destroy(o);
+				Object.Destroy(tween);
 			}
 		}
 		Dispose();
@@ -747,37 +742,37 @@ public class BattleResult : MonoBehaviour
 		{
 			if (bmg.IsMap)
 			{
-				int num = Access.levelRecord.record.Length;
-				int num2 = bmg.MainLevel;
-				int num3 = bmg.SubLevel + 1;
+				int subLevelCount = Access.levelRecord.record.Length;
+				int mainLevel = bmg.MainLevel;
+				int subLevel = bmg.SubLevel + 1;
 				// Past the last sub-level recorded for this chapter, play moves on to sub-level 1
 				// of the next chapter. Past MainLevelCount, only a message is shown and no battle
 				// starts.
-				if (num3 > num)
+				if (subLevel > subLevelCount)
 				{
-					num2++;
-					num3 = 1;
-					if (num2 > GameData.MainLevelCount)
+					mainLevel++;
+					subLevel = 1;
+					if (mainLevel > GameData.MainLevelCount)
 					{
 						Messenger.Broadcast(MessageType.SystemBoxEnter, "恭喜您已经攻破所有关卡！期待新的征程吧！");
 						return;
 					}
-					Client.GetGameLevelRecord(num2);
+					Client.GetGameLevelRecord(mainLevel);
 				}
-				Client.ToBattle(0u, "1|" + num2 + "|" + num3);
+				Client.ToBattle(0u, "1|" + mainLevel + "|" + subLevel);
 			}
 			else if (bmg.IsBabel)
 			{
 				// Floor numbers run up to 70. Asking for the next floor past that shows the
 				// completion message instead.
-				uint num4 = (uint)(bmg.BabelSN + 1);
-				if (num4 > 70)
+				uint nextFloor = (uint)(bmg.BabelSN + 1);
+				if (nextFloor > 70)
 				{
 					Messenger.Broadcast(MessageType.SystemBoxEnter, "恭喜您已经通关通天塔！");
 				}
 				else
 				{
-					Client.ToBattle(num4, "5");
+					Client.ToBattle(nextFloor, "5");
 				}
 			}
 			else if (bmg.IsBoss)
@@ -805,8 +800,7 @@ public class BattleResult : MonoBehaviour
 	{
 		// Param is the loop index stored by AddLost. Any value other than 1 or 2 opens the card
 		// screen.
-		int num = (int)mef.Param;
-		switch (num)
+		switch ((int)mef.Param)
 		{
 		default:
 			Access.battleLost = WinFormStyle.WinBuyCard;
@@ -830,21 +824,21 @@ public class BattleResult : MonoBehaviour
 			{
 				if (prize != null)
 				{
-					UITexture componentInChildren = prize.GetComponentInChildren<UITexture>();
-					if (componentInChildren != null && componentInChildren.material != null && componentInChildren.material.mainTexture != null)
+					UITexture icon = prize.GetComponentInChildren<UITexture>();
+					if (icon != null && icon.material != null && icon.material.mainTexture != null)
 					{
 						// Textures with a positive instance ID are unloaded as assets. Others are
 						// destroyed as textures made at runtime. The material that was created for
 						// each prize is always destroyed.
-						if (componentInChildren.material.mainTexture.GetInstanceID() > 0)
+						if (icon.material.mainTexture.GetInstanceID() > 0)
 						{
-							Resources.UnloadAsset(componentInChildren.material.mainTexture);
+							Resources.UnloadAsset(icon.material.mainTexture);
 						}
 						else
 						{
-							Object.Destroy(componentInChildren.material.mainTexture);
+							Object.Destroy(icon.material.mainTexture);
 						}
-						Object.Destroy(componentInChildren.material);
+						Object.Destroy(icon.material);
 					}
 					Object.Destroy(prize);
 				}
@@ -854,20 +848,19 @@ public class BattleResult : MonoBehaviour
 		}
 		if (lost != null)
 		{
-			GameObject[] array = lost;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject button in lost)
 			{
-				if (gameObject != null)
+				if (button != null)
 				{
-					Object.Destroy(gameObject);
+					Object.Destroy(button);
 				}
 			}
 			lost = null;
 		}
-		PrizeAnim[] componentsInChildren = GetComponentsInChildren<PrizeAnim>();
-		if (componentsInChildren != null)
+		PrizeAnim[] prizeAnims = GetComponentsInChildren<PrizeAnim>();
+		if (prizeAnims != null)
 		{
-			foreach (PrizeAnim prizeAnim in componentsInChildren)
+			foreach (PrizeAnim prizeAnim in prizeAnims)
 			{
 				if (prizeAnim != null)
 				{
@@ -881,10 +874,10 @@ public class BattleResult : MonoBehaviour
 		}
 		// FindChild returns only the first "star_effect" child, so only one leftover star effect
 		// is removed per call.
-		Transform transform = base.transform.FindChild("star_effect");
-		if (transform != null)
+		Transform starEffect = transform.FindChild("star_effect");
+		if (starEffect != null)
 		{
-			Object.Destroy(transform.gameObject);
+			Object.Destroy(starEffect.gameObject);
 		}
 		if (five_show != null)
 		{
@@ -894,13 +887,13 @@ public class BattleResult : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Param is the intro string set when the prize was made. array[1] requires it to contain a
+	/// Param is the intro string set when the prize was made. param[1] requires it to contain a
 	/// '|'.
 	/// </summary>
 	private void ClickPrize(MouseEventForward mef)
 	{
-		string[] array = mef.Param.ToString().Split('|');
-		Messenger.Broadcast(MessageType.TipTool, array[0], array[1]);
+		string[] param = mef.Param.ToString().Split('|');
+		Messenger.Broadcast(MessageType.TipTool, param[0], param[1]);
 	}
 
 	/// <summary>
