@@ -95,7 +95,7 @@ public class BattleResult : MonoBehaviour
 		});
 		buttons[1].GetComponent<MouseEventForward>().SetClick(delegate
 		{
-			ClickButtonTow();
+			ClickButtonTwo();
 		});
 		buttons[2].GetComponent<MouseEventForward>().SetClick(delegate
 		{
@@ -474,7 +474,7 @@ public class BattleResult : MonoBehaviour
 			other.color = Color.black;
 		}
 		isShow = false;
-		// These tutorial cases must match JudeTutorial. That method blocks the button handlers in
+		// These tutorial cases must match JudgeTutorial. That method blocks the button handlers in
 		// exactly these steps so that the tutorial can point at the leave button.
 		switch (GameData.User.tutorial)
 		{
@@ -686,7 +686,7 @@ public class BattleResult : MonoBehaviour
 		battleEnd = false;
 	}
 
-	private bool JudeTutorial()
+	private bool JudgeTutorial()
 	{
 		switch (GameData.User.tutorial)
 		{
@@ -720,7 +720,7 @@ public class BattleResult : MonoBehaviour
 	{
 		// Button 1 and button 2 do nothing while the screen is animating or a blocking tutorial
 		// step is active. Button 3 checks only the tutorial.
-		if (!JudeTutorial() && !DisableClick)
+		if (!JudgeTutorial() && !DisableClick)
 		{
 			// After a win this starts the same battle again. After a loss it replays the battle
 			// through bmg.Begin(true) and closes this screen.
@@ -736,9 +736,9 @@ public class BattleResult : MonoBehaviour
 		}
 	}
 
-	private void ClickButtonTow()
+	private void ClickButtonTwo()
 	{
-		if (!JudeTutorial() && !DisableClick)
+		if (!JudgeTutorial() && !DisableClick)
 		{
 			if (bmg.IsMap)
 			{
@@ -789,7 +789,7 @@ public class BattleResult : MonoBehaviour
 
 	private void ClickButtonThree()
 	{
-		if (!JudeTutorial())
+		if (!JudgeTutorial())
 		{
 			battleEnd = true;
 			Exit();
