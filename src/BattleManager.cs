@@ -121,7 +121,7 @@ public class BattleManager : MonoBehaviour
 
     #region 升级
     public GameObject levelUpgradePerfab;
-	private GameObject LevelUpgrade;
+	private GameObject levelUpgrade;
     #endregion
 
     void Start()
@@ -222,13 +222,13 @@ public class BattleManager : MonoBehaviour
         // mode detail whose first element picks the battle mode below. A record with fewer than
         // three fields throws here, before any try.
         string[] parameters = Access.reBattleData.Split(',');
-        string[] fameDetail = parameters[2].Replace("'", string.Empty).Split('|');
-        switch (fameDetail[0])
+        string[] modeDetail = parameters[2].Replace("'", string.Empty).Split('|');
+        switch (modeDetail[0])
         {
             case "1":
                 {
-                    int.TryParse(fameDetail[1], out mainLevel);
-                    int.TryParse(fameDetail[2], out subLevel);
+                    int.TryParse(modeDetail[1], out mainLevel);
+                    int.TryParse(modeDetail[2], out subLevel);
                     if (mainLevel != 0)
                     {
                         try
@@ -292,7 +292,7 @@ public class BattleManager : MonoBehaviour
                     {
                         try
                         {
-                            showWin = int.Parse(fameDetail[2]) >= 3;
+                            showWin = int.Parse(modeDetail[2]) >= 3;
                         }
                         catch
                         {
@@ -487,16 +487,16 @@ public class BattleManager : MonoBehaviour
 
     private bool CheckSelfClanSkill(byte clan)
     {
-        int num = 0;
+        int count = 0;
         for (int i = 0; i < 4; i++)
         {
             // The count includes the card being checked, so a lone card of its clan never
             // qualifies.
             if (selfCards[i].Level >= 5 && selfCards[i].Clan == clan)
             {
-                num++;
+                count++;
             }
-            if (num >= 2)
+            if (count >= 2)
             {
                 return true;
             }
@@ -506,14 +506,14 @@ public class BattleManager : MonoBehaviour
 
     private bool CheckRivalClanSkill(byte clan)
     {
-        int num = 0;
+        int count = 0;
         for (int i = 0; i < 4; i++)
         {
             if (rivalCards[i].Level >= 5 && rivalCards[i].Clan == clan)
             {
-                num++;
+                count++;
             }
-            if (num >= 2)
+            if (count >= 2)
             {
                 return true;
             }
@@ -574,7 +574,6 @@ public class BattleManager : MonoBehaviour
             // appear.
             yield return new WaitForSeconds(1.2f);
 
-            int num;
             Card card;
             for (int i = 0; i < 2; i++)
             {
@@ -633,9 +632,9 @@ public class BattleManager : MonoBehaviour
                     treaTF.parent = fightPanel;
                     treaTF.localPosition = new Vector3(treaTF.localPosition.x, treaTF.localPosition.y);
 
-                    FrameAnimation soulFA = treaGO.AddComponent<FrameAnimation>();
-                    soulFA.ApplySingleAtlas(treasureAtlas[0], "treasure_show_", 15, FrameAnimation.Style.Once);
-                    soulFA.Play();
+                    FrameAnimation treaFA = treaGO.AddComponent<FrameAnimation>();
+                    treaFA.ApplySingleAtlas(treasureAtlas[0], "treasure_show_", 15, FrameAnimation.Style.Once);
+                    treaFA.Play();
 
                     hasTre = true;
                 }
@@ -698,9 +697,9 @@ public class BattleManager : MonoBehaviour
                             treaTF.parent = fightPanel;
                             treaTF.localPosition = pos;
 
-                            FrameAnimation soulFA = treaGO.AddComponent<FrameAnimation>();
-                            soulFA.ApplySingleAtlas(treasureAtlas[atlasIdx], prefix, fps, FrameAnimation.Style.Once);
-                            soulFA.Play();
+                            FrameAnimation treaFA = treaGO.AddComponent<FrameAnimation>();
+                            treaFA.ApplySingleAtlas(treasureAtlas[atlasIdx], prefix, fps, FrameAnimation.Style.Once);
+                            treaFA.Play();
 
                             FiguresShow.Begin(fightPanel, font, Color.green, pos, 32, "魂+" + treasure.effect[2], 1.5f, time, FiguresShow.ShowStyle.Bomb);
                             LifeChange(j == 0, treasure.effect[2], 0.5f, time);
@@ -721,9 +720,9 @@ public class BattleManager : MonoBehaviour
                             treaTF.parent = fightPanel;
                             treaTF.localPosition = new Vector3(treaTF.localPosition.x, treaTF.localPosition.y);
 
-                            FrameAnimation soulFA = treaGO.AddComponent<FrameAnimation>();
-                            soulFA.ApplySingleAtlas(treasureAtlas[atlasIdx], prefix, fps, FrameAnimation.Style.Once);
-                            soulFA.Play();
+                            FrameAnimation treaFA = treaGO.AddComponent<FrameAnimation>();
+                            treaFA.ApplySingleAtlas(treasureAtlas[atlasIdx], prefix, fps, FrameAnimation.Style.Once);
+                            treaFA.Play();
 
                             // A treasure applies either its attack effect or its damage effect to
                             // each card, never both; attack takes priority.
@@ -872,26 +871,26 @@ public class BattleManager : MonoBehaviour
         return false;
     }
     
-    private Vector3 GetRightPos(Vector3 Pos, bool me)
+    private Vector3 GetRightPos(Vector3 pos, bool me)
     {
         if(me)
         {
-            return Pos + new Vector3(0, -135.5f, 0);
+            return pos + new Vector3(0, -135.5f, 0);
         }
         else
         {
-            return Pos + new Vector3(0, 135.5f, 0);
+            return pos + new Vector3(0, 135.5f, 0);
         }
     }
 
-    private void ShowAttackAnim(GameObject perfab)
+    private void ShowAttackAnim(GameObject original)
     {
-        GameObject fgo = Instantiate(perfab) as GameObject;
+        GameObject fgo = Instantiate(original) as GameObject;
         Transform ftf = fgo.transform;
-        ftf.parent = perfab.transform.parent;
-        ftf.localPosition = perfab.transform.localPosition;
-        ftf.localRotation = perfab.transform.localRotation;
-        ftf.localScale = perfab.transform.localScale;
+        ftf.parent = original.transform.parent;
+        ftf.localPosition = original.transform.localPosition;
+        ftf.localRotation = original.transform.localRotation;
+        ftf.localScale = original.transform.localScale;
         UILabel label = fgo.GetComponent<UILabel>();
         if (label != null)
         {
@@ -1030,13 +1029,13 @@ public class BattleManager : MonoBehaviour
 	{
         // The final life values come from the last round's server data, not from the animated
         // counters, so the bars show the authoritative totals even if the animation was skipped.
-        int tmpRound = Access.battle.round.Length - 1;
-        selfLifeLabel.text = Access.battle.round[tmpRound].selfLife.ToString();
+        int lastRound = Access.battle.round.Length - 1;
+        selfLifeLabel.text = Access.battle.round[lastRound].selfLife.ToString();
         // Dividing by the starting life gives the bar width; for example, 300 of 1200 gives 0.25.
         // A starting life of 0 would give an infinite or undefined width.
-        selfLifeBar.uvRect = new Rect(0, 0, (float)Access.battle.round[tmpRound].selfLife / Access.battle.userInfo[0].life, 1);
-        rivalLifeLabel.text = Access.battle.round[tmpRound].rivalLife.ToString();
-        rivalLifeBar.uvRect = new Rect(0, 0, (float)Access.battle.round[tmpRound].rivalLife / Access.battle.userInfo[1].life, 1);
+        selfLifeBar.uvRect = new Rect(0, 0, (float)Access.battle.round[lastRound].selfLife / Access.battle.userInfo[0].life, 1);
+        rivalLifeLabel.text = Access.battle.round[lastRound].rivalLife.ToString();
+        rivalLifeBar.uvRect = new Rect(0, 0, (float)Access.battle.round[lastRound].rivalLife / Access.battle.userInfo[1].life, 1);
         
         Dispose();
         ShowMask(true);
@@ -1061,8 +1060,8 @@ public class BattleManager : MonoBehaviour
 			if(Access.user.level > 100) Access.user.level = 100;
 			Access.user.life += Access.battle.levelLife;
 			Access.user.copper += Access.battle.levelCopper;
-			LevelUpgrade = (GameObject)Instantiate(levelUpgradePerfab);
-			Transform t = LevelUpgrade.transform;
+			levelUpgrade = (GameObject)Instantiate(levelUpgradePerfab);
+			Transform t = levelUpgrade.transform;
 			t.parent = this.transform;
 			t.localPosition = new Vector3(0f, 0f, -12f);
 			t.localRotation = Quaternion.identity;
@@ -1074,28 +1073,28 @@ public class BattleManager : MonoBehaviour
 		}
 	}
 	private void ResultInit(){
-		if(LevelUpgrade != null) {
-			Destroy(LevelUpgrade);
+		if(levelUpgrade != null) {
+			Destroy(levelUpgrade);
 		}
 		result.Init();
 	}
     
     private void ClickTreasure(MouseEventForward mef)
     {
-        int no = (int)mef.Param;
-        int side = no > 2 ? no - 3 : no;
-        int treasureSN = Access.battle.userInfo[no > 2 ? 1 : 0].treasure[side];
+        int slot = (int)mef.Param;
+        int index = slot > 2 ? slot - 3 : slot;
+        int treasureSN = Access.battle.userInfo[slot > 2 ? 1 : 0].treasure[index];
         if (treasureSN > 0)
         {
-            GameData.Treasure tea = GameData.GetTreasure(treasureSN);
-            string title = GameData.GetRareColorString((int)tea.attribute[0]) + tea.name;
-            string intro = "类型:" + GameData.GetTreasueType((int)tea.attribute[2]);
-            intro += "\n效果:" + tea.intro;
+            GameData.Treasure treasure = GameData.GetTreasure(treasureSN);
+            string title = GameData.GetRareColorString(treasure.attribute[0]) + treasure.name;
+            string intro = "类型:" + GameData.GetTreasueType(treasure.attribute[2]);
+            intro += "\n效果:" + treasure.intro;
             Messenger.Broadcast<string, string>(MessageType.TipTool, title, intro);
         }
         else
         {
-            Messenger.Broadcast<string>(MessageType.TipTool, "[@]" + GameData.GetTreasueType(side + 1) + "槽");
+            Messenger.Broadcast<string>(MessageType.TipTool, "[@]" + GameData.GetTreasueType(index + 1) + "槽");
         }
     }
 
@@ -1105,15 +1104,15 @@ public class BattleManager : MonoBehaviour
         Messenger.Broadcast<string>(MessageType.TipTool, "[@]" + (isMine ? "您" : "对手") + "的魂值，战斗结束后，魂值多的一方获胜。");
     }
 
-    private IEnumerator ShowSkill(int skillDStyle, bool isMine)
+    private IEnumerator ShowSkill(int skillType, bool isMine)
     {
         Card card = isMine ? selfCard : rivalCard;
         Card reCard = isMine ? rivalCard : selfCard;
-        string code = skillDStyle == 0 ? card.SkillCode : card.ClanSkillCode;
-        int value = skillDStyle == 0 ? card.SkillValue : card.ClanSkillValue;
+        string code = skillType == 0 ? card.SkillCode : card.ClanSkillCode;
+        int value = skillType == 0 ? card.SkillValue : card.ClanSkillValue;
 
         // 技能发动
-        if (skillDStyle == 0)
+        if (skillType == 0)
         {
             skill.Play(SkillAnimation.Style.Trigger, 18, battleAnim, GetRightPos(card.CacheTransform.localPosition, isMine) + new Vector3(0, -90, -1), 0f, null, true, 1);
             yield return new WaitForSeconds(1.7f);
@@ -1142,7 +1141,7 @@ public class BattleManager : MonoBehaviour
             case "attack": //攻擊
                 if (value > 0) // 增加
                 {
-                    if (skillDStyle == 1)
+                    if (skillType == 1)
                     {
                         // Clan skill values are percentages of the current stat; for example, 20
                         // on a 150 attack gives round(30) = 30. Personal skill values are flat
@@ -1156,11 +1155,11 @@ public class BattleManager : MonoBehaviour
                 }
                 else if (value < 0) // 衰弱
                 {
-                    if (skillDStyle == 1)
+                    if (skillType == 1)
                     {
                         // A debuff takes its percentage from the opposing card, so value stays
                         // negative and lowers that card's stat.
-                        value = Mathf.RoundToInt(reCard.Attack * value * 0.01f); ;
+                        value = Mathf.RoundToInt(reCard.Attack * value * 0.01f);
                     }
                     skill.Play(SkillAnimation.Style.AttackReduce, 15, attackSkillAnim, GetRightPos(reCard.CacheTransform.localPosition, !isMine) + new Vector3(0, 0, -1), 0f, null, true, 1);
                     FiguresShow.Begin(fightPanel, font, Color.red, GetRightPos(reCard.CacheTransform.localPosition, !isMine) + new Vector3(-30, -42, -1), 32, "攻" + value, 1.5f, 0.73f, FiguresShow.ShowStyle.Bomb);
@@ -1171,7 +1170,7 @@ public class BattleManager : MonoBehaviour
             case "damage": // 伤害
                 if (value > 0) // 增加
                 {
-                    if (skillDStyle == 1)
+                    if (skillType == 1)
                     {
                         value = Mathf.RoundToInt(card.Damage * value * 0.01f);
                     }
@@ -1182,9 +1181,9 @@ public class BattleManager : MonoBehaviour
                 }
                 else if (value < 0) // 削弱
                 {
-                    if (skillDStyle == 1)
+                    if (skillType == 1)
                     {
-                        value = Mathf.RoundToInt(reCard.Damage * value * 0.01f); ;
+                        value = Mathf.RoundToInt(reCard.Damage * value * 0.01f);
                     }
                     skill.Play(SkillAnimation.Style.DamageReduce, 14, damageReduceSkillAnim, GetRightPos(reCard.CacheTransform.localPosition, !isMine) + new Vector3(0, 0, -1), 0f, null, true, 1);
                     FiguresShow.Begin(fightPanel, font, Color.red, GetRightPos(reCard.CacheTransform.localPosition, !isMine) + new Vector3(30, -42, -1), 32, "伤" + value, 1.5f, 1f, FiguresShow.ShowStyle.Bomb);
@@ -1196,7 +1195,7 @@ public class BattleManager : MonoBehaviour
                 // 基础
                 if (value > 0)// 增加
                 {
-                    if (skillDStyle == 1)
+                    if (skillType == 1)
                     {
                         // The life percentage is taken from the caster side's starting life, not
                         // from its current life.
@@ -1210,7 +1209,7 @@ public class BattleManager : MonoBehaviour
                 }
                 else if (value < 0) // 削弱
                 {
-                    if (skillDStyle == 1)
+                    if (skillType == 1)
                     {
                         // A life debuff takes its percentage from the target's starting life and
                         // is applied to the opposing side.
