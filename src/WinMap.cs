@@ -91,9 +91,9 @@ public class WinMap : WinForm
 		//创建所有
 		UIDraggablePanel dp = mapParent.GetComponent<UIDraggablePanel>();
 		GameData.GameMainLevel[] mainLevels = GameData.GetMainLevel();
-		int num = mainLevels.Length;
-		maps = new GameObject[num];
-		for (int i = 0; i < num; i++)
+		int count = mainLevels.Length;
+		maps = new GameObject[count];
+		for (int i = 0; i < count; i++)
 		{
 			GameObject result = NGUITools.AddChild(mapParent.gameObject, item_map, string.Empty);
 			result.AddComponent<UIDragPanelContents>().draggablePanel = dp;
@@ -116,7 +116,7 @@ public class WinMap : WinForm
 	/// </summary>
 	void BuildSubMaps()
 	{
-		curSubIdx = (-1);
+		curSubIdx = -1;
 		DisposeSubMap();
 		UIDraggablePanel dp = detailMapParent.GetComponent<UIDraggablePanel>();
 		GameData.GameLevel[] levels = GameData.GetGameLevels(curMainMap + 1);
@@ -129,14 +129,14 @@ public class WinMap : WinForm
 			else if (fx < fy) return -1;
 			else return 0;
 		});
-		int num = levels.Length;
-		subMaps = new ItemDetailMap[num];
+		int count = levels.Length;
+		subMaps = new ItemDetailMap[count];
 		bool isLock = false;
 		
 		// Each stage contributes exactly four card textures, laid out at index i*4+j.
-		Texture2D[] mergedList = new Texture2D[num * 4];
+		Texture2D[] mergedList = new Texture2D[count * 4];
 		
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			GameObject result = NGUITools.AddChild(detailMapParent.gameObject, item_detail_map, string.Empty);
 			result.name = "sub_map_" + i.ToString("d2");
@@ -205,7 +205,7 @@ public class WinMap : WinForm
 		mergeMat.mainTexture = cache;
 		if (mergedMapping != null)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < count; i++)
 			{
 				for (int j = 0; j < 4; j++)
 				{
