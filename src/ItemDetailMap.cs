@@ -31,7 +31,7 @@ public class ItemDetailMap : MonoBehaviour
 				// Slots whose card has a zero dbsn get no click handler, so they show no tooltip.
 				if (cards[i].dbsn == 0) continue;
 				// The part before the first '|' is the tooltip title and the part after it the
-				// body; ClickRloe splits on that character.
+				// body; ClickRole splits on that character.
 				string msg = GameData.GetRareColorString(cards[i].rare) + cards[i].name + "|";
 				// A nonzero star record means the stage is cleared; otherwise stats and skill are
 				// masked with question marks.
@@ -40,7 +40,7 @@ public class ItemDetailMap : MonoBehaviour
 				} else {
 					msg += "种族:" + GameData.GetClan(cards[i].clan).name + "\n力量:???\n伤害:???\n技能:????";
 				}
-				cardRole[i].GetComponent<MouseEventForward>().SetClick(ClickRloe, msg);
+				cardRole[i].GetComponent<MouseEventForward>().SetClick(ClickRole, msg);
 			}
 		}
 	}
@@ -63,7 +63,7 @@ public class ItemDetailMap : MonoBehaviour
 		}
 	}
 	
-	void ClickRloe(MouseEventForward mef)
+	void ClickRole(MouseEventForward mef)
 	{
 		string msg = (string)mef.Param;
 		string[] param = msg.Split('|');

@@ -17,7 +17,7 @@ public class ItemPlayer : MonoBehaviour
 	{
 		for (int i=0; i<role.Length; ++i)
 		{
-			role[i].GetComponent<MouseEventForward>().SetClick(ClickRloe, i);
+			role[i].GetComponent<MouseEventForward>().SetClick(ClickRole, i);
 		}
 	}
 
@@ -34,7 +34,7 @@ public class ItemPlayer : MonoBehaviour
 		}
 	}
 	
-	void ClickRloe(MouseEventForward mef)
+	void ClickRole(MouseEventForward mef)
 	{
 		int idx = (int)mef.Param;
 		idx = Mathf.Clamp(idx, 0, 3);
