@@ -432,7 +432,7 @@ public class BattleManager : MonoBehaviour
             // A card below level 5 cannot use its clan skill and shows a gray clan icon. Status 0
             // means the clan skill is active, which needs at least two cards of level 5 or more of
             // that clan on the same side; status 1 means it is not.
-            if (selfCards[i].Level < 5)
+            if (selfCards[i].Level < GameData.SkillActiveLevel)
             {
                 selfCards[i].clanIcon.spriteName = "clan_" + selfCards[i].Clan + "_gray";
             }
@@ -441,7 +441,7 @@ public class BattleManager : MonoBehaviour
                 selfCards[i].ClanSkillStatus = CheckSelfClanSkill(selfCards[i].Clan) ? 0 : 1;
             }
 
-            if (rivalCards[i].Level < 5)
+            if (rivalCards[i].Level < GameData.SkillActiveLevel)
             {
                 rivalCards[i].clanIcon.spriteName = "clan_" + rivalCards[i].Clan + "_gray";
             }
@@ -492,7 +492,7 @@ public class BattleManager : MonoBehaviour
         {
             // The count includes the card being checked, so a lone card of its clan never
             // qualifies.
-            if (selfCards[i].Level >= 5 && selfCards[i].Clan == clan)
+            if (selfCards[i].Level >= GameData.SkillActiveLevel && selfCards[i].Clan == clan)
             {
                 count++;
             }
@@ -509,7 +509,7 @@ public class BattleManager : MonoBehaviour
         int count = 0;
         for (int i = 0; i < 4; i++)
         {
-            if (rivalCards[i].Level >= 5 && rivalCards[i].Clan == clan)
+            if (rivalCards[i].Level >= GameData.SkillActiveLevel && rivalCards[i].Clan == clan)
             {
                 count++;
             }
@@ -1057,7 +1057,7 @@ public class BattleManager : MonoBehaviour
 		if(Access.battle.level > Access.user.level) {
 			Access.user.level = (uint)Access.battle.level;
 			// The user's level is capped at 100.
-			if(Access.user.level > 100) Access.user.level = 100;
+			if(Access.user.level > GameData.MaxLevel) Access.user.level = GameData.MaxLevel;
 			Access.user.life += Access.battle.levelLife;
 			Access.user.copper += Access.battle.levelCopper;
 			levelUpgrade = (GameObject)Instantiate(levelUpgradePerfab);

@@ -101,9 +101,9 @@ public class Card : MonoBehaviour
 			{
 				// Only owned cards (sn != 0) below level 5 show the activation hint instead of the
 				// skill text.
-				if(level < 5 && sn != 0)
+				if(level < GameData.SkillActiveLevel && sn != 0)
 				{
-					skillLabel.text = "战灵" + 5 + "级激活";
+					skillLabel.text = "战灵" + GameData.SkillActiveLevel + "级激活";
 				}
 				else
 				{
@@ -124,9 +124,9 @@ public class Card : MonoBehaviour
 		}
 		else
 		{
-			if(level < 5 && sn != 0)
+			if(level < GameData.SkillActiveLevel && sn != 0)
 			{
-				skillLabel.text = "战灵" + 5 + "级激活";
+				skillLabel.text = "战灵" + GameData.SkillActiveLevel + "级激活";
 			}
 			else
 			{
@@ -200,9 +200,9 @@ public class Card : MonoBehaviour
 		SetStar();
 		
 		skillLabel.color = GameData.GetSkillColor(data.skillSN, skillValue);
-		if(cardLv < 5)
+		if(cardLv < GameData.SkillActiveLevel)
 		{
-			skillLabel.text = "战灵" + 5 + "级激活";
+			skillLabel.text = "战灵" + GameData.SkillActiveLevel + "级激活";
 		}
 		else
 		{
@@ -257,9 +257,9 @@ public class Card : MonoBehaviour
 		string buff = string.Empty;
 		// The clan skill reads as locked for owned cards below level 5. That check takes
 		// precedence over clanStatus.
-		if(cardLv < 5 && sn != 0)
+		if(cardLv < GameData.SkillActiveLevel && sn != 0)
 		{
-			buff = "阵营技能:[FF0000]战灵" + 5 + "级激活[-]";
+			buff = "阵营技能:[FF0000]战灵" + GameData.SkillActiveLevel + "级激活[-]";
 		} 
 		else if (clanStatus == 1)
 		{

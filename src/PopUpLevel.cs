@@ -23,9 +23,9 @@ public class PopUpLevel : MonoBehaviour
         int life = Access.user.life;
         over = false;
         Access.user.level++;
-        if (Access.user.level > 100)
+        if (Access.user.level > GameData.MaxLevel)
         {
-            Access.user.level = 100;
+            Access.user.level = GameData.MaxLevel;
         }
         Access.user.life += Access.battle.levelLife;
         Access.user.copper += Access.battle.levelCopper;
