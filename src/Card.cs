@@ -706,8 +706,8 @@ public class Card : MonoBehaviour
 	{
 		get
 		{
-			bool mFlag = Access.CheckCardFightFLag(sn);
-			if(mFlag)
+			bool inFight = Access.CheckCardFightFLag(sn);
+			if(inFight)
 			{
 				if(fightFlag == null)
 				{
@@ -723,7 +723,7 @@ public class Card : MonoBehaviour
 				Destroy(fightFlag);
 				fightFlag = null;
 			}
-			return mFlag;
+			return inFight;
 		}
 	}
 }
