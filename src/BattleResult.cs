@@ -95,7 +95,7 @@ public class BattleResult : MonoBehaviour
 		});
 		buttons[1].GetComponent<MouseEventForward>().SetClick(delegate
 		{
-			ClickButtonTow();
+			ClickButtonTwo();
 		});
 		buttons[2].GetComponent<MouseEventForward>().SetClick(delegate
 		{
@@ -129,20 +129,18 @@ public class BattleResult : MonoBehaviour
 			result.spriteName = "lost";
 		}
 		base.gameObject.SetActiveRecursively(true);
-		GameObject[] array = buttons;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject button in buttons)
 		{
-			gameObject.SetActiveRecursively(false);
+			button.SetActiveRecursively(false);
 		}
 		// Removes leftover tweens from an earlier opening or closing so they cannot fight the new
 		// tweens.
-		iTween[] componentsInChildren = GetComponentsInChildren<iTween>();
-		if (componentsInChildren != null)
+		iTween[] tweens = GetComponentsInChildren<iTween>();
+		if (tweens != null)
 		{
-			iTween[] array2 = componentsInChildren;
-			foreach (iTween o in array2)
+			foreach (iTween tween in tweens)
 			{
-				Object.Destroy(o);
+				Object.Destroy(tween);
 			}
 		}
 		iTween.MoveTo(scrollsLeft, iTween.Hash("x", -245, "delay", 0.2f, "time", 0.5f, "islocal", true, "easetype", iTween.EaseType.easeInOutSine));
@@ -152,12 +150,12 @@ public class BattleResult : MonoBehaviour
 		iTween.ValueTo(clip.gameObject, iTween.Hash("from", clip.clipRange.z, "to", 585f, "delay", 0.2f, "time", 0.5f, "onupdate", "OnClipTween", "onupdatetarget", base.gameObject, "easetype", iTween.EaseType.easeInOutSine, "oncomplete", "OnScrollTweenOver", "oncompletetarget", base.gameObject));
 		if (Access.effect && Access.battle.result > 0)
 		{
-			ParticleSystem componentInChildren2 = scrollsLeft.GetComponentInChildren<ParticleSystem>();
-			componentInChildren2.Emit(50);
-			componentInChildren2.Play();
-			componentInChildren2 = scrollsRight.GetComponentInChildren<ParticleSystem>();
-			componentInChildren2.Emit(50);
-			componentInChildren2.Play();
+			ParticleSystem particles = scrollsLeft.GetComponentInChildren<ParticleSystem>();
+			particles.Emit(50);
+			particles.Play();
+			particles = scrollsRight.GetComponentInChildren<ParticleSystem>();
+			particles.Emit(50);
+			particles.Play();
 		}
 		// Boss fights show prizes even when lost. Other losses show the loss shortcuts instead.
 		if (Access.battle.result > 0 || bmg.IsBoss)
@@ -176,10 +174,9 @@ public class BattleResult : MonoBehaviour
 	/// </summary>
 	private void CheckButton()
 	{
-		GameObject[] array = buttons;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject button in buttons)
 		{
-			gameObject.SetActiveRecursively(true);
+			button.SetActiveRecursively(true);
 		}
 		if (Access.battle.result > 0)
 		{
@@ -255,10 +252,10 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localPosition = Vector3.zero;
 			prizeTrans.localScale = Vector3.one;
 			UISprite sp = NGUITools.AddSprite(prizeCopper, numFont.atlas, "reward_0");
-			((Component)sp).transform.localScale = new Vector3(70f, 70f, 1f);
+			sp.transform.localScale = new Vector3(70f, 70f, 1f);
 			copper = NGUITools.AddWidget<UILabel>(prizeCopper, string.Empty);
 			copper.font = numFont;
-			((Component)copper).transform.localPosition = new Vector3(28f, -41f, 0f);
+			copper.transform.localPosition = new Vector3(28f, -41f, 0f);
 			copper.pivot = UIWidget.Pivot.TopRight;
 			copper.MakePixelPerfect();
 			prizeGrid.Reposition();
@@ -267,10 +264,10 @@ public class BattleResult : MonoBehaviour
 			// Counts up to copper plus copperEx. OnCopperTween shows the part above copper as a
 			// red bonus. Example: copper 100 and copperEx 20 give "100" and then "+10" in red at
 			// val 110.
-			iTween.ValueTo(((Component)copper).gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.copper + Access.battle.copperEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnCopperTween", "onupdatetarget", base.gameObject));
+			iTween.ValueTo(copper.gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.copper + Access.battle.copperEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnCopperTween", "onupdatetarget", base.gameObject));
 			if (Access.effect)
 			{
-				NGUITools.AddChild(prizeCopper, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, (Vector2)NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
+				NGUITools.AddChild(prizeCopper, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
 				// With effects on, the wait is 1.5 s: the 0.5 s delay and 1 s count, plus the
 				// frame effect. Without effects it is 1 s.
 				yield return new WaitForSeconds(1.5f);
@@ -289,10 +286,10 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localPosition = Vector3.zero;
 			prizeTrans.localScale = Vector3.one;
 			UISprite sp = NGUITools.AddSprite(prizeGold, numFont.atlas, "reward_3");
-			((Component)sp).transform.localScale = new Vector3(70f, 70f, 1f);
+			sp.transform.localScale = new Vector3(70f, 70f, 1f);
 			gold = NGUITools.AddWidget<UILabel>(prizeGold, string.Empty);
 			gold.font = numFont;
-			((Component)gold).transform.localPosition = new Vector3(28f, -41f, 0f);
+			gold.transform.localPosition = new Vector3(28f, -41f, 0f);
 			gold.pivot = UIWidget.Pivot.TopRight;
 			gold.MakePixelPerfect();
 			if (copper != null)
@@ -303,10 +300,10 @@ public class BattleResult : MonoBehaviour
 			prizeGold.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeGold, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
-			iTween.ValueTo(((Component)gold).gameObject, iTween.Hash("from", 0, "to", (float)Access.battle.gold, "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnGoldTween", "onupdatetarget", base.gameObject));
+			iTween.ValueTo(gold.gameObject, iTween.Hash("from", 0, "to", (float)Access.battle.gold, "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnGoldTween", "onupdatetarget", base.gameObject));
 			if (Access.effect)
 			{
-				NGUITools.AddChild(prizeGold, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, (Vector2)NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
+				NGUITools.AddChild(prizeGold, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
 				yield return new WaitForSeconds(1.5f);
 			}
 			else
@@ -323,10 +320,10 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localPosition = Vector3.zero;
 			prizeTrans.localScale = Vector3.one;
 			UISprite sp = NGUITools.AddSprite(prizeExp, numFont.atlas, "reward_1");
-			((Component)sp).transform.localScale = new Vector3(70f, 70f, 1f);
+			sp.transform.localScale = new Vector3(70f, 70f, 1f);
 			exp = NGUITools.AddWidget<UILabel>(prizeExp, string.Empty);
 			exp.font = numFont;
-			((Component)exp).transform.localPosition = new Vector3(28f, -41f, 0f);
+			exp.transform.localPosition = new Vector3(28f, -41f, 0f);
 			exp.pivot = UIWidget.Pivot.TopRight;
 			exp.MakePixelPerfect();
 			if (copper != null || gold != null)
@@ -337,10 +334,10 @@ public class BattleResult : MonoBehaviour
 			prizeExp.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeExp, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
-			iTween.ValueTo(((Component)exp).gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.exp + Access.battle.expEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnExpTween", "onupdatetarget", base.gameObject));
+			iTween.ValueTo(exp.gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.exp + Access.battle.expEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnExpTween", "onupdatetarget", base.gameObject));
 			if (Access.effect)
 			{
-				NGUITools.AddChild(prizeExp, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, (Vector2)NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
+				NGUITools.AddChild(prizeExp, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
 				yield return new WaitForSeconds(1.5f);
 			}
 			else
@@ -357,10 +354,10 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localPosition = Vector3.zero;
 			prizeTrans.localScale = Vector3.one;
 			UISprite sp = NGUITools.AddSprite(prizeScore, numFont.atlas, "reward_2");
-			((Component)sp).transform.localScale = new Vector3(70f, 70f, 1f);
+			sp.transform.localScale = new Vector3(70f, 70f, 1f);
 			score = NGUITools.AddWidget<UILabel>(prizeScore, string.Empty);
 			score.font = numFont;
-			((Component)score).transform.localPosition = new Vector3(28f, -41f, 0f);
+			score.transform.localPosition = new Vector3(28f, -41f, 0f);
 			score.pivot = UIWidget.Pivot.TopRight;
 			score.MakePixelPerfect();
 			if (copper != null || gold != null || exp != null)
@@ -371,10 +368,10 @@ public class BattleResult : MonoBehaviour
 			prizeScore.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeScore, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
-			iTween.ValueTo(((Component)score).gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.score + Access.battle.scoreEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnSocreTween", "onupdatetarget", base.gameObject));
+			iTween.ValueTo(score.gameObject, iTween.Hash("from", 0, "to", (float)(Access.battle.score + Access.battle.scoreEx), "delay", 0.5f, "time", 1f, "easetype", iTween.EaseType.easeInOutSine, "onupdate", "OnSocreTween", "onupdatetarget", base.gameObject));
 			if (Access.effect)
 			{
-				NGUITools.AddChild(prizeScore, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, (Vector2)NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
+				NGUITools.AddChild(prizeScore, frameParticlePrefab, string.Empty).GetComponent<FrameParticle>().Play(Vector3.zero, NGUIMath.CalculateRelativeWidgetBounds(prizeTrans, sp.cachedTransform).size, new Color(1f, 1f, 0.375f), 0.5f, true);
 				yield return new WaitForSeconds(1.5f);
 			}
 			else
@@ -394,19 +391,19 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localScale = Vector3.one;
 			UITexture utx = NGUITools.AddWidget<UITexture>(prizeSpall, string.Empty);
 			utx.material = new Material(Shader.Find("Unlit/Transparent Colored"));
-			utx.mainTexture = (Texture)GameData.LoadTreasureSpallWithFrame(Access.battle.prizeTreasure, Access.battle.prizeSpall, true);
-			((Component)utx).transform.localScale = new Vector3(70f, 70f, 1f);
+			utx.mainTexture = GameData.LoadTreasureSpallWithFrame(Access.battle.prizeTreasure, Access.battle.prizeSpall, true);
+			utx.transform.localScale = new Vector3(70f, 70f, 1f);
 			prizeSpall.SetActiveRecursively(false);
 			prizeGrid.Reposition();
 			PrizeAnim prizeAnim = NGUITools.AddChild(base.gameObject, prizeAnimPrefab, string.Empty).GetComponent<PrizeAnim>();
 			// Set to true before the animation starts. OnPrizeAnimReturn clears it, and the loop
 			// below holds the sequence until then.
 			option = true;
-			prizeAnim.InitSpall(Access.battle.prizeTreasure, ((Component)utx).transform.localScale, prizeTrans.localPosition, (Callback)delegate
+			prizeAnim.InitSpall(Access.battle.prizeTreasure, utx.transform.localScale, prizeTrans.localPosition, delegate
 			{
 				OnPrizeAnimReturn();
 			});
-			((Component)prizeAnim).transform.localPosition = new Vector3(0f, 0f, -5f);
+			prizeAnim.transform.localPosition = new Vector3(0f, 0f, -5f);
 			prizeSpall.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeSpall, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
@@ -438,17 +435,17 @@ public class BattleResult : MonoBehaviour
 			prizeTrans.localScale = Vector3.one;
 			UITexture utx = NGUITools.AddWidget<UITexture>(prizeCard, string.Empty);
 			utx.material = new Material(Shader.Find("Unlit/Transparent Colored"));
-			utx.mainTexture = (Texture)GameData.LoadRoleLite((ushort)Access.battle.prizeCard[1], true, true);
-			((Component)utx).transform.localScale = new Vector3(70f, 70f, 1f);
+			utx.mainTexture = GameData.LoadRoleLite((ushort)Access.battle.prizeCard[1], true, true);
+			utx.transform.localScale = new Vector3(70f, 70f, 1f);
 			prizeCard.SetActiveRecursively(false);
 			prizeGrid.Reposition();
 			PrizeAnim prizeAnim = NGUITools.AddChild(base.gameObject, prizeAnimPrefab, string.Empty).GetComponent<PrizeAnim>();
 			option = true;
-			prizeAnim.InitCard((ushort)Access.battle.prizeCard[1], Access.battle.prizeCard[2], Access.battle.prizeCard[3], ((Component)utx).transform.localScale, prizeTrans.localPosition, (Callback)delegate
+			prizeAnim.InitCard((ushort)Access.battle.prizeCard[1], Access.battle.prizeCard[2], Access.battle.prizeCard[3], utx.transform.localScale, prizeTrans.localPosition, delegate
 			{
 				OnPrizeAnimReturn();
 			});
-			((Component)prizeAnim).transform.localPosition = new Vector3(0f, 0f, -5f);
+			prizeAnim.transform.localPosition = new Vector3(0f, 0f, -5f);
 			prizeCard.SetActiveRecursively(true);
 			iTween.ScaleFrom(prizeCard, iTween.Hash("scale", Vector3.zero, "time", 0.3f, "easetype", iTween.EaseType.easeOutBack));
 			yield return new WaitForSeconds(0.3f);
@@ -469,15 +466,15 @@ public class BattleResult : MonoBehaviour
 		// This line is shown only in grab mode, and only when nothing at all was awarded.
 		if (prizes.Count == 0 && bmg.IsGrab)
 		{
-			other = NGUITools.AddWidget<UILabel>(((Component)clip).gameObject, string.Empty);
+			other = NGUITools.AddWidget<UILabel>(clip.gameObject, string.Empty);
 			other.font = resultFont;
 			other.text = "对方落荒而逃，什么也没留下......";
-			((Component)other).transform.localPosition = Vector3.zero;
-			((Component)other).transform.localScale = new Vector3(30f, 30f, 1f);
+			other.transform.localPosition = Vector3.zero;
+			other.transform.localScale = new Vector3(30f, 30f, 1f);
 			other.color = Color.black;
 		}
 		isShow = false;
-		// These tutorial cases must match JudeTutorial. That method blocks the button handlers in
+		// These tutorial cases must match JudgeTutorial. That method blocks the button handlers in
 		// exactly these steps so that the tutorial can point at the leave button.
 		switch (GameData.User.tutorial)
 		{
@@ -527,19 +524,18 @@ public class BattleResult : MonoBehaviour
 	{
 		if (lost != null)
 		{
-			GameObject[] array = lost;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject button in lost)
 			{
-				if (gameObject != null)
+				if (button != null)
 				{
-					Object.Destroy(gameObject);
+					Object.Destroy(button);
 				}
 			}
 		}
 		lost = new GameObject[3];
 		for (int i = 0; i < 3; i++)
 		{
-			lost[i] = NGUITools.AddChild(((Component)clip).gameObject, btn_lost, string.Empty);
+			lost[i] = NGUITools.AddChild(clip.gameObject, btn_lost, string.Empty);
 			lost[i].GetComponent<MouseEventForward>().SetClick(delegate(MouseEventForward m)
 			{
 				ClickLost(m);
@@ -588,7 +584,7 @@ public class BattleResult : MonoBehaviour
 		// ends with a camera shake.
 		if (Access.battle.result == 5)
 		{
-			five_show = NGUITools.AddChild<UISprite>(((Component)clip).gameObject, "five_show");
+			five_show = NGUITools.AddChild<UISprite>(clip.gameObject, "five_show");
 			five_show.atlas = result.atlas;
 			five_show.spriteName = "five_show";
 			five_show.MakePixelPerfect();
@@ -612,44 +608,44 @@ public class BattleResult : MonoBehaviour
 
 	private void OnCopperTween(float val)
 	{
-		if (val <= (float)Access.battle.copper)
+		if (val <= Access.battle.copper)
 		{
 			// Both branches give an empty prefix, so this shows only the whole number counted so
 			// far.
 			copper.text = ((!(val < 0f)) ? string.Empty : string.Empty) + (int)val;
 			return;
 		}
-		copper.text = Access.battle.copper + "\n[ff0000]+" + (int)(val - (float)Access.battle.copper) + "[-]";
+		copper.text = Access.battle.copper + "\n[ff0000]+" + (int)(val - Access.battle.copper) + "[-]";
 	}
 
 	private void OnGoldTween(float val)
 	{
-		if (val <= (float)Access.battle.gold)
+		if (val <= Access.battle.gold)
 		{
 			gold.text = ((!(val < 0f)) ? string.Empty : string.Empty) + (int)val;
 			return;
 		}
-		gold.text = Access.battle.gold + "\n[ff0000]+" + (int)(val - (float)Access.battle.gold) + "[-]";
+		gold.text = Access.battle.gold + "\n[ff0000]+" + (int)(val - Access.battle.gold) + "[-]";
 	}
 
 	private void OnExpTween(float val)
 	{
-		if (val <= (float)Access.battle.exp)
+		if (val <= Access.battle.exp)
 		{
 			exp.text = ((!(val < 0f)) ? string.Empty : string.Empty) + (int)val;
 			return;
 		}
-		exp.text = Access.battle.exp + "\n[ff0000]+" + (int)(val - (float)Access.battle.exp) + "[-]";
+		exp.text = Access.battle.exp + "\n[ff0000]+" + (int)(val - Access.battle.exp) + "[-]";
 	}
 
 	private void OnSocreTween(float val)
 	{
-		if (val <= (float)Access.battle.score)
+		if (val <= Access.battle.score)
 		{
 			score.text = ((!(val < 0f)) ? string.Empty : string.Empty) + (int)val;
 			return;
 		}
-		score.text = Access.battle.score + "\n[ff0000]+" + (int)(val - (float)Access.battle.score) + "[-]";
+		score.text = Access.battle.score + "\n[ff0000]+" + (int)(val - Access.battle.score) + "[-]";
 	}
 
 	public void Exit()
@@ -665,13 +661,12 @@ public class BattleResult : MonoBehaviour
 
 	private void OnExit()
 	{
-		iTween[] componentsInChildren = GetComponentsInChildren<iTween>();
-		if (componentsInChildren != null)
+		iTween[] tweens = GetComponentsInChildren<iTween>();
+		if (tweens != null)
 		{
-			iTween[] array = componentsInChildren;
-			foreach (iTween o in array)
+			foreach (iTween tween in tweens)
 			{
-				Object.Destroy(o);
+				Object.Destroy(tween);
 			}
 		}
 		Dispose();
@@ -691,7 +686,7 @@ public class BattleResult : MonoBehaviour
 		battleEnd = false;
 	}
 
-	private bool JudeTutorial()
+	private bool JudgeTutorial()
 	{
 		switch (GameData.User.tutorial)
 		{
@@ -725,7 +720,7 @@ public class BattleResult : MonoBehaviour
 	{
 		// Button 1 and button 2 do nothing while the screen is animating or a blocking tutorial
 		// step is active. Button 3 checks only the tutorial.
-		if (!JudeTutorial() && !DisableClick)
+		if (!JudgeTutorial() && !DisableClick)
 		{
 			// After a win this starts the same battle again. After a loss it replays the battle
 			// through bmg.Begin(true) and closes this screen.
@@ -741,43 +736,43 @@ public class BattleResult : MonoBehaviour
 		}
 	}
 
-	private void ClickButtonTow()
+	private void ClickButtonTwo()
 	{
-		if (!JudeTutorial() && !DisableClick)
+		if (!JudgeTutorial() && !DisableClick)
 		{
 			if (bmg.IsMap)
 			{
-				int num = Access.levelRecord.record.Length;
-				int num2 = bmg.MainLevel;
-				int num3 = bmg.SubLevel + 1;
+				int subLevelCount = Access.levelRecord.record.Length;
+				int mainLevel = bmg.MainLevel;
+				int subLevel = bmg.SubLevel + 1;
 				// Past the last sub-level recorded for this chapter, play moves on to sub-level 1
 				// of the next chapter. Past MainLevelCount, only a message is shown and no battle
 				// starts.
-				if (num3 > num)
+				if (subLevel > subLevelCount)
 				{
-					num2++;
-					num3 = 1;
-					if (num2 > GameData.MainLevelCount)
+					mainLevel++;
+					subLevel = 1;
+					if (mainLevel > GameData.MainLevelCount)
 					{
 						Messenger.Broadcast(MessageType.SystemBoxEnter, "恭喜您已经攻破所有关卡！期待新的征程吧！");
 						return;
 					}
-					Client.GetGameLevelRecord(num2);
+					Client.GetGameLevelRecord(mainLevel);
 				}
-				Client.ToBattle(0u, "1|" + num2 + "|" + num3);
+				Client.ToBattle(0u, "1|" + mainLevel + "|" + subLevel);
 			}
 			else if (bmg.IsBabel)
 			{
 				// Floor numbers run up to 70. Asking for the next floor past that shows the
 				// completion message instead.
-				uint num4 = (uint)(bmg.BabelSN + 1);
-				if (num4 > 70)
+				uint nextFloor = (uint)(bmg.BabelSN + 1);
+				if (nextFloor > 70)
 				{
 					Messenger.Broadcast(MessageType.SystemBoxEnter, "恭喜您已经通关通天塔！");
 				}
 				else
 				{
-					Client.ToBattle(num4, "5");
+					Client.ToBattle(nextFloor, "5");
 				}
 			}
 			else if (bmg.IsBoss)
@@ -794,7 +789,7 @@ public class BattleResult : MonoBehaviour
 
 	private void ClickButtonThree()
 	{
-		if (!JudeTutorial())
+		if (!JudgeTutorial())
 		{
 			battleEnd = true;
 			Exit();
@@ -805,8 +800,7 @@ public class BattleResult : MonoBehaviour
 	{
 		// Param is the loop index stored by AddLost. Any value other than 1 or 2 opens the card
 		// screen.
-		int num = (int)mef.Param;
-		switch (num)
+		switch ((int)mef.Param)
 		{
 		default:
 			Access.battleLost = WinFormStyle.WinBuyCard;
@@ -830,21 +824,21 @@ public class BattleResult : MonoBehaviour
 			{
 				if (prize != null)
 				{
-					UITexture componentInChildren = prize.GetComponentInChildren<UITexture>();
-					if (componentInChildren != null && componentInChildren.material != null && componentInChildren.material.mainTexture != null)
+					UITexture icon = prize.GetComponentInChildren<UITexture>();
+					if (icon != null && icon.material != null && icon.material.mainTexture != null)
 					{
 						// Textures with a positive instance ID are unloaded as assets. Others are
 						// destroyed as textures made at runtime. The material that was created for
 						// each prize is always destroyed.
-						if (componentInChildren.material.mainTexture.GetInstanceID() > 0)
+						if (icon.material.mainTexture.GetInstanceID() > 0)
 						{
-							Resources.UnloadAsset(componentInChildren.material.mainTexture);
+							Resources.UnloadAsset(icon.material.mainTexture);
 						}
 						else
 						{
-							Object.Destroy(componentInChildren.material.mainTexture);
+							Object.Destroy(icon.material.mainTexture);
 						}
-						Object.Destroy(componentInChildren.material);
+						Object.Destroy(icon.material);
 					}
 					Object.Destroy(prize);
 				}
@@ -854,20 +848,19 @@ public class BattleResult : MonoBehaviour
 		}
 		if (lost != null)
 		{
-			GameObject[] array = lost;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject button in lost)
 			{
-				if (gameObject != null)
+				if (button != null)
 				{
-					Object.Destroy(gameObject);
+					Object.Destroy(button);
 				}
 			}
 			lost = null;
 		}
-		PrizeAnim[] componentsInChildren = GetComponentsInChildren<PrizeAnim>();
-		if (componentsInChildren != null)
+		PrizeAnim[] prizeAnims = GetComponentsInChildren<PrizeAnim>();
+		if (prizeAnims != null)
 		{
-			foreach (PrizeAnim prizeAnim in componentsInChildren)
+			foreach (PrizeAnim prizeAnim in prizeAnims)
 			{
 				if (prizeAnim != null)
 				{
@@ -881,10 +874,10 @@ public class BattleResult : MonoBehaviour
 		}
 		// FindChild returns only the first "star_effect" child, so only one leftover star effect
 		// is removed per call.
-		Transform transform = base.transform.FindChild("star_effect");
-		if (transform != null)
+		Transform starEffect = transform.FindChild("star_effect");
+		if (starEffect != null)
 		{
-			Object.Destroy(transform.gameObject);
+			Object.Destroy(starEffect.gameObject);
 		}
 		if (five_show != null)
 		{
@@ -894,13 +887,13 @@ public class BattleResult : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Param is the intro string set when the prize was made. array[1] requires it to contain a
+	/// Param is the intro string set when the prize was made. param[1] requires it to contain a
 	/// '|'.
 	/// </summary>
 	private void ClickPrize(MouseEventForward mef)
 	{
-		string[] array = mef.Param.ToString().Split('|');
-		Messenger.Broadcast(MessageType.TipTool, array[0], array[1]);
+		string[] param = mef.Param.ToString().Split('|');
+		Messenger.Broadcast(MessageType.TipTool, param[0], param[1]);
 	}
 
 	/// <summary>
