@@ -146,7 +146,7 @@ public class StrengthenPage : MonoBehaviour
         cardDmg.text = card.FinalDamage.ToString();
         cardSkill.text = card.skillLabel.text;
         // The clan skill unlocks at level 5; below that the label shows the unlock hint instead.
-        cardClanSkill.text = card.Level < 5 ? "战灵" + 5 + "级激活" : GameData.GetClan(card.Clan).skill;
+        cardClanSkill.text = card.Level < GameData.SkillActiveLevel ? "战灵" + GameData.SkillActiveLevel + "级激活" : GameData.GetClan(card.Clan).skill;
         card.role.material = material;
 
         copper.text = Access.user.copper.ToString();
