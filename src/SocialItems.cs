@@ -81,7 +81,7 @@ public class ItemSocial : MonoBehaviour
     public MouseEventForward btn_delete;
 
     /// <summary>
-    /// Exactly four card slots. ClickRloe clamps the index into 0..3 to match.
+    /// Exactly four card slots. ClickRole clamps the index into 0..3 to match.
     /// </summary>
     CardData[] data = new CardData[4];
 
@@ -95,7 +95,7 @@ public class ItemSocial : MonoBehaviour
         {
             // The role index is passed as the parameter so the click handler knows which card slot
             // was hit.
-            role[i].GetComponent<MouseEventForward>().SetClick(ClickRloe, i);
+            role[i].GetComponent<MouseEventForward>().SetClick(ClickRole, i);
         }
     }
 
@@ -108,7 +108,7 @@ public class ItemSocial : MonoBehaviour
         for (int i = 0; i < 4; ++i)
         {
             // If info.cards has fewer than four entries, the missing slots get dbsn 0, which
-            // ClickRloe treats as empty.
+            // ClickRole treats as empty.
             try
             {
                 data[i].dbsn = info.cards[i];
@@ -126,7 +126,7 @@ public class ItemSocial : MonoBehaviour
         Client.ToBattle(mPlayerSN, "4");
     }
 
-    void ClickRloe(MouseEventForward mef)
+    void ClickRole(MouseEventForward mef)
     {
         int index = (int)mef.Param;
         index = Mathf.Clamp(index, 0, 3);
