@@ -250,8 +250,8 @@ public class ItemCard : MonoBehaviour
         get
         {
 
-            bool flag = Access.CheckCardFightFLag(sn);
-            if (flag)
+            bool inDeck = Access.CheckCardFightFLag(sn);
+            if (inDeck)
             {
                 if (fightFlag == null)
                 {
@@ -266,7 +266,7 @@ public class ItemCard : MonoBehaviour
                 GameObject.Destroy(fightFlag);
                 fightFlag = null;
             }
-            return flag;
+            return inDeck;
         }
     }
 
