@@ -238,17 +238,17 @@ public class WinStrengthen : WinForm
 			mergeMat[1] = mergeMat[0];
 		}
 		//加载卡牌
-		int num = cardData.Count;
+		int cardCount = cardData.Count;
 		for(int i = 0; i < 2; i++)
 		{
 			int firstData = (i + curPage) * 8;
-			if(firstData >= num) break;
+			if(firstData >= cardCount) break;
 			Texture2D[] tex = new Texture2D[8];
 			bool isNew = false;
 			for(int j = 0; j < 8; j++)
 			{
 				int cardIndex = firstData + j;
-				if(cardIndex >= num) break;
+				if(cardIndex >= cardCount) break;
 				ItemCard card = cards[i,j];
 				if(card != null) continue;
 				GameObject obj = Instantiate(prefabItemCard) as GameObject;
@@ -289,7 +289,7 @@ public class WinStrengthen : WinForm
 				for(int j = 0; j < 8; j++)
 				{
 					int cardIndex = firstData + j;
-					if(cardIndex >= num) break;
+					if(cardIndex >= cardCount) break;
 					ItemCard card = cards[i,j];
 					// Only new cards get this atlas; cards moved from the other row keep the
 					// material they already had.
