@@ -159,10 +159,10 @@ public class LoginManager : MonoBehaviour
 
     private void OnMute()
     {
-        bool flag = mute.spriteName == "btn_mute_true";
-        (FindObjectOfType(typeof(MusicPlayer)) as MusicPlayer).HasMusic = flag;
-        NGUITools.soundVolume = flag ? 1 : 0;
-        mute.spriteName = "btn_mute_" + (flag ? "false" : "true");
+        bool wasMuted = mute.spriteName == "btn_mute_true";
+        (FindObjectOfType(typeof(MusicPlayer)) as MusicPlayer).HasMusic = wasMuted;
+        NGUITools.soundVolume = wasMuted ? 1 : 0;
+        mute.spriteName = "btn_mute_" + (wasMuted ? "false" : "true");
     }
 
     private void OnEnable()
