@@ -330,16 +330,12 @@ public class CardTests : IDisposable
     {
         Open<WinGroup>(hall.btnCast);   // the deck is read
         Escape();
-        // A second copy of a deck card: the shop draws at random, so refresh (5 free a day) until it offers one;
-        // six offers of three all missing the four deck cards out of twelve: about 1 in 1500.
+        // A second copy of a deck card: the server's shop offers one in its second slot.
+        GameServerStub.Player me = server.World.Players[Access.user.userSN];
+        me.ShopCards[1] = me.Card(me.Deck[0]).Db;
+        me.ShopRefreshAt = DateTime.Now.AddHours(1);
         WinBuyCard shop = OpenShop();
-        for (int i = 0; i < 5 && !shop.cards.Any(c => Access.group.cardDB.Contains(c.DBSN)); i++)
-        {
-            string times = shop.refreshTimes.text;
-            Game.Click(shop.btnRefresh);
-            Game.Wait(() => shop.refreshTimes.text != times, "a new offer");
-        }
-        BuyCardResult copy = Buy(shop, Array.FindIndex(shop.cards, c => Access.group.cardDB.Contains(c.DBSN)));
+        BuyCardResult copy = Buy(shop, 1);
         Game.Click(Game.Find<PopCardOption>().btnClose);
         Escape();
 
@@ -367,7 +363,6 @@ public class CardTests : IDisposable
         Assert.False(win.upCards[0].gameObject.active);
 
         // Two copies of another card: the popup puts one in slot 1, and the other dropped on slot 0 shows its picture.
-        GameServerStub.Player me = server.World.Players[Access.user.userSN];
         uint kept = server.World.NewCard(me, 5).Sn, offered = server.World.NewCard(me, 5).Sn;
         Escape();   // back to the collection, read again
         Game.Wait(() => hall.CurWinForm is WinCard && Shown((WinCard)hall.CurWinForm).Any(c => c.SN == kept), "the collection");
